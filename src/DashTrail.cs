@@ -6,6 +6,7 @@
  * After End, or once the target is lost, emission stops and the object lingers for LingerTime so
  * trails and arcs fade, then destroys itself.
  */
+using RoR2;
 using UnityEngine;
 
 namespace ArbiterRework

@@ -7,6 +7,7 @@
  * Update keeps running until the motes have had time to die out, then destroys the object;
  * OnDestroy frees the per-platform material.
  */
+using RoR2;
 using UnityEngine;
 
 namespace ArbiterRework

@@ -252,4 +252,43 @@ namespace ArbiterRework
             Stop();
         }
     }
+
+    // Holds her arms out while she hovers. It watches the "Jet" state machine as HoverSound does: on
+    // entering JetpackOn the arms-out "ChannelSpell" plays on the gesture layer and stays, and when the
+    // hover ends "BufferEmpty" clears the layer.
+    public class HoverArmPose : MonoBehaviour
+    {
+        private const string Layer = "Gesture, Override";
+
+        /// <summary>
+        /// Without a "Jet" machine or a model Animator the pose is never played.
+        /// </summary>
+        private EntityStateMachine jet;
+        private Animator animator;
+        private bool posed;
+
+        private void Start()
+        {
+            jet = EntityStateMachine.FindByCustomName(gameObject, "Jet");
+            CharacterBody body = GetComponent<CharacterBody>();
+            Transform model = body && body.modelLocator ? body.modelLocator.modelTransform : null;
+            animator = model ? model.GetComponent<Animator>() : null;
+        }
+
+        private void Update()
+        {
+            if (!jet || !animator)
+            {
+                return;
+            }
+
+            bool flying = jet.state is EntityStates.Mage.JetpackOn;
+            // Played only on a change, so the pose is not restarted every frame.
+            if (flying != posed)
+            {
+                posed = flying;
+                animator.Play(flying ? "ChannelSpell" : "BufferEmpty", animator.GetLayerIndex(Layer));
+            }
+        }
+    }
 }

@@ -255,7 +255,7 @@ namespace ArbiterRework
         }
 
         // Zero-damage stacks of the fairy DoT.
-        static void GiveFairy(CharacterBody body, GameObject owner)
+        internal static void GiveFairy(CharacterBody body, GameObject owner)
         {
             // Three separate InflictDot calls add three stacks, each lasting 20 s; a
             // damageMultiplier of 0 keeps them from dealing damage of their own.

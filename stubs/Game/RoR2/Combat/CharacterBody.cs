@@ -1,0 +1,352 @@
+// Stand-in for the game's CharacterBody: base and per-level stats, buffs with counts and timed stacks,
+// stats recomputed by RecalculateStats through the On hook chain, and the body's sibling components.
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using UnityEngine;
+
+namespace RoR2
+{
+    public enum BodyIndex
+    {
+        None = -1
+    }
+
+    // The game's CharacterMaster; bodies here have none, so CharacterBody.master stays null.
+    public class CharacterMaster : MonoBehaviour
+    {
+        public Inventory inventory => GetComponent<Inventory>();
+    }
+
+    public class CharacterBody : MonoBehaviour
+    {
+        public static event Action<CharacterBody> onBodyStartGlobal;
+
+        private static readonly List<CharacterBody> instancesList = new List<CharacterBody>();
+        public static readonly ReadOnlyCollection<CharacterBody> readOnlyInstancesList = new ReadOnlyCollection<CharacterBody>(instancesList);
+
+        public string baseNameToken;
+        public string subtitleNameToken;
+        public Color bodyColor = Color.white;
+        public Texture portraitIcon;
+        public BodyIndex bodyIndex = BodyIndex.None;
+        public uint skinIndex;
+        public Transform coreTransform;
+        public Transform aimOriginTransform;
+
+        public float level = 1f;
+        public float baseMaxHealth = 100f;
+        public float levelMaxHealth = 30f;
+        public float baseRegen;
+        public float levelRegen;
+        public float baseDamage = 12f;
+        public float levelDamage = 2.4f;
+        public float baseAttackSpeed = 1f;
+        public float levelAttackSpeed;
+        public float baseMoveSpeed = 7f;
+        public float levelMoveSpeed;
+        public float baseAcceleration = 80f;
+        public float baseJumpPower = 15f;
+        public float levelJumpPower;
+        public int baseJumpCount = 1;
+        public float baseCrit = 1f;
+        public float levelCrit;
+        public float baseArmor;
+        public float levelArmor;
+        public float sprintingSpeedMultiplier = 1.45f;
+
+        public float maxHealth { get; set; }
+        public float regen { get; set; }
+        public float damage { get; set; }
+        public float attackSpeed { get; set; }
+        public float moveSpeed { get; set; }
+        public float acceleration { get; set; }
+        public float jumpPower { get; set; }
+        public int maxJumpCount { get; set; }
+        public float crit { get; set; }
+        public float armor { get; set; }
+
+        public float outOfCombatStopwatch;
+        [NonSerialized]
+        public float aimTimer;
+
+        [NonSerialized]
+        private bool sprinting;
+        [NonSerialized]
+        private readonly Dictionary<BuffDef, int> buffCounts = new Dictionary<BuffDef, int>();
+        // Gain order, so listings are stable.
+        [NonSerialized]
+        private readonly List<BuffDef> activeBuffs = new List<BuffDef>();
+        [NonSerialized]
+        private readonly List<TimedBuff> timedBuffs = new List<TimedBuff>();
+
+        private class TimedBuff
+        {
+            public BuffDef buffDef;
+            public float timer;
+        }
+
+        [NonSerialized] private HealthComponent cachedHealth;
+        [NonSerialized] private TeamComponent cachedTeam;
+        [NonSerialized] private ModelLocator cachedModelLocator;
+        [NonSerialized] private CharacterDirection cachedDirection;
+        [NonSerialized] private CharacterMotor cachedMotor;
+        [NonSerialized] private InputBankTest cachedInputBank;
+        [NonSerialized] private SkillLocator cachedSkillLocator;
+        [NonSerialized] private Inventory cachedInventory;
+
+        public HealthComponent healthComponent => cachedHealth ? cachedHealth : (cachedHealth = GetComponent<HealthComponent>());
+        public TeamComponent teamComponent => cachedTeam ? cachedTeam : (cachedTeam = GetComponent<TeamComponent>());
+        public ModelLocator modelLocator => cachedModelLocator ? cachedModelLocator : (cachedModelLocator = GetComponent<ModelLocator>());
+        public CharacterDirection characterDirection => cachedDirection ? cachedDirection : (cachedDirection = GetComponent<CharacterDirection>());
+        public CharacterMotor characterMotor => cachedMotor ? cachedMotor : (cachedMotor = GetComponent<CharacterMotor>());
+        public InputBankTest inputBank => cachedInputBank ? cachedInputBank : (cachedInputBank = GetComponent<InputBankTest>());
+        public SkillLocator skillLocator => cachedSkillLocator ? cachedSkillLocator : (cachedSkillLocator = GetComponent<SkillLocator>());
+        public Inventory inventory => cachedInventory ? cachedInventory : (cachedInventory = GetComponent<Inventory>());
+        public CharacterMaster master => null;
+
+        public bool hasEffectiveAuthority => true;
+        public TeamIndex teamIndex => teamComponent ? teamComponent.teamIndex : TeamIndex.None;
+
+        public Vector3 corePosition => coreTransform ? coreTransform.position : transform.position;
+        public Vector3 aimOrigin => aimOriginTransform ? aimOriginTransform.position : corePosition;
+
+        /// <summary>The bottom of a CapsuleCollider on the body object, else the body's position.</summary>
+        public Vector3 footPosition
+        {
+            get
+            {
+                CapsuleCollider capsule = GetComponent<CapsuleCollider>();
+                if (!capsule) return transform.position;
+                Vector3 scale = transform.lossyScale;
+                return transform.position + Vector3.up * ((capsule.center.y - capsule.height * 0.5f) * scale.y);
+            }
+        }
+
+        public bool isSprinting
+        {
+            get => sprinting;
+            set
+            {
+                if (sprinting == value) return;
+                sprinting = value;
+                RecalculateStats();
+            }
+        }
+
+        /// <summary>Stand-in listing: the buffs held now, in the order they were gained.</summary>
+        public IReadOnlyList<BuffDef> activeBuffDefs => activeBuffs;
+
+        private void Awake()
+        {
+            RecalculateStats();
+        }
+
+        private void Start()
+        {
+            RecalculateStats();
+            onBodyStartGlobal?.Invoke(this);
+        }
+
+        private void OnEnable()
+        {
+            if (!instancesList.Contains(this)) instancesList.Add(this);
+        }
+
+        private void OnDisable()
+        {
+            instancesList.Remove(this);
+        }
+
+        private void FixedUpdate()
+        {
+            float dt = Time.fixedDeltaTime;
+            outOfCombatStopwatch += dt;
+            if (aimTimer > 0f) aimTimer = Mathf.Max(0f, aimTimer - dt);
+
+            for (int i = timedBuffs.Count - 1; i >= 0; i--)
+            {
+                if (i >= timedBuffs.Count) continue;
+                TimedBuff timed = timedBuffs[i];
+                timed.timer -= dt;
+                if (timed.timer <= 0f)
+                {
+                    timedBuffs.RemoveAt(i);
+                    RemoveBuff(timed.buffDef);
+                }
+            }
+        }
+
+        public void SetAimTimer(float duration)
+        {
+            aimTimer = duration;
+        }
+
+        public bool RollCrit() => Util.CheckRoll(crit, master);
+
+        // ---- buffs ----
+
+        public bool HasBuff(BuffDef buffDef) => GetBuffCount(buffDef) > 0;
+
+        public int GetBuffCount(BuffDef buffDef) =>
+            buffDef != null && buffCounts.TryGetValue(buffDef, out int count) ? count : 0;
+
+        public void AddBuff(BuffDef buffDef)
+        {
+            if (!buffDef) return;
+            SetBuffCount(buffDef, GetBuffCount(buffDef) + 1);
+        }
+
+        public void RemoveBuff(BuffDef buffDef)
+        {
+            if (!buffDef) return;
+            SetBuffCount(buffDef, GetBuffCount(buffDef) - 1);
+        }
+
+        /// <summary>Sets the count (a buff that cannot stack holds at most one) and recalculates the stats.</summary>
+        public void SetBuffCount(BuffDef buffDef, int count)
+        {
+            if (!buffDef) return;
+            if (count < 0) count = 0;
+            if (!buffDef.canStack && count > 1) count = 1;
+            int old = GetBuffCount(buffDef);
+            if (old == count) return;
+
+            if (count == 0)
+            {
+                buffCounts.Remove(buffDef);
+                activeBuffs.Remove(buffDef);
+            }
+            else
+            {
+                if (old == 0) activeBuffs.Add(buffDef);
+                buffCounts[buffDef] = count;
+            }
+            EngineLoop.Report("buff", name + (count > old ? " gained " : " lost ") + buffDef.name + " (" + count + ")");
+            RecalculateStats();
+        }
+
+        /// <summary>A stackable buff gains a stack with its own timer; one that cannot stack has its timer refreshed.</summary>
+        public void AddTimedBuff(BuffDef buffDef, float duration)
+        {
+            if (!buffDef) return;
+            if (!buffDef.canStack)
+            {
+                foreach (TimedBuff timed in timedBuffs)
+                {
+                    if (timed.buffDef == buffDef)
+                    {
+                        timed.timer = Mathf.Max(timed.timer, duration);
+                        if (!HasBuff(buffDef)) AddBuff(buffDef);
+                        return;
+                    }
+                }
+            }
+            timedBuffs.Add(new TimedBuff { buffDef = buffDef, timer = duration });
+            AddBuff(buffDef);
+        }
+
+        /// <summary>Below maxStacks a new timed stack is added; at the cap the shortest timer is refreshed.</summary>
+        public void AddTimedBuff(BuffDef buffDef, float duration, int maxStacks)
+        {
+            if (!buffDef) return;
+            if (GetBuffCount(buffDef) < maxStacks)
+            {
+                AddTimedBuff(buffDef, duration);
+                return;
+            }
+            TimedBuff shortest = null;
+            foreach (TimedBuff timed in timedBuffs)
+                if (timed.buffDef == buffDef && (shortest == null || timed.timer < shortest.timer)) shortest = timed;
+            if (shortest != null) shortest.timer = duration;
+        }
+
+        public void ClearTimedBuffs(BuffDef buffDef)
+        {
+            for (int i = timedBuffs.Count - 1; i >= 0; i--)
+            {
+                if (timedBuffs[i].buffDef != buffDef) continue;
+                timedBuffs.RemoveAt(i);
+                RemoveBuff(buffDef);
+            }
+        }
+
+        // ---- stats ----
+
+        /// <summary>Runs the On.RoR2.CharacterBody.RecalculateStats hook chain around the plain computation.</summary>
+        public void RecalculateStats()
+        {
+            float oldMaxHealth = maxHealth;
+            global::On.RoR2.CharacterBody.Invoke(this);
+            HealthComponent health = healthComponent;
+            if (health) health.OnMaxHealthChanged(oldMaxHealth);
+        }
+
+        internal void RecalculateStatsCore()
+        {
+            float levelBonus = Mathf.Max(0f, level - 1f);
+            float healthBonus = 0f, damageBonus = 0f, attackSpeedBonus = 0f, moveBonus = 0f, moveReduction = 0f;
+            float armorBonus = 0f, critBonus = 0f;
+            bool rooted = false;
+
+            // Vanilla buffs with stat effects (values of this stand-in's own).
+            if (HasBuff(RoR2Content.Buffs.ArmorBoost)) armorBonus += 100f;
+            if (HasBuff(RoR2Content.Buffs.ElephantArmorBoost)) armorBonus += 500f;
+            if (HasBuff(RoR2Content.Buffs.WarCryBuff)) { attackSpeedBonus += 0.5f; moveBonus += 0.3f; }
+            if (HasBuff(RoR2Content.Buffs.Energized)) attackSpeedBonus += 0.7f;
+            if (HasBuff(RoR2Content.Buffs.FullCrit)) critBonus += 100f;
+            if (HasBuff(RoR2Content.Buffs.CloakSpeed)) moveBonus += 0.4f;
+            if (HasBuff(RoR2Content.Buffs.PowerBuff)) damageBonus += 0.5f;
+            if (HasBuff(RoR2Content.Buffs.Cripple)) { armorBonus -= 20f; moveReduction += 0.5f; }
+            if (HasBuff(RoR2Content.Buffs.Slow80)) moveReduction += 0.8f;
+            if (HasBuff(RoR2Content.Buffs.Weak)) { armorBonus -= 30f; damageBonus -= 0.4f; moveReduction += 0.4f; }
+            armorBonus -= 60f * GetBuffCount(RoR2Content.Buffs.Pulverized);
+            if (HasBuff(RoR2Content.Buffs.Entangle)) rooted = true;
+
+            maxHealth = (baseMaxHealth + levelMaxHealth * levelBonus) * (1f + healthBonus);
+            regen = baseRegen + levelRegen * levelBonus;
+            damage = (baseDamage + levelDamage * levelBonus) * Mathf.Max(0f, 1f + damageBonus);
+            attackSpeed = (baseAttackSpeed + levelAttackSpeed * levelBonus) * (1f + attackSpeedBonus);
+            float speed = (baseMoveSpeed + levelMoveSpeed * levelBonus) * (1f + moveBonus) * Mathf.Max(0f, 1f - moveReduction);
+            if (sprinting) speed *= sprintingSpeedMultiplier;
+            moveSpeed = rooted ? 0f : speed;
+            acceleration = baseAcceleration;
+            jumpPower = baseJumpPower + levelJumpPower * levelBonus;
+            maxJumpCount = baseJumpCount;
+            crit = baseCrit + levelCrit * levelBonus + critBonus;
+            armor = baseArmor + levelArmor * levelBonus + armorBonus;
+        }
+    }
+}
+
+namespace On.RoR2
+{
+    // Stand-in for the hook assembly's On.RoR2.CharacterBody: the last hook added is the outermost, and
+    // the innermost orig is the plain stat computation.
+    public static class CharacterBody
+    {
+        public delegate void orig_RecalculateStats(global::RoR2.CharacterBody self);
+        public delegate void hook_RecalculateStats(orig_RecalculateStats orig, global::RoR2.CharacterBody self);
+
+        private static readonly System.Collections.Generic.List<hook_RecalculateStats> hooks =
+            new System.Collections.Generic.List<hook_RecalculateStats>();
+
+        public static event hook_RecalculateStats RecalculateStats
+        {
+            add { if (value != null) hooks.Add(value); }
+            remove { hooks.Remove(value); }
+        }
+
+        internal static void Invoke(global::RoR2.CharacterBody self)
+        {
+            orig_RecalculateStats chain = body => body.RecalculateStatsCore();
+            foreach (hook_RecalculateStats hook in hooks.ToArray())
+            {
+                orig_RecalculateStats inner = chain;
+                hook_RecalculateStats outer = hook;
+                chain = body => outer(inner, body);
+            }
+            chain(self);
+        }
+    }
+}

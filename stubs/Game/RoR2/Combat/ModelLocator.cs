@@ -1,0 +1,14 @@
+// Stand-in for the game's ModelLocator: points a body at its model.
+using UnityEngine;
+
+namespace RoR2
+{
+    public class ModelLocator : MonoBehaviour
+    {
+        public Transform modelTransform;
+        public Transform modelBaseTransform;
+        public bool autoUpdateModelTransform = true;
+        public bool dontDetatchFromParent;
+        public bool noCorpse;
+    }
+}
