@@ -47,6 +47,7 @@ namespace ArbiterRework.Tests
             Game = game;
             EngineLoop.ResetScene();
             CharacterSpawner.Stage();
+            UnityEngine.Random.InitState(1);
             Session = new Session(Output);
             record = (kind, text) => Events.Add((kind, text));
             EngineLoop.reported += record;
@@ -81,7 +82,7 @@ namespace ArbiterRework.Tests
         /// <summary>The amounts of every hit the victim took, in order.</summary>
         protected float[] Hits(string victim) => Reported("damage")
             .Where(t => t.Contains(" hit " + victim + " for "))
-            .Select(t => float.Parse(t.Split(" for ")[1].Split(',')[0], System.Globalization.CultureInfo.InvariantCulture))
+            .Select(t => float.Parse(t.Split(" for ")[1].Split(',', ' ')[0], System.Globalization.CultureInfo.InvariantCulture))
             .ToArray();
 
         protected static string StateOf(CharacterBody body, string machine) =>
