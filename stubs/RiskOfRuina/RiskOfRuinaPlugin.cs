@@ -10,19 +10,14 @@ using RoR2;
 namespace RiskOfRuinaMod
 {
     [BepInDependency(ScepterGUID, BepInDependency.DependencyFlags.SoftDependency)]
-    [BepInPlugin(MODUID, MODNAME, MODVERSION)]
+    [BepInPlugin(MODUID, "UnofficialRiskOfRuina", "1.0.0")]
     public class RiskOfRuinaPlugin : BaseUnityPlugin
     {
         public const string MODUID = "com.Moonlol.UnofficialRiskOfRuina";
-        public const string MODNAME = "UnofficialRiskOfRuina";
-        public const string MODVERSION = "1.0.0";
-        public const string ScepterGUID = "com.DestroyedClone.AncientScepter";
-
-        public static RiskOfRuinaPlugin instance;
+        private const string ScepterGUID = "com.DestroyedClone.AncientScepter";
 
         private void Awake()
         {
-            instance = this;
             if (!Config.Bind("An Arbiter", "Enabled", true, "Adds An Arbiter as a survivor.").Value)
             {
                 Logger.LogInfo("An Arbiter is disabled in the config.");
@@ -35,13 +30,11 @@ namespace RiskOfRuinaMod
             Projectiles.Initialize();
             Modules.Survivors.AnArbiter.Create();
             Tokens.Add();
-
             if (Chainloader.PluginInfos.ContainsKey(ScepterGUID))
             {
                 Skills.CreateScepterSkills();
                 RegisterScepter();
             }
-
             new ContentPacks().Initialize();
             Logger.LogInfo("An Arbiter is ready.");
         }
@@ -50,11 +43,7 @@ namespace RiskOfRuinaMod
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void RegisterScepter()
         {
-            AncientScepter.AncientScepterItem scepter = AncientScepter.AncientScepterItem.instance;
-            if (scepter != null)
-            {
-                scepter.RegisterScepterSkill(Skills.scepterShockwaveDef, "ArbiterBody", SkillSlot.Special, 0);
-            }
+            AncientScepter.AncientScepterItem.instance?.RegisterScepterSkill(Skills.scepterShockwaveDef, "ArbiterBody", SkillSlot.Special, 0);
         }
     }
 }

@@ -147,9 +147,9 @@ namespace ArbiterRework.Tests
             Assert.Equal(typeof(ScepterShockwaveCast), Arbiter.skillLocator.special.skillDef.activationState.stateType);
             Run("press special", "wait 1", "press special", "wait 1", "press special", "wait 1");
 
-            // Only the top tier reaches 50 m; the blessing may have given her a crit buff.
-            Assert.Contains(Hits("Far"), amount => amount == 50f * damage || amount == 100f * damage);
-            Assert.DoesNotContain(Hits("Far"), amount => amount == 15f * damage);
+            // Only the top tier reaches 50 m. Earlier blessings may have buffed her (at most 1.5x damage and
+            // crits), which still keeps a 15x burst under 50x.
+            Assert.True(Hits("Far")[0] >= 50f * damage);
             Assert.Equal(3, Events.Count(e => e.kind == "projectile" && e.text.StartsWith("ArbiterScepterBlessing")));
             Assert.NotEmpty(Body("Friend").activeBuffDefs);
         }

@@ -11,10 +11,7 @@ namespace EntityStates
 
     public class GenericCharacterMain : BaseState
     {
-        protected Vector3 moveVector;
-        protected Vector3 aimDirection;
-        protected bool jumpInputReceived;
-        protected bool sprintInputReceived;
+        private bool jumpInputReceived;
         private bool sprintWasDown;
 
         public override void OnEnter()
@@ -35,61 +32,31 @@ namespace EntityStates
         {
             base.FixedUpdate();
             if (!isAuthority) return;
-            GatherInputs();
-            HandleMovements();
-            PerformInputs();
-        }
-
-        protected virtual void GatherInputs()
-        {
-            if (!inputBank)
-            {
-                moveVector = Vector3.zero;
-                jumpInputReceived = false;
-                sprintInputReceived = false;
-                return;
-            }
-            moveVector = inputBank.moveVector;
-            aimDirection = inputBank.aimDirection;
-            jumpInputReceived = inputBank.jump.justPressed;
-            sprintInputReceived = inputBank.sprint.down;
-        }
-
-        protected virtual void HandleMovements()
-        {
+            Vector3 moveVector = inputBank ? inputBank.moveVector : Vector3.zero;
+            jumpInputReceived = inputBank && inputBank.jump.justPressed;
+            bool sprint = inputBank && inputBank.sprint.down;
             if (characterMotor) characterMotor.moveDirection = moveVector;
-            if (characterDirection)
-            {
-                characterDirection.moveVector = moveVector;
-            }
+            if (characterDirection) characterDirection.moveVector = moveVector;
             ProcessJump();
+            // Sprinting starts when sprint is pressed and lasts while it is held; a skill that cancels
+            // sprinting ends it until the next press.
+            if (characterBody && !sprint) characterBody.isSprinting = false;
+            else if (characterBody && !sprintWasDown) characterBody.isSprinting = true;
+            sprintWasDown = sprint;
 
-            if (characterBody)
-            {
-                // Sprinting starts when sprint is pressed and lasts while it is held; a skill that cancels
-                // sprinting ends it until the next press.
-                if (!sprintInputReceived) characterBody.isSprinting = false;
-                else if (!sprintWasDown) characterBody.isSprinting = true;
-            }
-            sprintWasDown = sprintInputReceived;
-        }
-
-        /// <summary>Jump pressed while grounded launches the body at its jump power.</summary>
-        public virtual void ProcessJump()
-        {
-            if (!hasCharacterMotor || !hasInputBank || !jumpInputReceived) return;
-            if (!characterMotor.isGrounded) return;
-            characterMotor.Jump();
-            jumpInputReceived = false;
-        }
-
-        protected virtual void PerformInputs()
-        {
             if (!inputBank || !skillLocator) return;
             HandleSkill(skillLocator.primary, inputBank.skill1);
             HandleSkill(skillLocator.secondary, inputBank.skill2);
             HandleSkill(skillLocator.utility, inputBank.skill3);
             HandleSkill(skillLocator.special, inputBank.skill4);
+        }
+
+        /// <summary>Jump pressed while grounded launches the body at its jump power.</summary>
+        public virtual void ProcessJump()
+        {
+            if (!hasCharacterMotor || !hasInputBank || !jumpInputReceived || !characterMotor.isGrounded) return;
+            characterMotor.Jump();
+            jumpInputReceived = false;
         }
 
         private static void HandleSkill(GenericSkill skill, InputBankTest.ButtonState button)
@@ -121,16 +88,10 @@ namespace EntityStates
 
     public class GenericCharacterDeath : BaseState
     {
-        /// <summary>Seconds the dead body stays before it is removed.</summary>
-        public static float bodyPreservationDuration = 2f;
-
         public override void OnEnter()
         {
             base.OnEnter();
-            if (characterMotor)
-            {
-                characterMotor.moveDirection = Vector3.zero;
-            }
+            if (characterMotor) characterMotor.moveDirection = Vector3.zero;
             if (characterBody) characterBody.isSprinting = false;
         }
 
@@ -138,10 +99,8 @@ namespace EntityStates
         {
             base.FixedUpdate();
             if (characterMotor) characterMotor.moveDirection = Vector3.zero;
-            if (fixedAge >= bodyPreservationDuration && gameObject)
-            {
-                Object.Destroy(gameObject);
-            }
+            // The dead body stays 2 s before it is removed.
+            if (fixedAge >= 2f && gameObject) Object.Destroy(gameObject);
         }
 
         public override InterruptPriority GetMinimumInterruptPriority() => InterruptPriority.Death;

@@ -2,6 +2,7 @@
 // priorities and the serializable state type that skill defs and machines name their states with.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using RoR2;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -32,50 +33,27 @@ namespace EntityStates
         public SerializableEntityStateType(Type stateType)
         {
             _typeName = null;
-            this.stateType = stateType;
+            if (stateType == null || !typeof(EntityState).IsAssignableFrom(stateType)) return;
+            _typeName = stateType.AssemblyQualifiedName;
+            lock (known) known[_typeName] = stateType;
         }
 
         public Type stateType
         {
-            get => Resolve(_typeName);
-            set
+            get
             {
-                if (value == null || !typeof(EntityState).IsAssignableFrom(value))
+                string name = _typeName;
+                if (string.IsNullOrEmpty(name)) return null;
+                lock (known)
                 {
-                    _typeName = null;
-                    return;
-                }
-                _typeName = value.AssemblyQualifiedName;
-                lock (known) known[_typeName] = value;
-            }
-        }
-
-        private static Type Resolve(string name)
-        {
-            if (string.IsNullOrEmpty(name)) return null;
-            lock (known)
-            {
-                if (known.TryGetValue(name, out Type type)) return type;
-            }
-            Type found = Type.GetType(name, false);
-            if (found == null)
-            {
-                // Plug-in assemblies loaded from files are not always found by name; look through the loaded ones.
-                string simple = name.Split(',')[0].Trim();
-                foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
-                {
-                    found = assembly.GetType(simple, false);
-                    if (found != null) break;
+                    // Plug-in assemblies loaded from files are not always found by name; look through the loaded ones.
+                    if (!known.TryGetValue(name, out Type type) && (type = Type.GetType(name, false) ?? AppDomain.CurrentDomain
+                        .GetAssemblies().Select(a => a.GetType(name.Split(',')[0].Trim(), false)).FirstOrDefault(t => t != null)) != null)
+                        known[name] = type;
+                    return type;
                 }
             }
-            if (found != null)
-            {
-                lock (known) known[name] = found;
-            }
-            return found;
         }
-
-        public override string ToString() => stateType != null ? stateType.Name : "(none)";
     }
 
     public class EntityState
@@ -83,7 +61,6 @@ namespace EntityStates
         public EntityStateMachine outer;
 
         public float fixedAge { get; set; }
-        public float age { get; set; }
 
         protected GameObject gameObject => outer ? outer.gameObject : null;
         protected Transform transform => outer ? outer.transform : null;
@@ -94,14 +71,11 @@ namespace EntityStates
         protected CharacterMotor characterMotor => outer ? outer.commonComponents.characterMotor : null;
         protected CharacterDirection characterDirection => outer ? outer.commonComponents.characterDirection : null;
         protected InputBankTest inputBank => outer ? outer.commonComponents.inputBank : null;
-        protected HealthComponent healthComponent => outer ? outer.commonComponents.healthComponent : null;
         protected ModelLocator modelLocator => outer ? outer.commonComponents.modelLocator : null;
         protected SkillLocator skillLocator => outer ? outer.commonComponents.skillLocator : null;
         protected TeamComponent teamComponent => outer ? outer.commonComponents.teamComponent : null;
         protected CameraTargetParams cameraTargetParams => outer ? outer.commonComponents.cameraTargetParams : null;
-        protected Rigidbody rigidbody => outer ? outer.commonComponents.rigidbody : null;
 
-        protected bool hasCharacterBody => characterBody;
         protected bool hasCharacterMotor => characterMotor;
         protected bool hasInputBank => inputBank;
 
@@ -118,11 +92,6 @@ namespace EntityStates
             fixedAge += Time.fixedDeltaTime;
         }
 
-        public virtual void Update()
-        {
-            age += Time.deltaTime;
-        }
-
         public virtual InterruptPriority GetMinimumInterruptPriority() => InterruptPriority.Any;
 
         public virtual void OnSerialize(NetworkWriter writer)
@@ -135,23 +104,9 @@ namespace EntityStates
 
         protected T GetComponent<T>() => outer ? outer.GetComponent<T>() : default;
 
-        protected Transform GetModelTransform() => modelLocator ? modelLocator.modelTransform : null;
-
-        protected Animator GetModelAnimator()
-        {
-            Transform model = GetModelTransform();
-            return model ? model.GetComponent<Animator>() : null;
-        }
-
-        protected ChildLocator GetModelChildLocator()
-        {
-            Transform model = GetModelTransform();
-            return model ? model.GetComponent<ChildLocator>() : null;
-        }
-
         protected Transform FindModelChild(string childName)
         {
-            ChildLocator locator = GetModelChildLocator();
+            ChildLocator locator = modelLocator && modelLocator.modelTransform ? modelLocator.modelTransform.GetComponent<ChildLocator>() : null;
             return locator ? locator.FindChild(childName) : null;
         }
 
@@ -161,32 +116,19 @@ namespace EntityStates
             return new Ray(transform.position, transform.forward);
         }
 
-        protected void PlayAnimation(string layerName, string animationStateName)
-        {
-            Animator animator = GetModelAnimator();
-            if (animator) animator.Play(animationStateName, animator.GetLayerIndex(layerName));
-        }
-
         /// <summary>The rate parameter is set so a one-second clip lasts the given duration.</summary>
         protected void PlayAnimation(string layerName, string animationStateName, string playbackRateParam, float duration)
         {
-            Animator animator = GetModelAnimator();
+            Animator animator = modelLocator && modelLocator.modelTransform ? modelLocator.modelTransform.GetComponent<Animator>() : null;
             if (!animator) return;
             if (!string.IsNullOrEmpty(playbackRateParam)) animator.SetFloat(playbackRateParam, duration > 0f ? 1f / duration : 1f);
             animator.Play(animationStateName, animator.GetLayerIndex(layerName));
-        }
-
-        protected void PlayCrossfade(string layerName, string animationStateName, float crossfadeDuration)
-        {
-            PlayAnimation(layerName, animationStateName);
         }
 
         protected void PlayCrossfade(string layerName, string animationStateName, string playbackRateParam, float duration, float crossfadeDuration)
         {
             PlayAnimation(layerName, animationStateName, playbackRateParam, duration);
         }
-
-        public override string ToString() => GetType().Name;
     }
 
     public class BaseState : EntityState
@@ -194,7 +136,6 @@ namespace EntityStates
         protected float damageStat;
         protected float attackSpeedStat = 1f;
         protected float moveSpeedStat;
-        protected float critStat;
 
         public override void OnEnter()
         {
@@ -205,7 +146,6 @@ namespace EntityStates
                 damageStat = body.damage;
                 attackSpeedStat = body.attackSpeed;
                 moveSpeedStat = body.moveSpeed;
-                critStat = body.crit;
             }
         }
 
@@ -222,12 +162,12 @@ namespace EntityStates
             motor.velocity = velocity;
         }
 
+        // Nothing is drawn, so the camera kick has nothing to move.
         protected void AddRecoil(float verticalMin, float verticalMax, float horizontalMin, float horizontalMax)
         {
-            if (cameraTargetParams) cameraTargetParams.AddRecoil(verticalMin, verticalMax, horizontalMin, horizontalMax);
         }
 
-        protected void StartAimMode(float duration = 2f)
+        protected void StartAimMode(float duration)
         {
             if (characterBody) characterBody.SetAimTimer(duration);
         }
@@ -235,20 +175,5 @@ namespace EntityStates
 
     public class BaseSkillState : BaseState
     {
-        public GenericSkill activatorSkillSlot { get; set; }
-
-        /// <summary>True while the button of the slot that activated this state is held.</summary>
-        protected bool IsKeyDownAuthority()
-        {
-            if (!isAuthority || !inputBank || !skillLocator || !activatorSkillSlot) return false;
-            switch (skillLocator.FindSkillSlot(activatorSkillSlot))
-            {
-                case SkillSlot.Primary: return inputBank.skill1.down;
-                case SkillSlot.Secondary: return inputBank.skill2.down;
-                case SkillSlot.Utility: return inputBank.skill3.down;
-                case SkillSlot.Special: return inputBank.skill4.down;
-                default: return false;
-            }
-        }
     }
 }

@@ -4,28 +4,14 @@ using RoR2;
 
 namespace UnityEngine.ResourceManagement.AsyncOperations
 {
-    public enum AsyncOperationStatus
-    {
-        None,
-        Succeeded,
-        Failed
-    }
-
     public struct AsyncOperationHandle<TObject>
     {
         private readonly TObject result;
-        private readonly bool valid;
 
-        internal AsyncOperationHandle(TObject result, bool found)
+        internal AsyncOperationHandle(TObject result)
         {
             this.result = result;
-            valid = true;
-            Status = found ? AsyncOperationStatus.Succeeded : AsyncOperationStatus.Failed;
         }
-
-        public AsyncOperationStatus Status { get; }
-        public bool IsDone => valid;
-        public TObject Result => result;
 
         public TObject WaitForCompletion() => result;
     }
@@ -37,12 +23,8 @@ namespace UnityEngine.AddressableAssets
 
     public static class Addressables
     {
-        public static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(object key)
-        {
-            object asset = VanillaAssets.Find(key as string);
-            bool found = asset is TObject;
-            return new AsyncOperationHandle<TObject>(found ? (TObject)asset : default, found);
-        }
+        public static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(object key) =>
+            new AsyncOperationHandle<TObject>(VanillaAssets.Find(key as string) is TObject asset ? asset : default);
     }
 }
 

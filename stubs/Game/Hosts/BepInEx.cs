@@ -19,13 +19,13 @@ namespace BepInEx
     {
         public string GUID { get; }
         public string Name { get; }
-        public Version Version { get; }
+        public string Version { get; }
 
         public BepInPlugin(string GUID, string Name, string Version)
         {
             this.GUID = GUID;
             this.Name = Name;
-            this.Version = System.Version.TryParse(Version, out Version parsed) ? parsed : new Version(0, 0);
+            this.Version = Version;
         }
     }
 
@@ -63,18 +63,9 @@ namespace BepInEx
     public class PluginInfo
     {
         public BepInPlugin Metadata { get; internal set; }
-        public IEnumerable<BepInDependency> Dependencies { get; internal set; } = Array.Empty<BepInDependency>();
-        public IEnumerable<BepInIncompatibility> Incompatibilities { get; internal set; } = Array.Empty<BepInIncompatibility>();
-        public string Location { get; internal set; }
+        public BepInDependency[] Dependencies { get; internal set; } = Array.Empty<BepInDependency>();
+        public BepInIncompatibility[] Incompatibilities { get; internal set; } = Array.Empty<BepInIncompatibility>();
         public BaseUnityPlugin Instance { get; internal set; }
-
-        public override string ToString() => Metadata.Name + " " + Metadata.Version;
-    }
-
-    public static class Paths
-    {
-        /// <summary>BepInEx/config under the current directory.</summary>
-        public static string ConfigPath => Path.Combine(Directory.GetCurrentDirectory(), "BepInEx", "config");
     }
 
     public abstract class BaseUnityPlugin : MonoBehaviour
@@ -83,20 +74,11 @@ namespace BepInEx
         {
             BepInPlugin metadata = GetType().GetCustomAttribute<BepInPlugin>();
             string guid = metadata != null ? metadata.GUID : GetType().FullName;
-            if (Chainloader.PluginInfos.TryGetValue(guid, out PluginInfo info))
-            {
-                Info = info;
-                info.Instance = this;
-            }
-            else
-            {
-                Info = new PluginInfo { Metadata = metadata, Instance = this, Location = GetType().Assembly.Location };
-            }
+            if (Chainloader.PluginInfos.TryGetValue(guid, out PluginInfo info)) info.Instance = this;
             Logger = new ManualLogSource(metadata != null ? metadata.Name : GetType().Name);
-            Config = new ConfigFile(Path.Combine(Paths.ConfigPath, guid + ".cfg"), false);
+            Config = new ConfigFile(Path.Combine("BepInEx", "config", guid + ".cfg"), false);
         }
 
-        public PluginInfo Info { get; }
         protected ManualLogSource Logger { get; }
         public ConfigFile Config { get; }
     }
@@ -104,35 +86,21 @@ namespace BepInEx
 
 namespace BepInEx.Logging
 {
-    public enum LogLevel
-    {
-        None = 0,
-        Fatal = 1,
-        Error = 2,
-        Warning = 4,
-        Message = 8,
-        Info = 16,
-        Debug = 32,
-        All = 63
-    }
-
     /// <summary>Writes "[Level:Source] message" through the engine's report channel.</summary>
     public class ManualLogSource
     {
-        public string SourceName { get; }
+        private readonly string sourceName;
 
         public ManualLogSource(string sourceName)
         {
-            SourceName = sourceName;
+            this.sourceName = sourceName;
         }
 
-        public void Log(LogLevel level, object data) => EngineLoop.Report("log", "[" + level + ":" + SourceName + "] " + data);
-        public void LogFatal(object data) => Log(LogLevel.Fatal, data);
-        public void LogError(object data) => Log(LogLevel.Error, data);
-        public void LogWarning(object data) => Log(LogLevel.Warning, data);
-        public void LogMessage(object data) => Log(LogLevel.Message, data);
-        public void LogInfo(object data) => Log(LogLevel.Info, data);
-        public void LogDebug(object data) => Log(LogLevel.Debug, data);
+        private void Log(string level, object data) => EngineLoop.Report("log", "[" + level + ":" + sourceName + "] " + data);
+        public void LogError(object data) => Log("Error", data);
+        public void LogWarning(object data) => Log("Warning", data);
+        public void LogMessage(object data) => Log("Message", data);
+        public void LogInfo(object data) => Log("Info", data);
     }
 }
 
@@ -140,10 +108,6 @@ namespace BepInEx.Configuration
 {
     public sealed class ConfigEntry<T>
     {
-        public string Section { get; internal set; }
-        public string Key { get; internal set; }
-        public string Description { get; internal set; }
-        public T DefaultValue { get; internal set; }
         public T Value { get; set; }
     }
 
@@ -154,16 +118,12 @@ namespace BepInEx.Configuration
     public class ConfigFile
     {
         private readonly Dictionary<string, string> values = new Dictionary<string, string>();
-        private readonly Dictionary<string, object> entries = new Dictionary<string, object>();
-
-        public string ConfigFilePath { get; }
 
         public ConfigFile(string configPath, bool saveOnInit)
         {
-            ConfigFilePath = configPath;
-            if (!File.Exists(ConfigFilePath)) return;
+            if (!File.Exists(configPath)) return;
             string section = "";
-            foreach (string raw in File.ReadAllLines(ConfigFilePath))
+            foreach (string raw in File.ReadAllLines(configPath))
             {
                 string line = raw.Trim();
                 if (line.Length == 0 || line.StartsWith("#")) continue;
@@ -178,21 +138,10 @@ namespace BepInEx.Configuration
             }
         }
 
-        public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
+        public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description) => new ConfigEntry<T>
         {
-            string id = section + "\n" + key;
-            if (entries.TryGetValue(id, out object existing) && existing is ConfigEntry<T> same) return same;
-            var entry = new ConfigEntry<T>
-            {
-                Section = section,
-                Key = key,
-                Description = description,
-                DefaultValue = defaultValue,
-                Value = values.TryGetValue(id, out string text) && TryParse(text, out T parsed) ? parsed : defaultValue
-            };
-            entries[id] = entry;
-            return entry;
-        }
+            Value = values.TryGetValue(section + "\n" + key, out string text) && TryParse(text, out T parsed) ? parsed : defaultValue
+        };
 
         private static bool TryParse<T>(string text, out T value)
         {
@@ -200,12 +149,10 @@ namespace BepInEx.Configuration
             try
             {
                 Type type = typeof(T);
-                object result;
-                if (type == typeof(string)) result = text;
-                else if (type.IsEnum) result = Enum.Parse(type, text, true);
-                else if (type == typeof(bool)) result = bool.Parse(text);
-                else result = Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
-                value = (T)result;
+                if (type == typeof(string)) value = (T)(object)text;
+                else if (type.IsEnum) value = (T)Enum.Parse(type, text, true);
+                else if (type == typeof(bool)) value = (T)(object)bool.Parse(text);
+                else value = (T)Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
                 return true;
             }
             catch (Exception)
@@ -221,50 +168,36 @@ namespace BepInEx.Bootstrap
     public static class Chainloader
     {
         /// <summary>The R2API modules the plug-ins depend on; they count as loaded (they have no instance here).</summary>
-        private static readonly (string guid, string name)[] r2apiModules =
-        {
-            ("com.bepis.r2api", "R2API"),
-            ("com.bepis.r2api.language", "R2API.Language"),
-            ("com.bepis.r2api.prefab", "R2API.Prefab"),
-            ("com.bepis.r2api.sound", "R2API.Sound"),
-            ("com.bepis.r2api.dot", "R2API.Dot")
-        };
+        private static readonly string[] r2apiModules = { "", ".language", ".prefab", ".sound", ".dot" };
 
         private static readonly ManualLogSource log = new ManualLogSource("BepInEx");
-        private static readonly List<GameObject> pluginObjects = new List<GameObject>();
 
         public static Dictionary<string, PluginInfo> PluginInfos { get; } = new Dictionary<string, PluginInfo>();
 
         /// <summary>Stand-in entry point: loads the plug-ins found in the assemblies, dependencies first.</summary>
         public static void LoadPlugins(IEnumerable<Assembly> assemblies)
         {
-            foreach (var module in r2apiModules)
-                if (!PluginInfos.ContainsKey(module.guid))
-                    PluginInfos[module.guid] = new PluginInfo { Metadata = new BepInPlugin(module.guid, module.name, "5.0.0") };
+            foreach (string module in r2apiModules)
+                if (!PluginInfos.ContainsKey("com.bepis.r2api" + module))
+                    PluginInfos["com.bepis.r2api" + module] = new PluginInfo { Metadata = new BepInPlugin("com.bepis.r2api" + module, "R2API", "5.0.0") };
 
             var candidates = new Dictionary<string, (Type type, PluginInfo info)>();
-            foreach (Assembly assembly in assemblies.Distinct())
+            foreach (Type type in assemblies.Distinct().SelectMany(a => a.GetTypes()
+                .Where(t => typeof(BaseUnityPlugin).IsAssignableFrom(t) && !t.IsAbstract).OrderBy(t => t.FullName, StringComparer.Ordinal)))
             {
-                foreach (Type type in assembly.GetTypes()
-                    .Where(t => typeof(BaseUnityPlugin).IsAssignableFrom(t) && !t.IsAbstract)
-                    .OrderBy(t => t.FullName, StringComparer.Ordinal))
+                BepInPlugin metadata = type.GetCustomAttribute<BepInPlugin>();
+                if (metadata == null) continue;
+                if (candidates.ContainsKey(metadata.GUID) || PluginInfos.ContainsKey(metadata.GUID))
                 {
-                    BepInPlugin metadata = type.GetCustomAttribute<BepInPlugin>();
-                    if (metadata == null) continue;
-                    if (candidates.ContainsKey(metadata.GUID) || PluginInfos.ContainsKey(metadata.GUID))
-                    {
-                        log.LogWarning("Skipping [" + metadata.Name + " " + metadata.Version + "]: a plug-in with GUID " + metadata.GUID + " is already present");
-                        continue;
-                    }
-                    var info = new PluginInfo
-                    {
-                        Metadata = metadata,
-                        Dependencies = type.GetCustomAttributes<BepInDependency>().ToArray(),
-                        Incompatibilities = type.GetCustomAttributes<BepInIncompatibility>().ToArray(),
-                        Location = assembly.Location
-                    };
-                    candidates[metadata.GUID] = (type, info);
+                    log.LogWarning("Skipping [" + metadata.Name + " " + metadata.Version + "]: a plug-in with GUID " + metadata.GUID + " is already present");
+                    continue;
                 }
+                candidates[metadata.GUID] = (type, new PluginInfo
+                {
+                    Metadata = metadata,
+                    Dependencies = type.GetCustomAttributes<BepInDependency>().ToArray(),
+                    Incompatibilities = type.GetCustomAttributes<BepInIncompatibility>().ToArray()
+                });
             }
 
             foreach (string guid in SortByDependencies(candidates))
@@ -293,11 +226,10 @@ namespace BepInEx.Bootstrap
 
                 log.LogInfo("Loading " + title);
                 PluginInfos[guid] = info;
-                var holder = new GameObject(info.Metadata.Name) { hideFlags = HideFlags.HideAndDontSave };
-                pluginObjects.Add(holder);
                 try
                 {
-                    info.Instance = (BaseUnityPlugin)holder.AddComponent(type);
+                    // The plug-in's constructor sets info.Instance.
+                    new GameObject(info.Metadata.Name) { hideFlags = HideFlags.HideAndDontSave }.AddComponent(type);
                 }
                 catch (Exception e)
                 {
@@ -305,15 +237,6 @@ namespace BepInEx.Bootstrap
                 }
             }
             log.LogMessage("Chainloader startup complete");
-        }
-
-        /// <summary>Stand-in for tests: destroys the plug-in objects and forgets every loaded plug-in.</summary>
-        public static void Reset()
-        {
-            foreach (GameObject holder in pluginObjects)
-                if (holder) UnityEngine.Object.DestroyImmediate(holder);
-            pluginObjects.Clear();
-            PluginInfos.Clear();
         }
 
         /// <summary>Each plug-in comes after the candidates it depends on (hard or soft); otherwise in GUID order.</summary>

@@ -1,7 +1,17 @@
 // Stand-in for the generated hook assembly (On.*) of the game methods the plug-in hooks, and for MonoMod's
 // RuntimeDetour namespace. Each hook event builds a chain: the last-added hook is outermost and the
 // innermost orig runs the game's own method.
-using System.Collections.Generic;
+using System;
+using System.Linq;
+
+namespace On
+{
+    internal static class HookChain
+    {
+        internal static TOrig Build<THook, TOrig>(THook hooks, TOrig core, Func<TOrig, THook, TOrig> wrap) where THook : Delegate =>
+            (hooks?.GetInvocationList() ?? Array.Empty<Delegate>()).Cast<THook>().Aggregate(core, wrap);
+    }
+}
 
 namespace On.RoR2
 {
@@ -10,24 +20,10 @@ namespace On.RoR2
         public delegate bool orig_ExecuteIfReady(global::RoR2.GenericSkill self);
         public delegate bool hook_ExecuteIfReady(orig_ExecuteIfReady orig, global::RoR2.GenericSkill self);
 
-        private static readonly List<hook_ExecuteIfReady> executeIfReady = new List<hook_ExecuteIfReady>();
+        public static event hook_ExecuteIfReady ExecuteIfReady;
 
-        public static event hook_ExecuteIfReady ExecuteIfReady
-        {
-            add { if (value != null) executeIfReady.Add(value); }
-            remove { executeIfReady.Remove(value); }
-        }
-
-        internal static bool InvokeExecuteIfReady(global::RoR2.GenericSkill self)
-        {
-            orig_ExecuteIfReady chain = s => s.ExecuteIfReadyCore();
-            foreach (hook_ExecuteIfReady hook in executeIfReady.ToArray())
-            {
-                orig_ExecuteIfReady inner = chain;
-                chain = s => hook(inner, s);
-            }
-            return chain(self);
-        }
+        internal static bool InvokeExecuteIfReady(global::RoR2.GenericSkill self) => HookChain.Build(ExecuteIfReady,
+            (orig_ExecuteIfReady)(s => s.ExecuteIfReadyCore()), (inner, hook) => s => hook(inner, s))(self);
     }
 
     public static class CharacterModel
@@ -35,24 +31,10 @@ namespace On.RoR2
         public delegate void orig_UpdateOverlays(global::RoR2.CharacterModel self);
         public delegate void hook_UpdateOverlays(orig_UpdateOverlays orig, global::RoR2.CharacterModel self);
 
-        private static readonly List<hook_UpdateOverlays> updateOverlays = new List<hook_UpdateOverlays>();
+        public static event hook_UpdateOverlays UpdateOverlays;
 
-        public static event hook_UpdateOverlays UpdateOverlays
-        {
-            add { if (value != null) updateOverlays.Add(value); }
-            remove { updateOverlays.Remove(value); }
-        }
-
-        internal static void InvokeUpdateOverlays(global::RoR2.CharacterModel self)
-        {
-            orig_UpdateOverlays chain = s => s.UpdateOverlaysCore();
-            foreach (hook_UpdateOverlays hook in updateOverlays.ToArray())
-            {
-                orig_UpdateOverlays inner = chain;
-                chain = s => hook(inner, s);
-            }
-            chain(self);
-        }
+        internal static void InvokeUpdateOverlays(global::RoR2.CharacterModel self) => HookChain.Build(UpdateOverlays,
+            (orig_UpdateOverlays)(s => s.UpdateOverlaysCore()), (inner, hook) => s => hook(inner, s))(self);
     }
 }
 
@@ -63,39 +45,17 @@ namespace On.RoR2.UI.MainMenu
         public delegate void orig_Start(global::RoR2.UI.MainMenu.MainMenuController self);
         public delegate void hook_Start(orig_Start orig, global::RoR2.UI.MainMenu.MainMenuController self);
 
-        private static readonly List<hook_Start> start = new List<hook_Start>();
+        public static event hook_Start Start;
 
-        public static event hook_Start Start
-        {
-            add { if (value != null) start.Add(value); }
-            remove { start.Remove(value); }
-        }
-
-        internal static void InvokeStart(global::RoR2.UI.MainMenu.MainMenuController self)
-        {
-            orig_Start chain = s => s.StartCore();
-            foreach (hook_Start hook in start.ToArray())
-            {
-                orig_Start inner = chain;
-                chain = s => hook(inner, s);
-            }
-            chain(self);
-        }
+        internal static void InvokeStart(global::RoR2.UI.MainMenu.MainMenuController self) => HookChain.Build(Start,
+            (orig_Start)(s => s.StartCore()), (inner, hook) => s => hook(inner, s))(self);
     }
 }
 
 namespace MonoMod.RuntimeDetour
 {
-    /// <summary>Ordering settings a detour can carry (the plug-in only imports the namespace).</summary>
+    // The plug-in only imports the namespace.
     public class DetourConfig
     {
-        public string Id;
-        public int Priority;
-
-        public DetourConfig(string id, int priority = 0)
-        {
-            Id = id;
-            Priority = priority;
-        }
     }
 }

@@ -52,14 +52,10 @@ namespace R2API.Utils
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Assembly)]
     public class NetworkCompatibility : Attribute
     {
-        public CompatibilityLevel CompatibilityLevel { get; }
-        public VersionStrictness VersionStrictness { get; }
-
+        // There is no network here, so the levels asked for change nothing.
         public NetworkCompatibility(CompatibilityLevel compatibility = CompatibilityLevel.EveryoneMustHaveMod,
             VersionStrictness versionStrictness = VersionStrictness.EveryoneNeedSameModVersion)
         {
-            CompatibilityLevel = compatibility;
-            VersionStrictness = versionStrictness;
         }
     }
 }

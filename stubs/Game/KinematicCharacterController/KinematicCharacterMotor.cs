@@ -11,30 +11,14 @@ namespace KinematicCharacterController
         [System.NonSerialized]
         private float ungroundUntil = float.NegativeInfinity;
 
-        public Vector3 TransientPosition => transform.position;
+        private void Awake() => RebuildCollidableLayers();
 
-        private void Awake()
-        {
-            RebuildCollidableLayers();
-        }
+        public void SetPosition(Vector3 position, bool bypassInterpolation = true) => transform.position = position;
 
-        public void SetPosition(Vector3 position, bool bypassInterpolation = true)
-        {
-            transform.position = position;
-        }
+        // Keeps the motor from grounding for the given time.
+        public void ForceUnground(float time = 0.1f) => ungroundUntil = Mathf.Max(ungroundUntil, Time.fixedTime + time);
 
-        public void SetRotation(Quaternion rotation, bool bypassInterpolation = true)
-        {
-            transform.rotation = rotation;
-        }
-
-        /// <summary>Keeps the motor from grounding for the given time.</summary>
-        public void ForceUnground(float time = 0.1f)
-        {
-            ungroundUntil = Mathf.Max(ungroundUntil, Time.fixedTime + time);
-        }
-
-        public bool MustUnground() => Time.fixedTime < ungroundUntil;
+        internal bool MustUnground() => Time.fixedTime < ungroundUntil;
 
         // Plain rule: the world always; bodies too, unless the body sits on a fake-actor layer.
         public void RebuildCollidableLayers()

@@ -1,12 +1,10 @@
 // Stand-in for the Risk of Ruina mod's content pack provider: hands the game her body, survivor, skills,
 // buffs, projectiles, effects and entity states.
 using System.Collections;
-using System.Collections.Generic;
 using RiskOfRuinaMod.Modules.Misc;
 using RiskOfRuinaMod.SkillStates;
 using RoR2;
 using RoR2.ContentManagement;
-using UnityEngine;
 
 namespace RiskOfRuinaMod.Modules
 {
@@ -23,19 +21,13 @@ namespace RiskOfRuinaMod.Modules
 
         public IEnumerator LoadStaticContentAsync(LoadStaticContentAsyncArgs args)
         {
-            contentPack.identifier = identifier;
             contentPack.bodyPrefabs.Add(Prefabs.bodyPrefabs.ToArray());
             contentPack.survivorDefs.Add(Prefabs.survivorDefinitions.ToArray());
             contentPack.skillDefs.Add(Skills.skillDefs.ToArray());
             contentPack.skillFamilies.Add(Skills.skillFamilies.ToArray());
             contentPack.buffDefs.Add(Buffs.buffDefs.ToArray());
             contentPack.projectilePrefabs.Add(Projectiles.projectilePrefabs.ToArray());
-            var effects = new List<EffectDef>();
-            foreach (GameObject effect in Asset.effectPrefabs)
-            {
-                effects.Add(new EffectDef(effect));
-            }
-            contentPack.effectDefs.Add(effects.ToArray());
+            contentPack.effectDefs.Add(Asset.effectPrefabs.ConvertAll(effect => new EffectDef(effect)).ToArray());
             contentPack.entityStateTypes.Add(new[]
             {
                 typeof(FairyCombo), typeof(Lock), typeof(Pillar), typeof(ShockwaveState), typeof(ScepterShockwaveState),

@@ -13,30 +13,21 @@ namespace RiskOfRuinaMod.Modules
 
         private static GameObject holder;
 
-        /// <summary>The inactive, hidden parent of every prefab; nothing under it wakes up.</summary>
         internal static Transform Holder
         {
             get
             {
                 if (!holder)
                 {
-                    holder = new GameObject("RiskOfRuinaPrefabs");
+                    holder = new GameObject("RiskOfRuinaPrefabs") { hideFlags = HideFlags.HideAndDontSave };
                     holder.SetActive(false);
-                    holder.hideFlags = HideFlags.HideAndDontSave;
                 }
                 return holder.transform;
             }
         }
 
-        /// <summary>A new empty prefab under the holder.</summary>
-        internal static GameObject Create(string name)
-        {
-            GameObject prefab = new GameObject(name);
-            prefab.transform.SetParent(Holder, false);
-            return prefab;
-        }
+        internal static GameObject Create(string name) => Child(Holder, name, Vector3.zero);
 
-        /// <summary>A new child object at a local position.</summary>
         internal static GameObject Child(Transform parent, string name, Vector3 localPosition)
         {
             GameObject child = new GameObject(name);
@@ -45,18 +36,14 @@ namespace RiskOfRuinaMod.Modules
             return child;
         }
 
-        internal static void RegisterSurvivor(GameObject body, GameObject display, string nameToken, Color color)
+        internal static void RegisterSurvivor(GameObject body, GameObject display, string nameToken)
         {
             SurvivorDef def = ScriptableObject.CreateInstance<SurvivorDef>();
             def.name = "Arbiter";
-            def.cachedName = "Arbiter";
             def.bodyPrefab = body;
             def.displayPrefab = display;
             def.displayNameToken = nameToken;
             def.descriptionToken = "COF_ARBITER_BODY_DESCRIPTION";
-            def.outroFlavorToken = "COF_ARBITER_BODY_OUTRO_FLAVOR";
-            def.primaryColor = color;
-            def.desiredSortPosition = 100f;
             bodyPrefabs.Add(body);
             survivorDefinitions.Add(def);
         }

@@ -2,7 +2,6 @@
 // and the pillar, each a stationary projectile carrying its controller.
 using System.Collections.Generic;
 using RiskOfRuinaMod.Modules.Misc;
-using RoR2;
 using RoR2.Projectile;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -21,57 +20,46 @@ namespace RiskOfRuinaMod.Modules
 
         internal static void Initialize()
         {
-            if (pillarPrefab)
-            {
-                return;
-            }
             shockwaveSmallPrefab = CreateShockwave("ArbiterShockwaveSmall", 15f, 0.1f);
             shockwaveMediumPrefab = CreateShockwave("ArbiterShockwaveMedium", 25f, 0.15f);
             shockwaveLargePrefab = CreateShockwave("ArbiterShockwaveLarge", 40f, 0.2f);
             shockwaveScepterPrefab = CreateShockwave("ArbiterShockwaveScepter", 60f, 0.25f);
-
-            pillarPrefab = CreateBase("ArbiterPillar", ArbiterPillarController.Lifetime + 0.5f);
-            pillarPrefab.AddComponent<ArbiterPillarController>().radius = 25f;
-            AddVisual(pillarPrefab, "PillarLight", new Color(0.3f, 0.8f, 0.9f));
+            pillarPrefab = Create("ArbiterPillar", ArbiterPillarController.Lifetime, "PillarLight", new Color(0.3f, 0.8f, 0.9f));
+            pillarPrefab.AddComponent<ArbiterPillarController>();
         }
 
         private static GameObject CreateShockwave(string prefabName, float radius, float barrierAmount)
         {
-            GameObject prefab = CreateBase(prefabName, ArbiterShockwaveController.Lifetime + 0.5f);
+            GameObject prefab = Create(prefabName, ArbiterShockwaveController.Lifetime, "ShockwaveRing", Asset.gold);
             ArbiterShockwaveController wave = prefab.AddComponent<ArbiterShockwaveController>();
             wave.radius = radius;
             wave.barrierAmount = barrierAmount;
-            wave.destroyProjectiles = true;
-            AddVisual(prefab, "ShockwaveRing", Asset.gold);
             return prefab;
         }
 
-        // A projectile that stays where it is fired.
-        private static GameObject CreateBase(string prefabName, float lifetime)
+        // A projectile that stays where it is fired (its controller removes it; the lifetime is a backstop),
+        // with a particle child to show it.
+        private static GameObject Create(string prefabName, float lifetime, string visualName, Color color)
         {
             GameObject prefab = Prefabs.Create(prefabName);
             prefab.AddComponent<NetworkIdentity>();
-            prefab.AddComponent<TeamFilter>();
             prefab.AddComponent<ProjectileController>();
             prefab.AddComponent<ProjectileDamage>();
             ProjectileSimple simple = prefab.AddComponent<ProjectileSimple>();
             simple.desiredForwardSpeed = 0f;
-            simple.lifetime = lifetime;
+            simple.lifetime = lifetime + 0.5f;
             Rigidbody rigidbody = prefab.AddComponent<Rigidbody>();
             rigidbody.useGravity = false;
             rigidbody.isKinematic = true;
             projectilePrefabs.Add(prefab);
-            return prefab;
-        }
 
-        private static void AddVisual(GameObject prefab, string childName, Color color)
-        {
-            ParticleSystem particles = Prefabs.Child(prefab.transform, childName, Vector3.zero).AddComponent<ParticleSystem>();
+            ParticleSystem particles = Prefabs.Child(prefab.transform, visualName, Vector3.zero).AddComponent<ParticleSystem>();
             ParticleSystem.MainModule main = particles.main;
             main.startColor = color;
             main.startLifetime = 1f;
             main.startSize = 1f;
             main.playOnAwake = true;
+            return prefab;
         }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for the Risk of Ruina mod's skill registry: skill defs, one-variant skill families and the slots
-// that hold them, and the scepter Shockwave def (made only when the scepter mod is loaded).
+// that hold them, the scepter Shockwave def (made only when the scepter mod is loaded), and the skin helper.
 using System;
 using System.Collections.Generic;
 using EntityStates;
@@ -16,49 +16,31 @@ namespace RiskOfRuinaMod.Modules
         internal static readonly List<SkillDef> skillDefs = new List<SkillDef>();
         internal static readonly List<SkillFamily> skillFamilies = new List<SkillFamily>();
 
-        internal static SkillDef CreateSkillDef(string token, string icon, Type state, string machine, int stock,
-            float recharge, InterruptPriority priority, bool mustKeyPress, params string[] keywords)
+        // One stock on the "Weapon" machine; the rest keeps SkillDef's defaults.
+        internal static SkillDef CreateSkillDef(string token, string icon, Type state, float recharge, InterruptPriority priority,
+            bool mustKeyPress, params string[] keywords)
         {
             SkillDef def = ScriptableObject.CreateInstance<SkillDef>();
-            def.name = token + "_NAME";
-            def.skillName = token + "_NAME";
-            def.skillNameToken = token + "_NAME";
+            def.name = def.skillName = def.skillNameToken = token + "_NAME";
             def.skillDescriptionToken = token + "_DESCRIPTION";
             def.keywordTokens = keywords;
-            def.icon = Asset.mainAssetBundle ? Asset.mainAssetBundle.LoadAsset<Sprite>(icon) : null;
+            def.icon = Asset.mainAssetBundle.LoadAsset<Sprite>(icon);
             def.activationState = new SerializableEntityStateType(state);
-            def.activationStateMachineName = machine;
-            def.baseMaxStock = stock;
             def.baseRechargeInterval = recharge;
-            def.rechargeStock = 1;
-            def.requiredStock = 1;
-            def.stockToConsume = 1;
             def.interruptPriority = priority;
             def.mustKeyPress = mustKeyPress;
-            def.fullRestockOnAssign = true;
-            def.beginSkillCooldownOnSkillEnd = false;
-            def.isCombatSkill = true;
-            def.canceledFromSprinting = false;
-            def.cancelSprintingOnActivation = true;
             skillDefs.Add(def);
             return def;
         }
 
-        /// <summary>A slot on the body whose family holds the given defs, first one the default.</summary>
-        internal static GenericSkill AddSlot(GameObject body, string slotName, params SkillDef[] defs)
+        internal static GenericSkill AddSlot(GameObject body, string slotName, SkillDef def)
         {
             SkillFamily family = ScriptableObject.CreateInstance<SkillFamily>();
             family.name = body.name + slotName + "Family";
-            var variants = new SkillFamily.Variant[defs.Length];
-            for (int i = 0; i < defs.Length; i++)
+            family.variants = new[]
             {
-                variants[i] = new SkillFamily.Variant
-                {
-                    skillDef = defs[i],
-                    viewableNode = new ViewablesCatalog.Node(defs[i].skillNameToken, false, null)
-                };
-            }
-            family.variants = variants;
+                new SkillFamily.Variant { skillDef = def, viewableNode = new ViewablesCatalog.Node(def.skillNameToken, false, null) }
+            };
             skillFamilies.Add(family);
 
             GenericSkill slot = body.AddComponent<GenericSkill>();
@@ -69,12 +51,23 @@ namespace RiskOfRuinaMod.Modules
 
         internal static void CreateScepterSkills()
         {
-            if (scepterShockwaveDef)
-            {
-                return;
-            }
             scepterShockwaveDef = CreateSkillDef("COF_ARBITER_BODY_SPECIAL_SCEPTERSHOCKWAVE", "texArbiterSpecialScepterIcon",
-                typeof(SkillStates.ScepterShockwaveState), "Weapon", 1, 30f, InterruptPriority.Skill, true, "KEYWORD_FEEBLE");
+                typeof(SkillStates.ScepterShockwaveState), 30f, InterruptPriority.Skill, true, "KEYWORD_FEEBLE");
+        }
+    }
+
+    public static class Skins
+    {
+        /// <summary>A skin named by its token, wearing copies of the given renderer infos, rooted at the model.</summary>
+        public static SkinDef CreateSkinDef(string nameToken, Sprite icon, CharacterModel.RendererInfo[] rendererInfos,
+            SkinnedMeshRenderer mainRenderer, GameObject root)
+        {
+            SkinDef skin = ScriptableObject.CreateInstance<SkinDef>();
+            skin.name = skin.nameToken = nameToken;
+            skin.icon = icon;
+            skin.rootObject = root;
+            skin.rendererInfos = (CharacterModel.RendererInfo[])rendererInfos.Clone();
+            return skin;
         }
     }
 }

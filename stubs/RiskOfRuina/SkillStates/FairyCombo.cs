@@ -1,5 +1,5 @@
-// Stand-in for the Risk of Ruina mod's Fairy combo: three swings in turn, each hitting for 75% and adding a
-// Fairy stack to every enemy it hits; pressing again (or holding) chains the next swing.
+// Stand-in for the Risk of Ruina mod's Fairy combo: three swings in turn, each hitting for 75% and adding an
+// 8 s Fairy stack to every enemy it hits; pressing again (or holding) chains the next swing.
 using RiskOfRuinaMod.Modules;
 using RiskOfRuinaMod.SkillStates.BaseStates;
 using RoR2;
@@ -12,11 +12,7 @@ namespace RiskOfRuinaMod.SkillStates
 
         public override void OnEnter()
         {
-            baseDuration = 0.5f;
-            attackStartFraction = 0.4f;
             damageCoefficient = 0.75f;
-            hitRadius = 2.5f;
-            hitReach = 1.5f;
             swingMuzzle = swingIndex % 2 == 0 ? "SwingRight" : "SwingLeft";
             animationName = "Swipe" + (swingIndex + 1);
             swingSound = "Play_Arbiter_Swing";
@@ -25,16 +21,12 @@ namespace RiskOfRuinaMod.SkillStates
 
         protected override void OnHitEnemy(HealthComponent victim)
         {
-            if (DoTCore.FairyIndex == DotController.DotIndex.None)
-            {
-                return;
-            }
-            InflictDotInfo info = new InflictDotInfo
+            var info = new InflictDotInfo
             {
                 victimObject = victim.gameObject,
                 attackerObject = gameObject,
                 dotIndex = DoTCore.FairyIndex,
-                duration = DoTCore.FairyDuration,
+                duration = 8f,
                 damageMultiplier = 1f
             };
             DotController.InflictDot(ref info);

@@ -1,56 +1,33 @@
-// Stand-in for the Risk of Ruina mod's Lock: the nearest enemy in front of her within 40 m is hit for 300%
-// and, if it lives, Locked in place.
-using EntityStates;
+// Stand-in for the Risk of Ruina mod's Lock: the nearest enemy within 30 degrees of her aim and 40 m is hit
+// for 300% and, if it lives, Locked in place.
 using RiskOfRuinaMod.Modules.Misc;
+using RiskOfRuinaMod.SkillStates.BaseStates;
 using RoR2;
 using UnityEngine;
 
 namespace RiskOfRuinaMod.SkillStates
 {
-    public class Lock : BaseSkillState
+    public class Lock : BaseCastState
     {
-        public const float DamageCoefficient = 3f;
-        public const float Range = 40f;
-        /// <summary>Targets must lie within this angle of her aim.</summary>
-        public const float MaxAngle = 30f;
-        private const float BaseDuration = 0.6f;
-
-        private float duration;
-
-        public override void OnEnter()
+        public Lock() : base(0.6f, 0f, "CastLock", "Spell.playbackRate", "Play_Arbiter_Lock")
         {
-            base.OnEnter();
-            duration = BaseDuration / Mathf.Max(0.1f, attackSpeedStat);
-            StartAimMode(duration + 1f);
-            PlayAnimation("Gesture, Override", "CastLock", "Spell.playbackRate", duration);
-            Util.PlaySound("Play_Arbiter_Lock", gameObject);
-            if (isAuthority)
-            {
-                Fire();
-            }
         }
 
-        private void Fire()
+        protected override void Fire()
         {
             Ray aim = GetAimRay();
             CharacterBody target = null;
-            float best = float.MaxValue;
-            TeamIndex team = GetTeam();
+            float best = 40f;
             foreach (CharacterBody body in CharacterBody.readOnlyInstancesList)
             {
-                if (!body || body == characterBody || !body.healthComponent || !body.healthComponent.alive
-                    || !TeamManager.IsTeamEnemy(team, body.teamIndex))
-                {
-                    continue;
-                }
-                Vector3 to = body.corePosition - aim.origin;
+                Vector3 to = body ? body.corePosition - aim.origin : Vector3.zero;
                 float distance = to.magnitude;
-                if (distance > Range || distance < 0.001f || Vector3.Angle(aim.direction, to) > MaxAngle || distance >= best)
+                if (distance > 0.001f && distance < best && Vector3.Angle(aim.direction, to) <= 30f && body != characterBody
+                    && body.healthComponent && body.healthComponent.alive && TeamManager.IsTeamEnemy(GetTeam(), body.teamIndex))
                 {
-                    continue;
+                    best = distance;
+                    target = body;
                 }
-                best = distance;
-                target = body;
             }
             if (!target)
             {
@@ -62,25 +39,12 @@ namespace RiskOfRuinaMod.SkillStates
             {
                 attacker = gameObject,
                 inflictor = gameObject,
-                damage = DamageCoefficient * damageStat,
+                damage = 3f * damageStat,
                 crit = RollCrit(),
-                procCoefficient = 1f,
                 position = target.corePosition,
-                damageType = new DamageTypeCombo(DamageType.Generic, DamageTypeExtended.Generic, DamageSource.Secondary),
-                damageColorIndex = DamageColorIndex.Default
+                damageType = new DamageTypeCombo(DamageType.Generic, DamageTypeExtended.Generic, DamageSource.Secondary)
             });
             LockState.Apply(target);
         }
-
-        public override void FixedUpdate()
-        {
-            base.FixedUpdate();
-            if (isAuthority && fixedAge >= duration)
-            {
-                outer.SetNextStateToMain();
-            }
-        }
-
-        public override InterruptPriority GetMinimumInterruptPriority() => InterruptPriority.PrioritySkill;
     }
 }

@@ -1,54 +1,24 @@
 // Stand-in for the Risk of Ruina mod's Shockwave: a single cast that blasts everything around her and
 // leaves the large shockwave zone; the scepter version is bigger and leaves the scepter zone.
-using EntityStates;
 using RiskOfRuinaMod.Modules;
+using RiskOfRuinaMod.SkillStates.BaseStates;
 using RoR2;
-using RoR2.Projectile;
 using UnityEngine;
 
 namespace RiskOfRuinaMod.SkillStates
 {
-    public class ShockwaveState : BaseSkillState
+    public class ShockwaveState : BaseCastState
     {
-        private const float BaseDuration = 1f;
-        private const float FireFraction = 0.4f;
-
-        private float duration;
-        private bool hasFired;
+        public ShockwaveState() : base(1f, 0.4f, "CastShockwave", "Shockwave.playbackRate", "Play_Binah_Shockwave")
+        {
+        }
 
         protected virtual float DamageCoefficient => 10f;
         protected virtual float Radius => 40f;
         protected virtual GameObject ZonePrefab => Projectiles.shockwaveLargePrefab;
 
-        public override void OnEnter()
+        protected override void Fire()
         {
-            base.OnEnter();
-            duration = BaseDuration / Mathf.Max(0.1f, attackSpeedStat);
-            StartAimMode(duration + 0.5f);
-            PlayAnimation("Gesture, Override", "CastShockwave", "Shockwave.playbackRate", duration * FireFraction);
-        }
-
-        public override void FixedUpdate()
-        {
-            base.FixedUpdate();
-            if (!hasFired && fixedAge >= duration * FireFraction)
-            {
-                Fire();
-            }
-            if (isAuthority && fixedAge >= duration)
-            {
-                outer.SetNextStateToMain();
-            }
-        }
-
-        private void Fire()
-        {
-            hasFired = true;
-            Util.PlaySound("Play_Binah_Shockwave", gameObject);
-            if (!isAuthority)
-            {
-                return;
-            }
             bool crit = RollCrit();
             new BlastAttack
             {
@@ -59,25 +29,12 @@ namespace RiskOfRuinaMod.SkillStates
                 radius = Radius,
                 baseDamage = DamageCoefficient * damageStat,
                 baseForce = 2000f,
-                procCoefficient = 1f,
                 falloffModel = BlastAttack.FalloffModel.None,
                 crit = crit,
                 attackerFiltering = AttackerFiltering.NeverHitSelf,
                 damageType = new DamageTypeCombo(DamageType.Stun1s, DamageTypeExtended.Generic, DamageSource.Special)
             }.Fire();
-            if (ZonePrefab)
-            {
-                ProjectileManager.instance.FireProjectile(new FireProjectileInfo
-                {
-                    projectilePrefab = ZonePrefab,
-                    position = transform.position,
-                    rotation = Quaternion.identity,
-                    owner = gameObject,
-                    damage = damageStat,
-                    force = 0f,
-                    crit = crit
-                });
-            }
+            FireProjectile(ZonePrefab, transform.position, crit);
         }
 
         public override void OnExit()
@@ -88,8 +45,6 @@ namespace RiskOfRuinaMod.SkillStates
             }
             base.OnExit();
         }
-
-        public override InterruptPriority GetMinimumInterruptPriority() => InterruptPriority.PrioritySkill;
     }
 
     public class ScepterShockwaveState : ShockwaveState

@@ -10,13 +10,7 @@ namespace RoR2
         public enum FalloffModel
         {
             None,
-            Linear,
-            SweetSpot
-        }
-
-        public struct Result
-        {
-            public int hitCount;
+            Linear
         }
 
         public GameObject attacker;
@@ -32,10 +26,10 @@ namespace RoR2
         public FalloffModel falloffModel = FalloffModel.Linear;
         public DamageColorIndex damageColorIndex;
         public DamageTypeCombo damageType;
+        // The attacker is never hit under either filtering.
         public AttackerFiltering attackerFiltering;
-        public ProcChainMask procChainMask;
 
-        public Result Fire()
+        public void Fire()
         {
             HealthComponent attackerHealth = attacker ? attacker.GetComponent<HealthComponent>() : null;
             var hits = new List<(HurtBox box, HealthComponent health, float distance)>();
@@ -43,11 +37,8 @@ namespace RoR2
             {
                 HurtBox box = collider ? collider.GetComponent<HurtBox>() : null;
                 HealthComponent health = box ? box.healthComponent : null;
-                if (!health || !health.alive) continue;
-                bool self = health == attackerHealth;
-                if (self && attackerFiltering == AttackerFiltering.NeverHitSelf) continue;
-                if (!self && !TeamManager.IsTeamEnemy(teamIndex, TeamComponent.GetObjectTeam(health.gameObject))) continue;
-                if (self && attackerFiltering != AttackerFiltering.AlwaysHitSelf && attackerFiltering != AttackerFiltering.AlwaysHit) continue;
+                if (!health || !health.alive || health == attackerHealth
+                    || !TeamManager.IsTeamEnemy(teamIndex, TeamComponent.GetObjectTeam(health.gameObject))) continue;
 
                 Bounds bounds = collider.bounds;
                 float distance = Vector3.Distance(position, Vector3.Max(bounds.min, Vector3.Min(bounds.max, position)));
@@ -59,7 +50,7 @@ namespace RoR2
             foreach (var hit in hits)
             {
                 if (!hit.health || !hit.health.alive) continue;
-                float falloff = Falloff(hit.distance);
+                float falloff = falloffModel == FalloffModel.Linear ? 1f - Mathf.Clamp01(hit.distance / Mathf.Max(radius, 0.0001f)) : 1f;
                 Vector3 toTarget = hit.box.transform.position - position;
                 Vector3 direction = toTarget.sqrMagnitude > 1e-6f ? toTarget.normalized : Vector3.up;
                 hit.health.TakeDamage(new DamageInfo
@@ -72,31 +63,17 @@ namespace RoR2
                     position = hit.box.transform.position,
                     force = direction * (baseForce * falloff) + bonusForce,
                     damageType = damageType,
-                    damageColorIndex = damageColorIndex,
-                    procChainMask = procChainMask
+                    damageColorIndex = damageColorIndex
                 });
-            }
-            return new Result { hitCount = hits.Count };
-        }
-
-        private float Falloff(float distance)
-        {
-            switch (falloffModel)
-            {
-                case FalloffModel.Linear: return 1f - Mathf.Clamp01(distance / Mathf.Max(radius, 0.0001f));
-                case FalloffModel.SweetSpot: return distance > radius * 0.5f ? 0.25f : 1f;
-                default: return 1f;
             }
         }
     }
 
     public class SphereSearch
     {
-        public struct Candidate
+        private struct Candidate
         {
-            public Collider collider;
             public HurtBox hurtBox;
-            public Vector3 position;
             public float distanceSqr;
         }
 
@@ -107,25 +84,15 @@ namespace RoR2
 
         private readonly List<Candidate> candidates = new List<Candidate>();
 
-        public SphereSearch ClearCandidates()
-        {
-            candidates.Clear();
-            return this;
-        }
-
         public SphereSearch RefreshCandidates()
         {
             candidates.Clear();
             foreach (Collider collider in Physics.OverlapSphere(origin, radius, mask, queryTriggerInteraction))
             {
-                if (!collider) continue;
-                Vector3 p = collider.transform.position;
-                candidates.Add(new Candidate
+                if (collider) candidates.Add(new Candidate
                 {
-                    collider = collider,
                     hurtBox = collider.GetComponent<HurtBox>(),
-                    position = p,
-                    distanceSqr = (p - origin).sqrMagnitude
+                    distanceSqr = (collider.transform.position - origin).sqrMagnitude
                 });
             }
             return this;
@@ -143,7 +110,7 @@ namespace RoR2
             return this;
         }
 
-        /// <summary>Keeps the first hurt box of each health component (and drops colliders without one).</summary>
+        // Keeps the first hurt box of each health component (and drops colliders without one).
         public SphereSearch FilterCandidatesByDistinctHurtBoxEntities()
         {
             var seen = new HashSet<HealthComponent>();
@@ -161,13 +128,6 @@ namespace RoR2
         {
             var list = new List<HurtBox>();
             GetHurtBoxes(list);
-            return list.ToArray();
-        }
-
-        public Collider[] GetColliders()
-        {
-            var list = new List<Collider>();
-            foreach (Candidate c in candidates) list.Add(c.collider);
             return list.ToArray();
         }
     }

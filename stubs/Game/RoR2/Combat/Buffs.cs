@@ -16,17 +16,14 @@ namespace RoR2
         public Sprite iconSprite;
         public bool canStack;
         public bool isDebuff;
-        public bool isCooldown;
-        public bool isHidden;
         public bool isDOT;
 
-        internal static BuffDef Create(string name, bool canStack, bool isDebuff, bool isHidden = false)
+        internal static BuffDef Create(string name, bool canStack, bool isDebuff)
         {
             BuffDef def = CreateInstance<BuffDef>();
             def.name = name;
             def.canStack = canStack;
             def.isDebuff = isDebuff;
-            def.isHidden = isHidden;
             return def;
         }
     }
@@ -36,8 +33,7 @@ namespace RoR2
         public static class Buffs
         {
             // Stackable, so a timed stack and a held stack count apart (the dash relies on that).
-            public static readonly BuffDef HiddenInvincibility = BuffDef.Create("bdHiddenInvincibility", true, false, true);
-            public static readonly BuffDef Immune = BuffDef.Create("bdImmune", false, false);
+            public static readonly BuffDef HiddenInvincibility = BuffDef.Create("bdHiddenInvincibility", true, false);
             public static readonly BuffDef ArmorBoost = BuffDef.Create("bdArmorBoost", false, false);
             public static readonly BuffDef ElephantArmorBoost = BuffDef.Create("bdElephantArmorBoost", false, false);
             public static readonly BuffDef WarCryBuff = BuffDef.Create("bdWarCryBuff", false, false);
@@ -58,10 +54,10 @@ namespace RoR2
             public static readonly BuffDef Poisoned = BuffDef.Create("bdPoisoned", true, true);
             public static readonly BuffDef Blight = BuffDef.Create("bdBlight", true, true);
 
-            /// <summary>Stand-in listing of every buff above.</summary>
+            // Stand-in listing of every buff above.
             public static BuffDef[] All => new[]
             {
-                HiddenInvincibility, Immune, ArmorBoost, ElephantArmorBoost, WarCryBuff, Energized, FullCrit, CloakSpeed,
+                HiddenInvincibility, ArmorBoost, ElephantArmorBoost, WarCryBuff, Energized, FullCrit, CloakSpeed,
                 PowerBuff, LifeSteal, NoCooldowns, Cripple, Slow80, Weak, Pulverized, Entangle, DeathMark, OnFire,
                 Bleeding, Poisoned, Blight
             };
@@ -76,7 +72,6 @@ namespace RoR2
             public static readonly BuffDef Fracture = BuffDef.Create("bdFracture", true, true);
             public static readonly BuffDef StrongerBurn = BuffDef.Create("bdStrongerBurn", true, true);
 
-            /// <summary>Stand-in listing of every buff above.</summary>
             public static BuffDef[] All => new[] { Blinded, Fracture, StrongerBurn };
         }
 

@@ -1,5 +1,5 @@
-// Stand-in for the game's CharacterBody: base and per-level stats, buffs with counts and timed stacks,
-// stats recomputed by RecalculateStats through the On hook chain, and the body's sibling components.
+// Stand-in for the game's CharacterBody: base stats, buffs with counts and timed stacks, stats recomputed
+// by RecalculateStats through the On hook chain, and the body's sibling components.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -12,12 +12,6 @@ namespace RoR2
         None = -1
     }
 
-    // The game's CharacterMaster; bodies here have none, so CharacterBody.master stays null.
-    public class CharacterMaster : MonoBehaviour
-    {
-        public Inventory inventory => GetComponent<Inventory>();
-    }
-
     public class CharacterBody : MonoBehaviour
     {
         public static event Action<CharacterBody> onBodyStartGlobal;
@@ -28,13 +22,12 @@ namespace RoR2
         public string baseNameToken;
         public string subtitleNameToken;
         public Color bodyColor = Color.white;
-        public Texture portraitIcon;
         public BodyIndex bodyIndex = BodyIndex.None;
         public uint skinIndex;
         public Transform coreTransform;
         public Transform aimOriginTransform;
 
-        public float level = 1f;
+        // Bodies stay at level 1, so the level* fields have no effect.
         public float baseMaxHealth = 100f;
         public float levelMaxHealth = 30f;
         public float baseRegen;
@@ -42,34 +35,24 @@ namespace RoR2
         public float baseDamage = 12f;
         public float levelDamage = 2.4f;
         public float baseAttackSpeed = 1f;
-        public float levelAttackSpeed;
         public float baseMoveSpeed = 7f;
-        public float levelMoveSpeed;
-        public float baseAcceleration = 80f;
         public float baseJumpPower = 15f;
-        public float levelJumpPower;
         public int baseJumpCount = 1;
         public float baseCrit = 1f;
-        public float levelCrit;
         public float baseArmor;
-        public float levelArmor;
-        public float sprintingSpeedMultiplier = 1.45f;
 
         public float maxHealth { get; set; }
         public float regen { get; set; }
         public float damage { get; set; }
         public float attackSpeed { get; set; }
         public float moveSpeed { get; set; }
-        public float acceleration { get; set; }
         public float jumpPower { get; set; }
-        public int maxJumpCount { get; set; }
         public float crit { get; set; }
         public float armor { get; set; }
 
         public float outOfCombatStopwatch;
         [NonSerialized]
-        public float aimTimer;
-
+        private float aimTimer;
         [NonSerialized]
         private bool sprinting;
         [NonSerialized]
@@ -86,40 +69,27 @@ namespace RoR2
             public float timer;
         }
 
-        [NonSerialized] private HealthComponent cachedHealth;
-        [NonSerialized] private TeamComponent cachedTeam;
-        [NonSerialized] private ModelLocator cachedModelLocator;
-        [NonSerialized] private CharacterDirection cachedDirection;
-        [NonSerialized] private CharacterMotor cachedMotor;
-        [NonSerialized] private InputBankTest cachedInputBank;
-        [NonSerialized] private SkillLocator cachedSkillLocator;
-        [NonSerialized] private Inventory cachedInventory;
+        public HealthComponent healthComponent => GetComponent<HealthComponent>();
+        public TeamComponent teamComponent => GetComponent<TeamComponent>();
+        public ModelLocator modelLocator => GetComponent<ModelLocator>();
+        public CharacterDirection characterDirection => GetComponent<CharacterDirection>();
+        public CharacterMotor characterMotor => GetComponent<CharacterMotor>();
+        public InputBankTest inputBank => GetComponent<InputBankTest>();
+        public SkillLocator skillLocator => GetComponent<SkillLocator>();
+        public Inventory inventory => GetComponent<Inventory>();
 
-        public HealthComponent healthComponent => cachedHealth ? cachedHealth : (cachedHealth = GetComponent<HealthComponent>());
-        public TeamComponent teamComponent => cachedTeam ? cachedTeam : (cachedTeam = GetComponent<TeamComponent>());
-        public ModelLocator modelLocator => cachedModelLocator ? cachedModelLocator : (cachedModelLocator = GetComponent<ModelLocator>());
-        public CharacterDirection characterDirection => cachedDirection ? cachedDirection : (cachedDirection = GetComponent<CharacterDirection>());
-        public CharacterMotor characterMotor => cachedMotor ? cachedMotor : (cachedMotor = GetComponent<CharacterMotor>());
-        public InputBankTest inputBank => cachedInputBank ? cachedInputBank : (cachedInputBank = GetComponent<InputBankTest>());
-        public SkillLocator skillLocator => cachedSkillLocator ? cachedSkillLocator : (cachedSkillLocator = GetComponent<SkillLocator>());
-        public Inventory inventory => cachedInventory ? cachedInventory : (cachedInventory = GetComponent<Inventory>());
-        public CharacterMaster master => null;
-
-        public bool hasEffectiveAuthority => true;
         public TeamIndex teamIndex => teamComponent ? teamComponent.teamIndex : TeamIndex.None;
-
         public Vector3 corePosition => coreTransform ? coreTransform.position : transform.position;
         public Vector3 aimOrigin => aimOriginTransform ? aimOriginTransform.position : corePosition;
 
-        /// <summary>The bottom of a CapsuleCollider on the body object, else the body's position.</summary>
+        // The bottom of a CapsuleCollider on the body object, else the body's position.
         public Vector3 footPosition
         {
             get
             {
                 CapsuleCollider capsule = GetComponent<CapsuleCollider>();
                 if (!capsule) return transform.position;
-                Vector3 scale = transform.lossyScale;
-                return transform.position + Vector3.up * ((capsule.center.y - capsule.height * 0.5f) * scale.y);
+                return transform.position + Vector3.up * ((capsule.center.y - capsule.height * 0.5f) * transform.lossyScale.y);
             }
         }
 
@@ -134,13 +104,10 @@ namespace RoR2
             }
         }
 
-        /// <summary>Stand-in listing: the buffs held now, in the order they were gained.</summary>
+        // Stand-in listing: the buffs held now, in the order they were gained.
         public IReadOnlyList<BuffDef> activeBuffDefs => activeBuffs;
 
-        private void Awake()
-        {
-            RecalculateStats();
-        }
+        private void Awake() => RecalculateStats();
 
         private void Start()
         {
@@ -153,16 +120,13 @@ namespace RoR2
             if (!instancesList.Contains(this)) instancesList.Add(this);
         }
 
-        private void OnDisable()
-        {
-            instancesList.Remove(this);
-        }
+        private void OnDisable() => instancesList.Remove(this);
 
         private void FixedUpdate()
         {
             float dt = Time.fixedDeltaTime;
             outOfCombatStopwatch += dt;
-            if (aimTimer > 0f) aimTimer = Mathf.Max(0f, aimTimer - dt);
+            aimTimer = Mathf.Max(0f, aimTimer - dt);
 
             for (int i = timedBuffs.Count - 1; i >= 0; i--)
             {
@@ -177,14 +141,9 @@ namespace RoR2
             }
         }
 
-        public void SetAimTimer(float duration)
-        {
-            aimTimer = duration;
-        }
+        public void SetAimTimer(float duration) => aimTimer = duration;
 
-        public bool RollCrit() => Util.CheckRoll(crit, master);
-
-        // ---- buffs ----
+        public bool RollCrit() => crit >= 100f || (crit > 0f && UnityEngine.Random.Range(0f, 100f) < crit);
 
         public bool HasBuff(BuffDef buffDef) => GetBuffCount(buffDef) > 0;
 
@@ -193,22 +152,19 @@ namespace RoR2
 
         public void AddBuff(BuffDef buffDef)
         {
-            if (!buffDef) return;
-            SetBuffCount(buffDef, GetBuffCount(buffDef) + 1);
+            if (buffDef) SetBuffCount(buffDef, GetBuffCount(buffDef) + 1);
         }
 
         public void RemoveBuff(BuffDef buffDef)
         {
-            if (!buffDef) return;
-            SetBuffCount(buffDef, GetBuffCount(buffDef) - 1);
+            if (buffDef) SetBuffCount(buffDef, GetBuffCount(buffDef) - 1);
         }
 
-        /// <summary>Sets the count (a buff that cannot stack holds at most one) and recalculates the stats.</summary>
+        // Sets the count (a buff that cannot stack holds at most one) and recalculates the stats.
         public void SetBuffCount(BuffDef buffDef, int count)
         {
             if (!buffDef) return;
-            if (count < 0) count = 0;
-            if (!buffDef.canStack && count > 1) count = 1;
+            count = Mathf.Clamp(count, 0, buffDef.canStack ? int.MaxValue : 1);
             int old = GetBuffCount(buffDef);
             if (old == count) return;
 
@@ -226,27 +182,25 @@ namespace RoR2
             RecalculateStats();
         }
 
-        /// <summary>A stackable buff gains a stack with its own timer; one that cannot stack has its timer refreshed.</summary>
+        // A stackable buff gains a stack with its own timer; one that cannot stack has its timer refreshed.
         public void AddTimedBuff(BuffDef buffDef, float duration)
         {
             if (!buffDef) return;
             if (!buffDef.canStack)
             {
-                foreach (TimedBuff timed in timedBuffs)
+                TimedBuff timed = timedBuffs.Find(t => t.buffDef == buffDef);
+                if (timed != null)
                 {
-                    if (timed.buffDef == buffDef)
-                    {
-                        timed.timer = Mathf.Max(timed.timer, duration);
-                        if (!HasBuff(buffDef)) AddBuff(buffDef);
-                        return;
-                    }
+                    timed.timer = Mathf.Max(timed.timer, duration);
+                    if (!HasBuff(buffDef)) AddBuff(buffDef);
+                    return;
                 }
             }
             timedBuffs.Add(new TimedBuff { buffDef = buffDef, timer = duration });
             AddBuff(buffDef);
         }
 
-        /// <summary>Below maxStacks a new timed stack is added; at the cap the shortest timer is refreshed.</summary>
+        // At maxStacks the shortest timer is refreshed instead.
         public void AddTimedBuff(BuffDef buffDef, float duration, int maxStacks)
         {
             if (!buffDef) return;
@@ -261,19 +215,7 @@ namespace RoR2
             if (shortest != null) shortest.timer = duration;
         }
 
-        public void ClearTimedBuffs(BuffDef buffDef)
-        {
-            for (int i = timedBuffs.Count - 1; i >= 0; i--)
-            {
-                if (timedBuffs[i].buffDef != buffDef) continue;
-                timedBuffs.RemoveAt(i);
-                RemoveBuff(buffDef);
-            }
-        }
-
-        // ---- stats ----
-
-        /// <summary>Runs the On.RoR2.CharacterBody.RecalculateStats hook chain around the plain computation.</summary>
+        // Runs the On.RoR2.CharacterBody.RecalculateStats hook chain around the plain computation.
         public void RecalculateStats()
         {
             float oldMaxHealth = maxHealth;
@@ -284,10 +226,7 @@ namespace RoR2
 
         internal void RecalculateStatsCore()
         {
-            float levelBonus = Mathf.Max(0f, level - 1f);
-            float healthBonus = 0f, damageBonus = 0f, attackSpeedBonus = 0f, moveBonus = 0f, moveReduction = 0f;
-            float armorBonus = 0f, critBonus = 0f;
-            bool rooted = false;
+            float damageBonus = 0f, attackSpeedBonus = 0f, moveBonus = 0f, moveReduction = 0f, armorBonus = 0f, critBonus = 0f;
 
             // Vanilla buffs with stat effects (values of this stand-in's own).
             if (HasBuff(RoR2Content.Buffs.ArmorBoost)) armorBonus += 100f;
@@ -301,20 +240,17 @@ namespace RoR2
             if (HasBuff(RoR2Content.Buffs.Slow80)) moveReduction += 0.8f;
             if (HasBuff(RoR2Content.Buffs.Weak)) { armorBonus -= 30f; damageBonus -= 0.4f; moveReduction += 0.4f; }
             armorBonus -= 60f * GetBuffCount(RoR2Content.Buffs.Pulverized);
-            if (HasBuff(RoR2Content.Buffs.Entangle)) rooted = true;
 
-            maxHealth = (baseMaxHealth + levelMaxHealth * levelBonus) * (1f + healthBonus);
-            regen = baseRegen + levelRegen * levelBonus;
-            damage = (baseDamage + levelDamage * levelBonus) * Mathf.Max(0f, 1f + damageBonus);
-            attackSpeed = (baseAttackSpeed + levelAttackSpeed * levelBonus) * (1f + attackSpeedBonus);
-            float speed = (baseMoveSpeed + levelMoveSpeed * levelBonus) * (1f + moveBonus) * Mathf.Max(0f, 1f - moveReduction);
-            if (sprinting) speed *= sprintingSpeedMultiplier;
-            moveSpeed = rooted ? 0f : speed;
-            acceleration = baseAcceleration;
-            jumpPower = baseJumpPower + levelJumpPower * levelBonus;
-            maxJumpCount = baseJumpCount;
-            crit = baseCrit + levelCrit * levelBonus + critBonus;
-            armor = baseArmor + levelArmor * levelBonus + armorBonus;
+            maxHealth = baseMaxHealth;
+            regen = baseRegen;
+            damage = baseDamage * Mathf.Max(0f, 1f + damageBonus);
+            attackSpeed = baseAttackSpeed * (1f + attackSpeedBonus);
+            float speed = baseMoveSpeed * (1f + moveBonus) * Mathf.Max(0f, 1f - moveReduction);
+            if (sprinting) speed *= 1.45f;
+            moveSpeed = HasBuff(RoR2Content.Buffs.Entangle) ? 0f : speed;
+            jumpPower = baseJumpPower;
+            crit = baseCrit + critBonus;
+            armor = baseArmor + armorBonus;
         }
     }
 }
@@ -343,8 +279,7 @@ namespace On.RoR2
             foreach (hook_RecalculateStats hook in hooks.ToArray())
             {
                 orig_RecalculateStats inner = chain;
-                hook_RecalculateStats outer = hook;
-                chain = body => outer(inner, body);
+                chain = body => hook(inner, body);
             }
             chain(self);
         }

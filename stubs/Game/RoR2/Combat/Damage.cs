@@ -1,5 +1,5 @@
-// Stand-in for the game's damage types: DamageInfo, DamageReport, damage flags, colours, proc masks and
-// the global death and damage events.
+// Stand-in for the game's damage types: DamageInfo, DamageReport, damage flags and colours, and the
+// global death event.
 using System;
 using UnityEngine;
 
@@ -9,15 +9,8 @@ namespace RoR2
     public enum DamageType : uint
     {
         Generic = 0,
-        NonLethal = 1,
-        BypassArmor = 2,
-        ResetCooldownsOnKill = 4,
-        SlowOnHit = 8,
         Stun1s = 32,
-        DoT = 64,
-        BypassOneShotProtection = 128,
-        BypassBlock = 256,
-        AOE = 512
+        DoT = 64
     }
 
     [Flags]
@@ -34,9 +27,7 @@ namespace RoR2
         Secondary = 2,
         Utility = 4,
         Special = 8,
-        Equipment = 16,
-        DOT = 32,
-        Hazard = 64
+        DOT = 32
     }
 
     [Serializable]
@@ -53,57 +44,22 @@ namespace RoR2
             this.damageSource = damageSource;
         }
 
-        public static DamageTypeCombo Generic => new DamageTypeCombo(DamageType.Generic, DamageTypeExtended.Generic, DamageSource.NoneSpecified);
-
-        public static implicit operator DamageTypeCombo(DamageType type) => new DamageTypeCombo(type, DamageTypeExtended.Generic, DamageSource.NoneSpecified);
-
-        public static DamageTypeCombo operator |(DamageTypeCombo a, DamageType b)
-        {
-            a.damageType |= b;
-            return a;
-        }
-
         public bool HasFlag(DamageType flag) => (damageType & flag) != 0;
-
-        public override string ToString() => damageType + "/" + damageSource;
     }
 
     public enum DamageColorIndex : byte
     {
         Default,
         Bleed,
-        Heal,
-        Item,
-        Fragile,
-        Poison,
-        WeakPoint,
-        DeathMark,
-        Void,
-        Count
+        Item = 3,
+        Poison = 5,
+        Void = 8
     }
 
     public enum AttackerFiltering
     {
         Default,
-        AlwaysHit,
-        NeverHitSelf,
-        AlwaysHitSelf
-    }
-
-    public enum ProcType
-    {
-        Behemoth,
-        Missile,
-        ChainLightning
-    }
-
-    [Serializable]
-    public struct ProcChainMask
-    {
-        public uint mask;
-
-        public void AddProc(ProcType proc) => mask |= 1u << (int)proc;
-        public bool HasProc(ProcType proc) => (mask & (1u << (int)proc)) != 0;
+        NeverHitSelf = 2
     }
 
     public class DamageInfo
@@ -117,47 +73,26 @@ namespace RoR2
         public Vector3 force;
         public DamageTypeCombo damageType;
         public DamageColorIndex damageColorIndex;
-        public ProcChainMask procChainMask;
-        public DotController.DotIndex dotIndex = DotController.DotIndex.None;
-        public bool canRejectForce = true;
-        /// <summary>Set by HealthComponent when the damage was blocked.</summary>
-        public bool rejected;
     }
 
     public class DamageReport
     {
         public readonly DamageInfo damageInfo;
-        public readonly HealthComponent victim;
         public readonly CharacterBody victimBody;
-        public readonly TeamIndex victimTeamIndex;
-        public readonly GameObject attacker;
         public readonly CharacterBody attackerBody;
-        public readonly TeamIndex attackerTeamIndex;
-        public readonly float damageDealt;
-        public readonly float combinedHealthBeforeDamage;
 
-        public DamageReport(DamageInfo damageInfo, HealthComponent victim, float damageDealt, float combinedHealthBeforeDamage)
+        public DamageReport(DamageInfo damageInfo, HealthComponent victim)
         {
             this.damageInfo = damageInfo;
-            this.victim = victim;
-            this.damageDealt = damageDealt;
-            this.combinedHealthBeforeDamage = combinedHealthBeforeDamage;
-            victimBody = victim ? victim.body : null;
-            victimTeamIndex = victim ? TeamComponent.GetObjectTeam(victim.gameObject) : TeamIndex.None;
-            attacker = damageInfo != null ? damageInfo.attacker : null;
-            attackerBody = attacker ? attacker.GetComponent<CharacterBody>() : null;
-            attackerTeamIndex = attacker ? TeamComponent.GetObjectTeam(attacker) : TeamIndex.None;
+            victimBody = victim.body;
+            attackerBody = damageInfo.attacker ? damageInfo.attacker.GetComponent<CharacterBody>() : null;
         }
-
-        public bool isCrit => damageInfo != null && damageInfo.crit;
     }
 
     public static class GlobalEventManager
     {
         public static event Action<DamageReport> onCharacterDeathGlobal;
-        public static event Action<DamageReport> onServerDamageDealt;
 
         internal static void RaiseDeath(DamageReport report) => onCharacterDeathGlobal?.Invoke(report);
-        internal static void RaiseDamageDealt(DamageReport report) => onServerDamageDealt?.Invoke(report);
     }
 }

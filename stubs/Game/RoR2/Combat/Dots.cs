@@ -15,9 +15,6 @@ namespace RoR2
         public DotController.DotIndex dotIndex;
         public float duration;
         public float damageMultiplier;
-        public uint? maxStacksFromAttacker;
-        public float? totalDamage;
-        public DotController.DotIndex? preUpgradeDotIndex;
     }
 
     public class DotController : MonoBehaviour
@@ -42,20 +39,15 @@ namespace RoR2
             public float damageCoefficient;
             public DamageColorIndex damageColorIndex;
             public BuffDef associatedBuff;
-            public bool resetTimerOnAdd;
         }
 
         public class DotStack
         {
             public DotIndex dotIndex;
-            public DotDef dotDef;
             public GameObject attackerObject;
-            public TeamIndex attackerTeam;
             public float timer;
-            public float totalDuration;
-            /// <summary>Damage per tick: the attacker's damage × coefficient × multiplier at infliction.</summary>
+            // Per tick: the attacker's damage × coefficient × multiplier at infliction.
             public float damage;
-            public DamageTypeCombo damageType;
         }
 
         private static readonly List<DotDef> dotDefs = new List<DotDef>
@@ -73,10 +65,6 @@ namespace RoR2
         [NonSerialized]
         private readonly Dictionary<DotIndex, float> tickTimers = new Dictionary<DotIndex, float>();
 
-        public GameObject victimObject => gameObject;
-        public CharacterBody victimBody => GetComponent<CharacterBody>();
-        public HealthComponent victimHealthComponent => GetComponent<HealthComponent>();
-
         public static DotDef GetDotDef(DotIndex dotIndex) =>
             dotIndex >= 0 && (int)dotIndex < dotDefs.Count ? dotDefs[(int)dotIndex] : null;
 
@@ -86,7 +74,7 @@ namespace RoR2
             return (DotIndex)(dotDefs.Count - 1);
         }
 
-        /// <summary>Stand-in: the vanilla enum name, else the associated buff's name.</summary>
+        // Stand-in: the vanilla enum name, else the associated buff's name.
         public static string GetDotName(DotIndex dotIndex)
         {
             if (dotIndex >= 0 && (int)dotIndex < vanillaCount) return dotIndex.ToString();
@@ -94,32 +82,7 @@ namespace RoR2
             return def != null && def.associatedBuff ? def.associatedBuff.name : "Dot" + (int)dotIndex;
         }
 
-        public static DotController FindDotController(GameObject victimObject) =>
-            victimObject ? victimObject.GetComponent<DotController>() : null;
-
-        public bool HasDotActive(DotIndex dotIndex) => GetStackCount(dotIndex) > 0;
-
-        public int GetStackCount(DotIndex dotIndex)
-        {
-            int n = 0;
-            foreach (DotStack stack in dotStackList) if (stack.dotIndex == dotIndex) n++;
-            return n;
-        }
-
-        public static void InflictDot(GameObject victimObject, GameObject attackerObject, DotIndex dotIndex,
-            float duration = 8f, float damageMultiplier = 1f, uint? maxStacksFromAttacker = null)
-        {
-            InflictDotInfo info = new InflictDotInfo
-            {
-                victimObject = victimObject,
-                attackerObject = attackerObject,
-                dotIndex = dotIndex,
-                duration = duration,
-                damageMultiplier = damageMultiplier,
-                maxStacksFromAttacker = maxStacksFromAttacker
-            };
-            InflictDot(ref info);
-        }
+        private int GetStackCount(DotIndex dotIndex) => dotStackList.FindAll(s => s.dotIndex == dotIndex).Count;
 
         public static void InflictDot(ref InflictDotInfo info)
         {
@@ -137,53 +100,23 @@ namespace RoR2
         private void AddDot(InflictDotInfo info, DotDef def)
         {
             CharacterBody attackerBody = info.attackerObject ? info.attackerObject.GetComponent<CharacterBody>() : null;
-            float attackerDamage = attackerBody ? attackerBody.damage : 0f;
-            float perTick = info.totalDamage.HasValue
-                ? info.totalDamage.Value * def.interval / info.duration
-                : attackerDamage * def.damageCoefficient * info.damageMultiplier;
-
-            DotStack stack = null;
-            if (info.maxStacksFromAttacker.HasValue)
+            dotStackList.Add(new DotStack
             {
-                int fromAttacker = 0;
-                DotStack oldest = null;
-                foreach (DotStack s in dotStackList)
-                {
-                    if (s.dotIndex != info.dotIndex || s.attackerObject != info.attackerObject) continue;
-                    fromAttacker++;
-                    if (oldest == null || s.timer < oldest.timer) oldest = s;
-                }
-                if (fromAttacker >= info.maxStacksFromAttacker.Value) stack = oldest;
-            }
-            if (stack == null)
-            {
-                stack = new DotStack();
-                dotStackList.Add(stack);
-            }
-            stack.dotIndex = info.dotIndex;
-            stack.dotDef = def;
-            stack.attackerObject = info.attackerObject;
-            stack.attackerTeam = TeamComponent.GetObjectTeam(info.attackerObject);
-            stack.timer = info.duration;
-            stack.totalDuration = info.duration;
-            stack.damage = perTick;
-            stack.damageType = new DamageTypeCombo(DamageType.DoT, DamageTypeExtended.Generic, DamageSource.DOT);
+                dotIndex = info.dotIndex,
+                attackerObject = info.attackerObject,
+                timer = info.duration,
+                damage = (attackerBody ? attackerBody.damage : 0f) * def.damageCoefficient * info.damageMultiplier
+            });
+            if (!tickTimers.ContainsKey(info.dotIndex)) tickTimers[info.dotIndex] = def.interval;
 
-            if (!tickTimers.ContainsKey(info.dotIndex) || def.resetTimerOnAdd) tickTimers[info.dotIndex] = def.interval;
-            if (def.resetTimerOnAdd)
-                foreach (DotStack s in dotStackList)
-                    if (s.dotIndex == info.dotIndex) s.timer = Mathf.Max(s.timer, info.duration);
-
-            int count = GetStackCount(info.dotIndex);
             EngineLoop.Report("dot", (info.attackerObject ? info.attackerObject.name : "world") + " inflicted "
-                + GetDotName(info.dotIndex) + " on " + name + ": " + count + " stacks, " + info.duration.ToString("F1") + " s");
+                + GetDotName(info.dotIndex) + " on " + name + ": " + GetStackCount(info.dotIndex) + " stacks, " + info.duration.ToString("F1") + " s");
             SyncBuff(info.dotIndex, def);
-            R2API.DotAPI.RunCustomBehaviour(this, stack);
         }
 
         private void SyncBuff(DotIndex dotIndex, DotDef def)
         {
-            CharacterBody body = victimBody;
+            CharacterBody body = GetComponent<CharacterBody>();
             if (body && def.associatedBuff) body.SetBuffCount(def.associatedBuff, GetStackCount(dotIndex));
         }
 
@@ -191,7 +124,7 @@ namespace RoR2
         {
             if (dotStackList.Count == 0) return;
             float dt = Time.fixedDeltaTime;
-            HealthComponent health = victimHealthComponent;
+            HealthComponent health = GetComponent<HealthComponent>();
 
             for (DotIndex index = 0; (int)index < dotDefs.Count; index++)
             {
@@ -227,17 +160,16 @@ namespace RoR2
 
                 if (total > 0f && health && health.alive)
                 {
+                    CharacterBody body = GetComponent<CharacterBody>();
                     health.TakeDamage(new DamageInfo
                     {
                         attacker = attacker,
                         inflictor = attacker,
                         damage = total,
-                        crit = false,
                         procCoefficient = 0f,
-                        position = victimBody ? victimBody.corePosition : transform.position,
+                        position = body ? body.corePosition : transform.position,
                         damageType = new DamageTypeCombo(DamageType.DoT, DamageTypeExtended.Generic, DamageSource.DOT),
-                        damageColorIndex = def.damageColorIndex,
-                        dotIndex = index
+                        damageColorIndex = def.damageColorIndex
                     });
                 }
                 if (expired)
@@ -255,12 +187,10 @@ namespace RoR2
         public static void CheckDotForUpgrade(Inventory inventory, ref InflictDotInfo dotInfo)
         {
             if (dotInfo.dotIndex != DotController.DotIndex.Burn || !inventory) return;
-            int count = inventory.GetItemCount("StrengthenBurn");
+            int count = inventory.GetItemCount(DLC1Content.Items.StrengthenBurn);
             if (count <= 0) return;
-            dotInfo.preUpgradeDotIndex = dotInfo.dotIndex;
             dotInfo.dotIndex = DotController.DotIndex.StrongerBurn;
             dotInfo.damageMultiplier *= 1f + 3f * count;
-            if (dotInfo.totalDamage.HasValue) dotInfo.totalDamage = dotInfo.totalDamage.Value * (1f + 3f * count);
         }
     }
 }
@@ -270,39 +200,18 @@ namespace R2API
     // Stand-in for R2API's DotAPI: registers custom DoT definitions after the vanilla ones.
     public static class DotAPI
     {
-        public const string PluginGUID = "com.bepis.r2api.dot";
-
-        public delegate void CustomDotBehaviour(DotController self, DotController.DotStack dotStack);
-        public delegate void CustomDotVisual(DotController self);
-
-        private static readonly Dictionary<DotController.DotIndex, CustomDotBehaviour> behaviours =
-            new Dictionary<DotController.DotIndex, CustomDotBehaviour>();
-
         public static DotController.DotIndex RegisterDotDef(float interval, float damageCoefficient,
-            DamageColorIndex colorIndex, BuffDef associatedBuff = null, CustomDotBehaviour customDotBehaviour = null,
-            CustomDotVisual customDotVisual = null)
+            DamageColorIndex colorIndex, BuffDef associatedBuff = null)
         {
-            return RegisterDotDef(new DotController.DotDef
+            DotController.DotIndex index = DotController.RegisterDotDef(new DotController.DotDef
             {
                 interval = interval,
                 damageCoefficient = damageCoefficient,
                 damageColorIndex = colorIndex,
                 associatedBuff = associatedBuff
-            }, customDotBehaviour, customDotVisual);
-        }
-
-        public static DotController.DotIndex RegisterDotDef(DotController.DotDef dotDef,
-            CustomDotBehaviour customDotBehaviour = null, CustomDotVisual customDotVisual = null)
-        {
-            DotController.DotIndex index = DotController.RegisterDotDef(dotDef);
-            if (customDotBehaviour != null) behaviours[index] = customDotBehaviour;
+            });
             EngineLoop.Report("info", "DoT " + DotController.GetDotName(index) + " registered as index " + (int)index);
             return index;
-        }
-
-        internal static void RunCustomBehaviour(DotController self, DotController.DotStack stack)
-        {
-            if (behaviours.TryGetValue(stack.dotIndex, out CustomDotBehaviour behaviour)) behaviour(self, stack);
         }
     }
 }

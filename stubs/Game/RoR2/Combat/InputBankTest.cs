@@ -8,10 +8,9 @@ namespace RoR2
         public struct ButtonState
         {
             public bool down;
-            public bool wasDown;
+            private bool wasDown;
 
             public bool justPressed => down && !wasDown;
-            public bool justReleased => !down && wasDown;
 
             public void PushState(bool newState)
             {
@@ -26,15 +25,12 @@ namespace RoR2
         public ButtonState skill4;
         public ButtonState jump;
         public ButtonState sprint;
-        public ButtonState interact;
-        public ButtonState activateEquipment;
-        public ButtonState ping;
         public Vector3 moveVector;
 
         [SerializeField]
         private Vector3 _aimDirection;
 
-        /// <summary>Normalised; the body's forward until something aims.</summary>
+        // Normalised; the body's forward until something aims.
         public Vector3 aimDirection
         {
             get
@@ -46,15 +42,7 @@ namespace RoR2
             set => _aimDirection = value.sqrMagnitude > 0f ? value.normalized : Vector3.zero;
         }
 
-        [SerializeField]
-        private Vector3 _cameraAimDirection;
-
-        /// <summary>Follows aimDirection unless set separately.</summary>
-        public Vector3 cameraAimDirection
-        {
-            get => _cameraAimDirection.sqrMagnitude > 0f ? _cameraAimDirection : aimDirection;
-            set => _cameraAimDirection = value.sqrMagnitude > 0f ? value.normalized : Vector3.zero;
-        }
+        public Vector3 cameraAimDirection => aimDirection;
 
         public Vector3 aimOrigin
         {
@@ -65,9 +53,7 @@ namespace RoR2
             }
         }
 
-        public Ray GetAimRay() => new Ray(aimOrigin, aimDirection);
-
-        // After each frame a held or released button stops being "just" pressed or released.
+        // After each frame a held or released button stops being just pressed.
         private void LateUpdate()
         {
             skill1.PushState(skill1.down);
@@ -76,9 +62,6 @@ namespace RoR2
             skill4.PushState(skill4.down);
             jump.PushState(jump.down);
             sprint.PushState(sprint.down);
-            interact.PushState(interact.down);
-            activateEquipment.PushState(activateEquipment.down);
-            ping.PushState(ping.down);
         }
     }
 }

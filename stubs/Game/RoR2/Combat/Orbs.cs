@@ -10,10 +10,7 @@ namespace RoR2.Orbs
         public Vector3 origin;
         public HurtBox target;
         public float duration;
-        public float timeUntilArrival;
-
-        public float distanceToTarget => target ? Vector3.Distance(origin, target.transform.position) : 0f;
-        public float arrivalTime { get; internal set; }
+        internal float timeUntilArrival;
 
         public virtual void Begin()
         {
@@ -47,10 +44,8 @@ namespace RoR2.Orbs
 
         public void AddOrb(Orb orb)
         {
-            if (orb == null) return;
             orb.Begin();
             orb.timeUntilArrival = orb.duration;
-            orb.arrivalTime = Time.fixedTime + orb.duration;
             travellingOrbs.Add(orb);
             EngineLoop.Report("orb", orb.GetType().Name + " to " + TargetName(orb) + ", arriving in " + orb.duration.ToString("F1") + " s");
         }
@@ -64,11 +59,9 @@ namespace RoR2.Orbs
 
         private void FixedUpdate()
         {
-            if (travellingOrbs.Count == 0) return;
-            float dt = Time.fixedDeltaTime;
             foreach (Orb orb in travellingOrbs.ToArray())
             {
-                orb.timeUntilArrival -= dt;
+                orb.timeUntilArrival -= Time.fixedDeltaTime;
                 if (orb.timeUntilArrival > 0f) continue;
                 travellingOrbs.Remove(orb);
                 EngineLoop.Report("orb", orb.GetType().Name + " arrived at " + TargetName(orb));

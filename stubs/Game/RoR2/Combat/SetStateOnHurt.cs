@@ -8,14 +8,9 @@ namespace RoR2
     {
         public EntityStateMachine targetStateMachine;
         public EntityStateMachine[] idleStateMachine = new EntityStateMachine[0];
-        public bool canBeStunned = true;
-        public bool canBeHitStunned = true;
-        public bool canBeFrozen = true;
-        public float hitThreshold = 0.1f;
 
         public void SetStun(float duration)
         {
-            if (!canBeStunned) return;
             HealthComponent health = GetComponent<HealthComponent>();
             if (health && !health.alive) return;
             EntityStateMachine machine = targetStateMachine ? targetStateMachine : EntityStateMachine.FindByCustomName(gameObject, "Body");
@@ -23,13 +18,6 @@ namespace RoR2
             machine.SetInterruptState(new StunState { stunDuration = duration }, InterruptPriority.Pain);
             foreach (EntityStateMachine idle in idleStateMachine)
                 if (idle) idle.SetNextState(new Idle());
-        }
-
-        /// <summary>Stuns the object through its SetStateOnHurt; an object without one is not stunned.</summary>
-        public static void SetStunOnObject(GameObject target, float duration)
-        {
-            SetStateOnHurt component = target ? target.GetComponent<SetStateOnHurt>() : null;
-            if (component) component.SetStun(duration);
         }
     }
 }

@@ -7,27 +7,14 @@ using UnityEngine;
 
 public enum AkCurveInterpolation
 {
-    AkCurveInterpolation_Log3,
-    AkCurveInterpolation_Sine,
-    AkCurveInterpolation_Log1,
-    AkCurveInterpolation_InvSCurve,
-    AkCurveInterpolation_Linear,
-    AkCurveInterpolation_SCurve,
-    AkCurveInterpolation_Exp1,
-    AkCurveInterpolation_SineRecip,
-    AkCurveInterpolation_Exp3,
-    AkCurveInterpolation_Constant
+    AkCurveInterpolation_Linear = 4
 }
 
 public static class AkSoundEngine
 {
-    public const uint AK_INVALID_PLAYING_ID = 0;
-
     private static uint nextPlayingId = 1;
-    private static readonly Dictionary<uint, string> names = new Dictionary<uint, string>();
     private static readonly Dictionary<uint, string> playing = new Dictionary<uint, string>();
 
-    /// <summary>FNV-1a (32 bit) of the lower-cased name, as Wwise ids are.</summary>
     public static uint GetIDFromString(string name)
     {
         if (name == null) return 0;
@@ -37,23 +24,11 @@ public static class AkSoundEngine
             hash ^= (byte)c;
             hash *= 16777619;
         }
-        names[hash] = name;
         return hash;
     }
 
-    public static uint PostEvent(string eventName, GameObject gameObject)
-    {
-        if (string.IsNullOrEmpty(eventName)) return AK_INVALID_PLAYING_ID;
-        GetIDFromString(eventName);
-        return Post(eventName, gameObject ? gameObject.name : "nothing");
-    }
-
-    public static uint PostEvent(uint eventId, GameObject gameObject)
-    {
-        if (eventId == 0) return AK_INVALID_PLAYING_ID;
-        return Post(names.TryGetValue(eventId, out string eventName) ? eventName : "event " + eventId,
-            gameObject ? gameObject.name : "nothing");
-    }
+    public static uint PostEvent(string eventName, GameObject gameObject) =>
+        string.IsNullOrEmpty(eventName) ? 0 : Post(eventName, gameObject ? gameObject.name : "nothing");
 
     internal static uint Post(string eventName, string where)
     {
@@ -64,27 +39,19 @@ public static class AkSoundEngine
         return id;
     }
 
-    public static void StopPlayingID(uint playingId)
-    {
-        StopPlayingID(playingId, 0, AkCurveInterpolation.AkCurveInterpolation_Linear);
-    }
-
     public static void StopPlayingID(uint playingId, int transitionDuration, AkCurveInterpolation fadeCurve)
     {
         if (!playing.TryGetValue(playingId, out string eventName)) return;
         playing.Remove(playingId);
         EngineLoop.Report("sound", "stopped " + eventName + " (id " + playingId + ", fade " + transitionDuration + " ms)");
     }
-
-    /// <summary>Stand-in: whether a playing id has not been stopped.</summary>
-    public static bool IsPlaying(uint playingId) => playing.ContainsKey(playingId);
 }
 
 public static class AkBankManager
 {
     private static readonly List<string> banks = new List<string>();
 
-    /// <summary>Stand-in listing of the banks loaded so far.</summary>
+    // Stand-in listing of the banks loaded so far.
     public static IReadOnlyList<string> loadedBanks => banks;
 
     public static void LoadBank(string name, bool decodeBank, bool saveDecodedBank)
@@ -106,14 +73,11 @@ namespace R2API
     // Stand-in for R2API's SoundAPI: adds sound banks from bytes.
     public static class SoundAPI
     {
-        public const string PluginGUID = "com.bepis.r2api.sound";
-
         public static class SoundBanks
         {
-            /// <summary>Loads the bank and returns its id (a hash of its bytes).</summary>
+            // Loads the bank and returns its id (a hash of its bytes).
             public static uint Add(byte[] bank)
             {
-                if (bank == null) throw new System.ArgumentNullException(nameof(bank));
                 uint hash = 2166136261;
                 foreach (byte b in bank)
                 {
@@ -145,9 +109,7 @@ namespace RoR2
     {
         private static NetworkSoundEventDef[] defs = new NetworkSoundEventDef[0];
 
-        public static int eventCount => defs.Length;
-
-        /// <summary>Registration (called when the catalogs are built): each def gets its position as index.</summary>
+        // Called when the catalogs are built: each def gets its position as index.
         public static void SetNetworkSoundEvents(NetworkSoundEventDef[] newDefs)
         {
             foreach (NetworkSoundEventDef def in defs) if (def) def.index = NetworkSoundEventIndex.Invalid;
@@ -162,23 +124,13 @@ namespace RoR2
             }
         }
 
-        public static NetworkSoundEventDef GetNetworkSoundEventDef(NetworkSoundEventIndex index) =>
-            index >= 0 && (int)index < defs.Length ? defs[(int)index] : null;
-
-        public static NetworkSoundEventIndex FindNetworkSoundEventIndex(string eventName)
+        // Plays the catalogued sound; returns the playing id (0 when unknown).
+        internal static uint Emit(NetworkSoundEventIndex index, string where)
         {
-            foreach (NetworkSoundEventDef def in defs) if (def.eventName == eventName) return def.index;
-            return NetworkSoundEventIndex.Invalid;
+            NetworkSoundEventDef def = index >= 0 && (int)index < defs.Length ? defs[(int)index] : null;
+            if (!def) return 0;
+            return AkSoundEngine.Post(!string.IsNullOrEmpty(def.eventName) ? def.eventName : "event " + def.akId, where);
         }
-
-        public static uint GetAkIdFromNetworkSoundEventIndex(NetworkSoundEventIndex index)
-        {
-            NetworkSoundEventDef def = GetNetworkSoundEventDef(index);
-            return def ? def.akId : 0;
-        }
-
-        internal static string GetEventName(NetworkSoundEventDef def) =>
-            !string.IsNullOrEmpty(def.eventName) ? def.eventName : "event " + def.akId;
     }
 }
 
@@ -186,24 +138,14 @@ namespace RoR2.Audio
 {
     public static class PointSoundManager
     {
-        /// <summary>Plays the catalogued network sound at a point; returns the playing id (0 when unknown).</summary>
-        public static uint EmitSoundServer(NetworkSoundEventIndex networkSoundEventIndex, Vector3 position)
-        {
-            NetworkSoundEventDef def = NetworkSoundEventCatalog.GetNetworkSoundEventDef(networkSoundEventIndex);
-            if (!def) return 0;
-            return AkSoundEngine.Post(NetworkSoundEventCatalog.GetEventName(def),
+        public static uint EmitSoundServer(NetworkSoundEventIndex networkSoundEventIndex, Vector3 position) =>
+            NetworkSoundEventCatalog.Emit(networkSoundEventIndex,
                 "(" + position.x.ToString("F1") + ", " + position.y.ToString("F1") + ", " + position.z.ToString("F1") + ")");
-        }
     }
 
     public static class EntitySoundManager
     {
-        /// <summary>Plays the catalogued network sound on the object; returns the playing id (0 when unknown).</summary>
-        public static uint EmitSoundServer(NetworkSoundEventIndex networkSoundEventIndex, GameObject gameObject)
-        {
-            NetworkSoundEventDef def = NetworkSoundEventCatalog.GetNetworkSoundEventDef(networkSoundEventIndex);
-            if (!def) return 0;
-            return AkSoundEngine.Post(NetworkSoundEventCatalog.GetEventName(def), gameObject ? gameObject.name : "nothing");
-        }
+        public static uint EmitSoundServer(NetworkSoundEventIndex networkSoundEventIndex, GameObject gameObject) =>
+            NetworkSoundEventCatalog.Emit(networkSoundEventIndex, gameObject ? gameObject.name : "nothing");
     }
 }

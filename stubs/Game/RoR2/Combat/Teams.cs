@@ -12,23 +12,17 @@ namespace RoR2
         Neutral = 0,
         Player,
         Monster,
-        Lunar,
-        Void,
         Count
     }
 
     public class TeamComponent : MonoBehaviour
     {
-        private static readonly List<TeamComponent>[] members = CreateLists();
-        private static readonly ReadOnlyCollection<TeamComponent>[] readOnlyMembers = CreateReadOnly();
-        private static readonly ReadOnlyCollection<TeamComponent> empty = new ReadOnlyCollection<TeamComponent>(new List<TeamComponent>());
+        private static readonly List<TeamComponent>[] members = { new List<TeamComponent>(), new List<TeamComponent>(), new List<TeamComponent>() };
 
         [SerializeField]
         private TeamIndex _teamIndex = TeamIndex.None;
         [System.NonSerialized]
         private bool registered;
-        [System.NonSerialized]
-        private CharacterBody cachedBody;
 
         public TeamIndex teamIndex
         {
@@ -42,21 +36,7 @@ namespace RoR2
             }
         }
 
-        public CharacterBody body => cachedBody ? cachedBody : (cachedBody = GetComponent<CharacterBody>());
-
-        private static List<TeamComponent>[] CreateLists()
-        {
-            var lists = new List<TeamComponent>[(int)TeamIndex.Count];
-            for (int i = 0; i < lists.Length; i++) lists[i] = new List<TeamComponent>();
-            return lists;
-        }
-
-        private static ReadOnlyCollection<TeamComponent>[] CreateReadOnly()
-        {
-            var lists = new ReadOnlyCollection<TeamComponent>[(int)TeamIndex.Count];
-            for (int i = 0; i < lists.Length; i++) lists[i] = new ReadOnlyCollection<TeamComponent>(members[i]);
-            return lists;
-        }
+        public CharacterBody body => GetComponent<CharacterBody>();
 
         private void OnEnable() => Register();
         private void OnDisable() => Unregister();
@@ -76,9 +56,9 @@ namespace RoR2
         }
 
         public static ReadOnlyCollection<TeamComponent> GetTeamMembers(TeamIndex teamIndex) =>
-            teamIndex >= 0 && teamIndex < TeamIndex.Count ? readOnlyMembers[(int)teamIndex] : empty;
+            new ReadOnlyCollection<TeamComponent>(teamIndex >= 0 && teamIndex < TeamIndex.Count ? members[(int)teamIndex] : new List<TeamComponent>());
 
-        /// <summary>The object's TeamComponent team, else its TeamFilter team, else None.</summary>
+        // The object's TeamComponent team, else its TeamFilter team, else None.
         public static TeamIndex GetObjectTeam(GameObject gameObject)
         {
             if (!gameObject) return TeamIndex.None;
@@ -100,53 +80,19 @@ namespace RoR2
     {
         public byte a;
 
-        public static readonly TeamMask none = default;
-        public static readonly TeamMask all = new TeamMask { a = (byte)((1 << (int)TeamIndex.Count) - 1) };
-
-        public bool HasTeam(TeamIndex teamIndex) => teamIndex >= 0 && teamIndex < TeamIndex.Count && (a & (1 << (int)teamIndex)) != 0;
-
-        public void AddTeam(TeamIndex teamIndex)
-        {
-            if (teamIndex >= 0 && teamIndex < TeamIndex.Count) a |= (byte)(1 << (int)teamIndex);
-        }
-
-        public void RemoveTeam(TeamIndex teamIndex)
-        {
-            if (teamIndex >= 0 && teamIndex < TeamIndex.Count) a &= (byte)~(1 << (int)teamIndex);
-        }
-
-        public static TeamMask AllExcept(TeamIndex teamIndex)
-        {
-            TeamMask mask = all;
-            mask.RemoveTeam(teamIndex);
-            return mask;
-        }
+        public bool HasTeam(TeamIndex teamIndex) => teamIndex >= 0 && (a & (1 << (int)teamIndex)) != 0;
 
         public static TeamMask GetEnemyTeams(TeamIndex teamIndex)
         {
-            TeamMask mask = none;
+            TeamMask mask = default;
             for (TeamIndex t = TeamIndex.Neutral; t < TeamIndex.Count; t++)
-                if (TeamManager.IsTeamEnemy(teamIndex, t)) mask.AddTeam(t);
+                if (TeamManager.IsTeamEnemy(teamIndex, t)) mask.a |= (byte)(1 << (int)t);
             return mask;
         }
     }
 
     public class TeamFilter : MonoBehaviour
     {
-        /// <summary>Taken in Awake when no team has been set.</summary>
-        public TeamIndex defaultTeam = TeamIndex.None;
-        [SerializeField]
-        private TeamIndex _teamIndex = TeamIndex.None;
-
-        public TeamIndex teamIndex
-        {
-            get => _teamIndex;
-            set => _teamIndex = value;
-        }
-
-        private void Awake()
-        {
-            if (_teamIndex == TeamIndex.None) _teamIndex = defaultTeam;
-        }
+        public TeamIndex teamIndex = TeamIndex.None;
     }
 }

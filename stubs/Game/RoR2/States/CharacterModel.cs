@@ -3,8 +3,8 @@
 // On.RoR2.CharacterModel.UpdateOverlays hook chain); the child locator and the temporary overlays.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
-using UnityEngine.Rendering;
 
 namespace RoR2
 {
@@ -15,11 +15,7 @@ namespace RoR2
         {
             public Renderer renderer;
             public Material defaultMaterial;
-            public ShadowCastingMode defaultShadowCastingMode;
-            public bool ignoreOverlays;
         }
-
-        public const int maxOverlays = 6;
 
         /// <summary>The barrier shell overlay, shown while the body has barrier.</summary>
         public static Material barrierMaterial => VanillaAssets.BarrierMaterial;
@@ -32,11 +28,11 @@ namespace RoR2
         [NonSerialized]
         public int invisibilityCount;
         [NonSerialized]
-        public Material[] currentOverlays = new Material[maxOverlays];
+        public Material[] currentOverlays = new Material[6];
         [NonSerialized]
         public int activeOverlayCount;
         [NonSerialized]
-        public readonly List<TemporaryOverlayInstance> temporaryOverlays = new List<TemporaryOverlayInstance>();
+        internal readonly List<TemporaryOverlayInstance> temporaryOverlays = new List<TemporaryOverlayInstance>();
 
         private void Awake()
         {
@@ -45,8 +41,7 @@ namespace RoR2
 
         private void LateUpdate()
         {
-            for (int i = temporaryOverlays.Count - 1; i >= 0; i--)
-                if (temporaryOverlays[i].Tick(Time.deltaTime)) temporaryOverlays.RemoveAt(i);
+            temporaryOverlays.RemoveAll(o => o.Tick(Time.deltaTime));
 
             On.RoR2.CharacterModel.InvokeUpdateOverlays(this);
 
@@ -88,50 +83,25 @@ namespace RoR2
 
         public NameTransformPair[] transformPairs = Array.Empty<NameTransformPair>();
 
-        public int FindChildIndex(string childName)
-        {
-            if (transformPairs == null) return -1;
-            for (int i = 0; i < transformPairs.Length; i++)
-                if (transformPairs[i].name == childName) return i;
-            return -1;
-        }
-
-        public Transform FindChild(int childIndex) =>
-            transformPairs != null && childIndex >= 0 && childIndex < transformPairs.Length ? transformPairs[childIndex].transform : null;
-
-        public Transform FindChild(string childName) => FindChild(FindChildIndex(childName));
-
-        public GameObject FindChildGameObject(string childName)
-        {
-            Transform child = FindChild(childName);
-            return child ? child.gameObject : null;
-        }
+        public Transform FindChild(string childName) => transformPairs?.FirstOrDefault(p => p.name == childName).transform;
     }
 
     /// <summary>A timed overlay material; while added to a model it sits in the model's overlay list.</summary>
     public class TemporaryOverlayInstance
     {
-        public readonly GameObject gameObject;
         public float duration = 1f;
-        public float stopwatch;
         public AnimationCurve alphaCurve;
         public bool animateShaderAlpha;
         public bool destroyComponentOnEnd;
         public Material originalMaterial;
-        public Material materialInstance;
-        public CharacterModel characterModel;
-
-        public TemporaryOverlayInstance(GameObject gameObject)
-        {
-            this.gameObject = gameObject;
-        }
+        internal Material materialInstance;
+        private float stopwatch;
 
         public void AddToCharacterModel(CharacterModel model)
         {
             if (!model || !originalMaterial) return;
-            characterModel = model;
             materialInstance = new Material(originalMaterial);
-            ApplyAlpha();
+            Tick(0f);
             model.temporaryOverlays.Add(this);
         }
 
@@ -139,22 +109,15 @@ namespace RoR2
         internal bool Tick(float deltaTime)
         {
             stopwatch += deltaTime;
-            ApplyAlpha();
-            if (stopwatch < duration) return false;
-            characterModel = null;
-            return true;
-        }
-
-        private void ApplyAlpha()
-        {
             if (animateShaderAlpha && alphaCurve != null && materialInstance)
                 materialInstance.SetFloat("_ExternalAlpha", alphaCurve.Evaluate(duration > 0f ? stopwatch / duration : 1f));
+            return stopwatch >= duration;
         }
     }
 
     /// <summary>Overlays are ticked by the character model they are added to.</summary>
     public static class TemporaryOverlayManager
     {
-        public static TemporaryOverlayInstance AddOverlay(GameObject gameObject) => new TemporaryOverlayInstance(gameObject);
+        public static TemporaryOverlayInstance AddOverlay(GameObject gameObject) => new TemporaryOverlayInstance();
     }
 }

@@ -32,7 +32,7 @@ namespace RoR2
             if (body)
             {
                 body.skinIndex = skinIndex;
-                PlaceFeet(body, position);
+                body.transform.position += position - body.footPosition;
             }
 
             SkillLocator skills = instance.GetComponent<SkillLocator>();
@@ -106,12 +106,9 @@ namespace RoR2
 
             EntityStateMachine machine = go.AddComponent<EntityStateMachine>();
             machine.customName = "Body";
-            machine.initialStateType = new SerializableEntityStateType(typeof(GenericCharacterMain));
             machine.mainStateType = new SerializableEntityStateType(typeof(GenericCharacterMain));
             go.AddComponent<SetStateOnHurt>().targetStateMachine = machine;
-            CharacterDeathBehavior death = go.AddComponent<CharacterDeathBehavior>();
-            death.deathStateMachine = machine;
-            death.deathState = new SerializableEntityStateType(typeof(GenericCharacterDeath));
+            go.AddComponent<CharacterDeathBehavior>().deathStateMachine = machine;
 
             go.SetActive(true);
             ReportSpawn(go, team);
@@ -128,11 +125,6 @@ namespace RoR2
             if (filter) filter.teamIndex = team;
             EngineLoop.Report("projectile", projectile.name + " placed at " + Format(position) + ", team " + team);
             return projectile;
-        }
-
-        private static void PlaceFeet(CharacterBody body, Vector3 position)
-        {
-            body.transform.position += position - body.footPosition;
         }
 
         private static void ReportSpawn(GameObject go, TeamIndex team)

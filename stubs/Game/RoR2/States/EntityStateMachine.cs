@@ -17,12 +17,10 @@ namespace RoR2
             public CharacterMotor characterMotor;
             public CharacterDirection characterDirection;
             public InputBankTest inputBank;
-            public HealthComponent healthComponent;
             public ModelLocator modelLocator;
             public SkillLocator skillLocator;
             public TeamComponent teamComponent;
             public CameraTargetParams cameraTargetParams;
-            public Rigidbody rigidbody;
 
             public CommonComponentCache(GameObject gameObject)
             {
@@ -30,12 +28,10 @@ namespace RoR2
                 characterMotor = gameObject.GetComponent<CharacterMotor>();
                 characterDirection = gameObject.GetComponent<CharacterDirection>();
                 inputBank = gameObject.GetComponent<InputBankTest>();
-                healthComponent = gameObject.GetComponent<HealthComponent>();
                 modelLocator = gameObject.GetComponent<ModelLocator>();
                 skillLocator = gameObject.GetComponent<SkillLocator>();
                 teamComponent = gameObject.GetComponent<TeamComponent>();
                 cameraTargetParams = gameObject.GetComponent<CameraTargetParams>();
-                rigidbody = gameObject.GetComponent<Rigidbody>();
             }
         }
 
@@ -68,11 +64,6 @@ namespace RoR2
         {
             if (nextState != null) SetState(nextState);
             state?.FixedUpdate();
-        }
-
-        private void Update()
-        {
-            state?.Update();
         }
 
         private void OnDestroy()
@@ -167,7 +158,6 @@ namespace RoR2
     /// <summary>Serialized field values for one state type, as the game keeps them in its asset database.</summary>
     public class EntityStateConfiguration : ScriptableObject
     {
-        public Type targetType;
         public SerializedFieldCollection serializedFieldsCollection;
     }
 }

@@ -6,40 +6,25 @@ namespace RoR2.UI.MainMenu
 {
     public class MainMenuController : MonoBehaviour
     {
-        public static MainMenuController instance { get; private set; }
+        private static MainMenuController instance;
 
         /// <summary>Stand-in entry point: replaces the title scene object "MainMenu"; its Start runs on the next step.</summary>
         public static MainMenuController Open()
         {
-            GameObject previous = instance ? instance.gameObject : null;
-            if (previous) DestroyImmediate(previous);
-            return new GameObject("MainMenu").AddComponent<MainMenuController>();
-        }
-
-        private void Awake()
-        {
-            instance = this;
+            if (instance) DestroyImmediate(instance.gameObject);
+            return instance = new GameObject("MainMenu").AddComponent<MainMenuController>();
         }
 
         private void Start() => On.RoR2.UI.MainMenu.MainMenuController.InvokeStart(this);
 
-        internal void StartCore()
-        {
-            EngineLoop.Report("info", "Title screen opened");
-        }
-
-        private void OnDestroy()
-        {
-            if (instance == this) instance = null;
-        }
+        internal void StartCore() => EngineLoop.Report("info", "Title screen opened");
     }
 }
 
 namespace RoR2.Networking
 {
-    /// <summary>The game's network manager; this process is always the host (the plug-in only imports the namespace).</summary>
+    // The plug-in only imports the namespace.
     public static class NetworkManagerSystem
     {
-        public static bool isHost => true;
     }
 }

@@ -39,15 +39,10 @@ namespace RoR2.Skills
         public struct Variant
         {
             public SkillDef skillDef;
-            public UnlockableDef unlockableDef;
             public ViewablesCatalog.Node viewableNode;
         }
 
         public Variant[] variants = Array.Empty<Variant>();
-        public uint defaultVariantIndex;
-
-        public SkillDef defaultSkillDef =>
-            variants != null && defaultVariantIndex < variants.Length ? variants[defaultVariantIndex].skillDef : null;
     }
 }
 
@@ -72,46 +67,23 @@ namespace RoR2
         Network
     }
 
-    public class UnlockableDef : ScriptableObject
-    {
-        public string cachedName;
-        public string nameToken;
-    }
-
     public static class ViewablesCatalog
     {
+        // Nothing browses the tree here, so a node keeps nothing.
         public class Node
         {
-            public readonly string name;
-            public readonly bool isFolder;
-            public readonly Node parent;
-
             public Node(string name, bool isFolder, Node parent = null)
             {
-                this.name = name;
-                this.isFolder = isFolder;
-                this.parent = parent;
             }
         }
     }
 
     public class SkillLocator : MonoBehaviour
     {
-        [Serializable]
-        public struct PassiveSkill
-        {
-            public bool enabled;
-            public string skillNameToken;
-            public string skillDescriptionToken;
-            public string keywordToken;
-            public Sprite icon;
-        }
-
         public GenericSkill primary;
         public GenericSkill secondary;
         public GenericSkill utility;
         public GenericSkill special;
-        public PassiveSkill passiveSkill;
 
         public GenericSkill GetSkill(SkillSlot slot)
         {
@@ -124,68 +96,39 @@ namespace RoR2
                 default: return null;
             }
         }
-
-        public SkillSlot FindSkillSlot(GenericSkill skill)
-        {
-            if (!skill) return SkillSlot.None;
-            if (skill == primary) return SkillSlot.Primary;
-            if (skill == secondary) return SkillSlot.Secondary;
-            if (skill == utility) return SkillSlot.Utility;
-            if (skill == special) return SkillSlot.Special;
-            return SkillSlot.None;
-        }
     }
 
     /// <summary>One skill slot: the family's chosen def (or an override), its stock and its recharge.</summary>
     public class GenericSkill : MonoBehaviour
     {
-        private struct Override
-        {
-            public object source;
-            public SkillDef skillDef;
-            public SkillOverridePriority priority;
-        }
-
         public SkillFamily _skillFamily;
         public string skillName;
 
         [NonSerialized]
         public int stock;
         [NonSerialized]
-        public float rechargeStopwatch;
-
+        private float rechargeStopwatch;
         [NonSerialized]
         private SkillDef currentBaseSkill;
         [NonSerialized]
         private SkillDef currentSkillDef;
         [NonSerialized]
-        private readonly List<Override> overrides = new List<Override>();
+        private readonly List<(object source, SkillDef skillDef, SkillOverridePriority priority)> overrides =
+            new List<(object source, SkillDef skillDef, SkillOverridePriority priority)>();
         [NonSerialized]
         private EntityState activeState;
         [NonSerialized]
         private EntityStateMachine activeMachine;
-        [NonSerialized]
-        private CharacterBody cachedBody;
 
-        public SkillFamily skillFamily
-        {
-            get => _skillFamily;
-            set => _skillFamily = value;
-        }
-
+        public SkillFamily skillFamily => _skillFamily;
         public SkillDef baseSkill => currentBaseSkill;
         public SkillDef skillDef => currentSkillDef;
-        public string skillNameToken => currentSkillDef ? currentSkillDef.skillNameToken : null;
-        public CharacterBody characterBody => cachedBody ? cachedBody : (cachedBody = GetComponent<CharacterBody>());
+        public CharacterBody characterBody => GetComponent<CharacterBody>();
         public int maxStock => currentSkillDef ? currentSkillDef.baseMaxStock : 0;
-        public float baseRechargeInterval => currentSkillDef ? Mathf.Max(0f, currentSkillDef.baseRechargeInterval) : 0f;
-        public float cooldownRemaining => stock >= maxStock ? 0f : Mathf.Max(0f, baseRechargeInterval - rechargeStopwatch);
-        public EntityStateMachine stateMachine =>
-            currentSkillDef ? EntityStateMachine.FindByCustomName(gameObject, currentSkillDef.activationStateMachineName) : null;
 
         private void Awake()
         {
-            if (!currentBaseSkill && _skillFamily) SetBaseSkill(_skillFamily.defaultSkillDef);
+            if (!currentBaseSkill && _skillFamily && _skillFamily.variants.Length > 0) SetBaseSkill(_skillFamily.variants[0].skillDef);
         }
 
         public void SetBaseSkill(SkillDef newSkillDef)
@@ -196,15 +139,14 @@ namespace RoR2
 
         public void SetSkillOverride(object source, SkillDef skillDef, SkillOverridePriority priority)
         {
-            for (int i = 0; i < overrides.Count; i++)
-                if (overrides[i].source == source && overrides[i].skillDef == skillDef && overrides[i].priority == priority) return;
-            overrides.Add(new Override { source = source, skillDef = skillDef, priority = priority });
+            if (overrides.Contains((source, skillDef, priority))) return;
+            overrides.Add((source, skillDef, priority));
             Refresh();
         }
 
         public void UnsetSkillOverride(object source, SkillDef skillDef, SkillOverridePriority priority)
         {
-            overrides.RemoveAll(o => o.source == source && o.skillDef == skillDef && o.priority == priority);
+            overrides.Remove((source, skillDef, priority));
             Refresh();
         }
 
@@ -214,7 +156,7 @@ namespace RoR2
             SkillDef chosen = currentBaseSkill;
             SkillOverridePriority best = SkillOverridePriority.Default;
             bool found = false;
-            foreach (Override o in overrides)
+            foreach (var o in overrides)
             {
                 if (!o.skillDef || (found && o.priority < best)) continue;
                 chosen = o.skillDef;
@@ -230,27 +172,16 @@ namespace RoR2
             else stock = Mathf.Min(stock, maxStock);
         }
 
-        public bool IsReady()
-        {
-            SkillDef def = currentSkillDef;
-            if (!def || stock < def.requiredStock) return false;
-            if (def.mustKeyPress && !ButtonJustPressed()) return false;
-            return true;
-        }
-
         private bool ButtonJustPressed()
         {
             InputBankTest input = GetComponent<InputBankTest>();
             SkillLocator locator = GetComponent<SkillLocator>();
             if (!input || !locator) return true;
-            switch (locator.FindSkillSlot(this))
-            {
-                case SkillSlot.Primary: return input.skill1.justPressed;
-                case SkillSlot.Secondary: return input.skill2.justPressed;
-                case SkillSlot.Utility: return input.skill3.justPressed;
-                case SkillSlot.Special: return input.skill4.justPressed;
-                default: return true;
-            }
+            if (this == locator.primary) return input.skill1.justPressed;
+            if (this == locator.secondary) return input.skill2.justPressed;
+            if (this == locator.utility) return input.skill3.justPressed;
+            if (this == locator.special) return input.skill4.justPressed;
+            return true;
         }
 
         /// <summary>Runs through the On.RoR2.GenericSkill.ExecuteIfReady hook chain.</summary>
@@ -259,15 +190,11 @@ namespace RoR2
         internal bool ExecuteIfReadyCore()
         {
             SkillDef def = currentSkillDef;
-            if (!IsReady()) return false;
-            EntityStateMachine machine = stateMachine;
+            if (!def || stock < def.requiredStock || (def.mustKeyPress && !ButtonJustPressed())) return false;
+            EntityStateMachine machine = EntityStateMachine.FindByCustomName(gameObject, def.activationStateMachineName);
             if (!machine || !machine.CanInterruptState(def.interruptPriority)) return false;
-            Type type = def.activationState.stateType;
-            if (type == null) return false;
-
-            EntityState newState = EntityStateCatalog.InstantiateState(type);
+            EntityState newState = EntityStateCatalog.InstantiateState(def.activationState.stateType);
             if (newState == null) return false;
-            if (newState is BaseSkillState skillState) skillState.activatorSkillSlot = this;
             machine.SetInterruptState(newState, def.interruptPriority);
 
             stock -= def.stockToConsume;
@@ -300,7 +227,7 @@ namespace RoR2
                 return;
             }
             rechargeStopwatch += Time.fixedDeltaTime;
-            float interval = baseRechargeInterval;
+            float interval = Mathf.Max(0f, def.baseRechargeInterval);
             while (stock < maxStock && rechargeStopwatch >= interval)
             {
                 rechargeStopwatch -= interval;

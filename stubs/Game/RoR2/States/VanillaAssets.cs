@@ -19,46 +19,23 @@ namespace RoR2
 
     internal static class VanillaAssets
     {
-        private static Dictionary<string, Object> assets;
-        private static GameObject holder;
-        private static Material barrierMaterial;
-        private static ContentPack baseContentPack;
+        private static readonly Dictionary<string, Object> assets = new Dictionary<string, Object>();
+        private static readonly GameObject holder;
+        internal static readonly Material BarrierMaterial;
+        internal static readonly ContentPack BaseContentPack;
 
-        internal static Material BarrierMaterial
-        {
-            get
-            {
-                Build();
-                return barrierMaterial;
-            }
-        }
+        internal static Object Find(string key) => key != null && assets.TryGetValue(key, out Object asset) && asset ? asset : null;
 
-        internal static ContentPack BaseContentPack
+        // Built on first use.
+        static VanillaAssets()
         {
-            get
-            {
-                Build();
-                return baseContentPack;
-            }
-        }
-
-        internal static Object Find(string key)
-        {
-            Build();
-            return key != null && assets.TryGetValue(key, out Object asset) && asset ? asset : null;
-        }
-
-        private static void Build()
-        {
-            if (assets != null) return;
-            assets = new Dictionary<string, Object>();
             holder = new GameObject("VanillaPrefabs") { hideFlags = HideFlags.HideAndDontSave };
             holder.SetActive(false);
 
-            barrierMaterial = new Material(Shader.Find("Legacy Shaders/Particles/Additive")) { name = "matBarrier" };
-            barrierMaterial.SetColor("_TintColor", new Color(1f, 0.85f, 0.3f, 0.5f));
-            barrierMaterial.hideFlags = HideFlags.HideAndDontSave;
-            Register(barrierMaterial, "Materials/matBarrier", "RoR2/Base/Common/matBarrier.mat");
+            BarrierMaterial = new Material(Shader.Find("Legacy Shaders/Particles/Additive")) { name = "matBarrier" };
+            BarrierMaterial.SetColor("_TintColor", new Color(1f, 0.85f, 0.3f, 0.5f));
+            BarrierMaterial.hideFlags = HideFlags.HideAndDontSave;
+            Register(BarrierMaterial, "Materials/matBarrier", "RoR2/Base/Common/matBarrier.mat");
 
             GameObject croco = Effect("CrocoDiseaseImpactEffect", 1f);
             Register(croco, "Prefabs/Effects/ImpactEffects/CrocoDiseaseImpactEffect", "RoR2/Base/Croco/CrocoDiseaseImpactEffect.prefab");
@@ -114,20 +91,18 @@ namespace RoR2
             focusedAssault.icon = Icon("texMercUtility2Icon", new Color(0.35f, 0.75f, 0.95f));
             Register(focusedAssault, RoR2BepInExPack.GameAssetPathsBetter.RoR2_Base_Merc.MercBodyFocusedAssault_asset);
 
-            baseContentPack = new ContentPack { identifier = "RoR2.BaseContent" };
-            baseContentPack.buffDefs.Add(RoR2Content.Buffs.All);
-            baseContentPack.buffDefs.Add(DLC1Content.Buffs.All);
-            baseContentPack.itemDefs.Add(new[] { DLC1Content.Items.StrengthenBurn });
-            baseContentPack.entityStateTypes.Add(new[]
+            BaseContentPack = new ContentPack { identifier = "RoR2.BaseContent" };
+            BaseContentPack.buffDefs.Add(RoR2Content.Buffs.All);
+            BaseContentPack.buffDefs.Add(DLC1Content.Buffs.All);
+            BaseContentPack.entityStateTypes.Add(new[]
             {
                 typeof(Idle), typeof(GenericCharacterMain), typeof(StunState), typeof(GenericCharacterDeath),
                 typeof(EntityStates.Mage.JetpackOn)
             });
-            baseContentPack.entityStateConfigurations.Add(new[] { prep, dash });
-            baseContentPack.skillDefs.Add(new[] { focusedAssault });
-            baseContentPack.networkSoundEventDefs.Add(new[] { impactSound });
-            baseContentPack.projectilePrefabs.Add(new[] { projectile });
-            baseContentPack.effectDefs.Add(new[]
+            BaseContentPack.skillDefs.Add(new[] { focusedAssault });
+            BaseContentPack.networkSoundEventDefs.Add(new[] { impactSound });
+            BaseContentPack.projectilePrefabs.Add(new[] { projectile });
+            BaseContentPack.effectDefs.Add(new[]
             {
                 new EffectDef(croco), new EffectDef(hitEffect), new EffectDef(orbEffect), new EffectDef(delayedEffect)
             });
@@ -180,11 +155,11 @@ namespace RoR2
             return sprite;
         }
 
-        private static SerializedField Field(string fieldName, string value) =>
-            new SerializedField { fieldName = fieldName, fieldValue = new SerializedValue { stringValue = value } };
-
-        private static SerializedField Field(string fieldName, Object value) =>
-            new SerializedField { fieldName = fieldName, fieldValue = new SerializedValue { objectValue = value } };
+        private static SerializedField Field(string fieldName, object value) => new SerializedField
+        {
+            fieldName = fieldName,
+            fieldValue = new SerializedValue { stringValue = value as string, objectValue = value as Object }
+        };
 
         private static EntityStateConfiguration Configuration(string stateName, params SerializedField[] fields)
         {

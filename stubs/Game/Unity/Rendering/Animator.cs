@@ -1,5 +1,5 @@
 // Stand-in for Unity's Animator: named layers (filled in by whoever builds the model), the state last
-// played on each layer, and float/bool parameters. No clips run and nothing is reported.
+// played on each layer, and float parameters. No clips run and nothing is reported.
 using System;
 using System.Collections.Generic;
 
@@ -12,27 +12,10 @@ namespace UnityEngine
 
         [NonSerialized] private Dictionary<int, string> states = new Dictionary<int, string>();
         [NonSerialized] private Dictionary<string, float> floats = new Dictionary<string, float>();
-        [NonSerialized] private Dictionary<string, bool> bools = new Dictionary<string, bool>();
 
         public int GetLayerIndex(string layerName) => layerNames == null ? -1 : Array.IndexOf(layerNames, layerName);
 
-        public void Play(string stateName) => Play(stateName, -1);
-
-        public void Play(string stateName, int layer, float normalizedTime = float.NegativeInfinity) => Enter(stateName, layer);
-
-        public void PlayInFixedTime(string stateName, int layer = -1, float fixedTime = float.NegativeInfinity) => Enter(stateName, layer);
-
-        public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = -1) => Enter(stateName, layer);
-
-        /// <summary>Stand-in only: the state last played on a layer, or null.</summary>
-        public string GetCurrentStateName(int layer) => states.TryGetValue(layer, out string s) ? s : null;
-
-        public void SetFloat(string name, float value) => floats[name] = value;
-        public float GetFloat(string name) => floats.TryGetValue(name, out float f) ? f : 0f;
-        public void SetBool(string name, bool value) => bools[name] = value;
-        public bool GetBool(string name) => bools.TryGetValue(name, out bool b) && b;
-
-        private void Enter(string stateName, int layer)
+        public void Play(string stateName, int layer = -1)
         {
             if (layer < 0) layer = 0;
             if (layerNames != null && layer >= layerNames.Length)
@@ -42,5 +25,11 @@ namespace UnityEngine
             }
             states[layer] = stateName;
         }
+
+        /// <summary>Stand-in only: the state last played on a layer, or null.</summary>
+        public string GetCurrentStateName(int layer) => states.TryGetValue(layer, out string s) ? s : null;
+
+        public void SetFloat(string name, float value) => floats[name] = value;
+        public float GetFloat(string name) => floats.TryGetValue(name, out float f) ? f : 0f;
     }
 }

@@ -34,17 +34,7 @@ namespace UnityEngine
         private GradientColorKey[] colors = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
         private GradientAlphaKey[] alphas = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
 
-        public GradientColorKey[] colorKeys
-        {
-            get => (GradientColorKey[])colors.Clone();
-            set => SetKeys(value, alphas);
-        }
-
-        public GradientAlphaKey[] alphaKeys
-        {
-            get => (GradientAlphaKey[])alphas.Clone();
-            set => SetKeys(colors, value);
-        }
+        public GradientColorKey[] colorKeys => (GradientColorKey[])colors.Clone();
 
         public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
         {
@@ -56,33 +46,24 @@ namespace UnityEngine
 
         public Color Evaluate(float time)
         {
-            Color c = Color.white;
-            for (int i = 0; i < colors.Length; i++)
-            {
-                if (i == 0 && time <= colors[0].time) { c = colors[0].color; break; }
-                if (i == colors.Length - 1) { c = colors[i].color; break; }
+            Color c = colors.Length == 0 ? Color.white : colors[colors.Length - 1].color;
+            for (int i = 0; i + 1 < colors.Length; i++)
                 if (time <= colors[i + 1].time)
                 {
-                    float span = colors[i + 1].time - colors[i].time;
-                    c = Color.Lerp(colors[i].color, colors[i + 1].color, span > 0f ? (time - colors[i].time) / span : 1f);
+                    c = Color.Lerp(colors[i].color, colors[i + 1].color, Frac(time, colors[i].time, colors[i + 1].time));
                     break;
                 }
-            }
-            float a = 1f;
-            for (int i = 0; i < alphas.Length; i++)
-            {
-                if (i == 0 && time <= alphas[0].time) { a = alphas[0].alpha; break; }
-                if (i == alphas.Length - 1) { a = alphas[i].alpha; break; }
+            c.a = alphas.Length == 0 ? 1f : alphas[alphas.Length - 1].alpha;
+            for (int i = 0; i + 1 < alphas.Length; i++)
                 if (time <= alphas[i + 1].time)
                 {
-                    float span = alphas[i + 1].time - alphas[i].time;
-                    a = Mathf.Lerp(alphas[i].alpha, alphas[i + 1].alpha, span > 0f ? (time - alphas[i].time) / span : 1f);
+                    c.a = Mathf.Lerp(alphas[i].alpha, alphas[i + 1].alpha, Frac(time, alphas[i].time, alphas[i + 1].time));
                     break;
                 }
-            }
-            c.a = a;
             return c;
         }
+
+        private static float Frac(float t, float t0, float t1) => t1 > t0 ? (t - t0) / (t1 - t0) : t > t0 ? 1f : 0f;
 
         internal Gradient Copy()
         {
@@ -99,9 +80,7 @@ namespace UnityEngine
         public float inTangent;
         public float outTangent;
 
-        public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
-
-        public Keyframe(float time, float value, float inTangent, float outTangent)
+        public Keyframe(float time, float value, float inTangent = 0f, float outTangent = 0f)
         {
             this.time = time;
             this.value = value;
@@ -117,20 +96,9 @@ namespace UnityEngine
 
         public AnimationCurve(params Keyframe[] keys)
         {
-            this.keys = keys;
+            keyArray = (Keyframe[])(keys ?? new Keyframe[0]).Clone();
+            Array.Sort(keyArray, (a, b) => a.time.CompareTo(b.time));
         }
-
-        public Keyframe[] keys
-        {
-            get => (Keyframe[])keyArray.Clone();
-            set
-            {
-                keyArray = (Keyframe[])(value ?? new Keyframe[0]).Clone();
-                Array.Sort(keyArray, (a, b) => a.time.CompareTo(b.time));
-            }
-        }
-
-        public int length => keyArray.Length;
 
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
         {

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum LineTextureMode { Stretch, Tile, DistributePerSegment, RepeatPerSegment }
+    public enum LineTextureMode { Stretch, Tile }
 
     public class LineRenderer : Renderer
     {
@@ -17,7 +17,6 @@ namespace UnityEngine
         public float widthMultiplier { get; set; } = 1f;
         public AnimationCurve widthCurve { get; set; } = new AnimationCurve(new Keyframe(0f, 1f));
         public int numCapVertices { get; set; }
-        public LineTextureMode textureMode { get; set; }
 
         public int positionCount
         {
@@ -29,8 +28,6 @@ namespace UnityEngine
         {
             if (index >= 0 && index < points.Length) points[index] = position;
         }
-
-        public Vector3 GetPosition(int index) => index >= 0 && index < points.Length ? points[index] : Vector3.zero;
 
         /// <summary>Sets up to positionCount points; positionCount itself is not changed.</summary>
         public void SetPositions(Vector3[] positions)
@@ -56,7 +53,7 @@ namespace UnityEngine
             set => gradient = Ends(startColor, value);
         }
 
-        internal static Gradient Ends(Color start, Color end)
+        private static Gradient Ends(Color start, Color end)
         {
             var g = new Gradient();
             g.SetKeys(new[] { new GradientColorKey(start, 0f), new GradientColorKey(end, 1f) },
@@ -84,10 +81,6 @@ namespace UnityEngine
             get => gradient.Copy();
             set => gradient = value != null ? value.Copy() : new Gradient();
         }
-
-        public int positionCount => points.Count;
-
-        public Vector3 GetPosition(int index) => points[index];
 
         public void Clear()
         {

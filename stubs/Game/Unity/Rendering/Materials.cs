@@ -122,18 +122,15 @@ namespace UnityEngine
 
         public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
         public Color GetColor(int id) => colors.TryGetValue(id, out Color c) ? c : Color.clear;
-        public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
-        public void SetColor(int id, Color value) => colors[id] = value;
+        public void SetColor(string name, Color value) => colors[Shader.PropertyToID(name)] = value;
 
         public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
         public float GetFloat(int id) => floats.TryGetValue(id, out float f) ? f : 0f;
-        public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
-        public void SetFloat(int id, float value) => floats[id] = value;
+        public void SetFloat(string name, float value) => floats[Shader.PropertyToID(name)] = value;
 
         public Texture GetTexture(string name) => GetTexture(Shader.PropertyToID(name));
         public Texture GetTexture(int id) => textures.TryGetValue(id, out Texture t) && t ? t : null;
-        public void SetTexture(string name, Texture value) => SetTexture(Shader.PropertyToID(name), value);
-        public void SetTexture(int id, Texture value) => textures[id] = value;
+        public void SetTexture(string name, Texture value) => textures[Shader.PropertyToID(name)] = value;
 
         public string[] GetTexturePropertyNames() => Names(textures.Keys);
 
@@ -159,30 +156,20 @@ namespace UnityEngine
     {
         private readonly Dictionary<int, Color> colors = new Dictionary<int, Color>();
         private readonly Dictionary<int, float> floats = new Dictionary<int, float>();
-        private readonly Dictionary<int, Texture> textures = new Dictionary<int, Texture>();
-
-        public bool isEmpty => colors.Count == 0 && floats.Count == 0 && textures.Count == 0;
-
-        public void Clear()
-        {
-            colors.Clear();
-            floats.Clear();
-            textures.Clear();
-        }
 
         public void SetColor(int id, Color value) => colors[id] = value;
         public Color GetColor(int id) => colors.TryGetValue(id, out Color c) ? c : Color.clear;
         public void SetFloat(int id, float value) => floats[id] = value;
         public float GetFloat(int id) => floats.TryGetValue(id, out float f) ? f : 0f;
-        public void SetTexture(int id, Texture value) => textures[id] = value;
-        public Texture GetTexture(int id) => textures.TryGetValue(id, out Texture t) ? t : null;
 
-        internal void CopyTo(MaterialPropertyBlock target)
+        /// <summary>Replaces to's values with from's (with none when from is null).</summary>
+        internal static void Copy(MaterialPropertyBlock from, MaterialPropertyBlock to)
         {
-            target.Clear();
-            foreach (var p in colors) target.colors[p.Key] = p.Value;
-            foreach (var p in floats) target.floats[p.Key] = p.Value;
-            foreach (var p in textures) target.textures[p.Key] = p.Value;
+            to.colors.Clear();
+            to.floats.Clear();
+            if (from == null) return;
+            foreach (var p in from.colors) to.colors[p.Key] = p.Value;
+            foreach (var p in from.floats) to.floats[p.Key] = p.Value;
         }
     }
 }

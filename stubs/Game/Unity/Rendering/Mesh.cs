@@ -1,5 +1,5 @@
 // Stand-in for Unity's Mesh: vertices, normals, UVs, triangles per submesh, bone weights and bind poses,
-// with normal and bounds recalculation; plus BoneWeight and a minimal affine Matrix4x4.
+// with normal and bounds recalculation; plus BoneWeight and Matrix4x4 (bind poses).
 using System;
 using System.Collections.Generic;
 
@@ -11,12 +11,10 @@ namespace UnityEngine
         public float weight0, weight1, weight2, weight3;
     }
 
-    /// <summary>Column-vector 4x4 matrix (m[row][column]) for affine transforms such as bind poses.</summary>
+    /// <summary>Column-vector 4x4 matrix (m[row][column]); only built, as bind poses.</summary>
     public struct Matrix4x4
     {
         public float m00, m01, m02, m03, m10, m11, m12, m13, m20, m21, m22, m23, m30, m31, m32, m33;
-
-        public static Matrix4x4 identity => new Matrix4x4 { m00 = 1f, m11 = 1f, m22 = 1f, m33 = 1f };
 
         public static Matrix4x4 TRS(Vector3 position, Quaternion rotation, Vector3 scale)
         {
@@ -31,74 +29,6 @@ namespace UnityEngine
                 m03 = position.x, m13 = position.y, m23 = position.z, m33 = 1f
             };
         }
-
-        /// <summary>Inverse of the affine part (the bottom row is taken as 0 0 0 1).</summary>
-        public Matrix4x4 inverse
-        {
-            get
-            {
-                float c00 = m11 * m22 - m12 * m21, c01 = m02 * m21 - m01 * m22, c02 = m01 * m12 - m02 * m11;
-                float det = m00 * c00 + m10 * c01 + m20 * c02;
-                if (Mathf.Abs(det) < 1e-12f) return default;
-                float k = 1f / det;
-                var r = new Matrix4x4
-                {
-                    m00 = c00 * k, m01 = c01 * k, m02 = c02 * k,
-                    m10 = (m12 * m20 - m10 * m22) * k, m11 = (m00 * m22 - m02 * m20) * k, m12 = (m02 * m10 - m00 * m12) * k,
-                    m20 = (m10 * m21 - m11 * m20) * k, m21 = (m01 * m20 - m00 * m21) * k, m22 = (m00 * m11 - m01 * m10) * k,
-                    m33 = 1f
-                };
-                Vector3 t = r.MultiplyVector(new Vector3(m03, m13, m23));
-                r.m03 = -t.x;
-                r.m13 = -t.y;
-                r.m23 = -t.z;
-                return r;
-            }
-        }
-
-        public Vector3 MultiplyPoint3x4(Vector3 p) => MultiplyVector(p) + new Vector3(m03, m13, m23);
-
-        public Vector3 MultiplyVector(Vector3 v) => new Vector3(
-            m00 * v.x + m01 * v.y + m02 * v.z,
-            m10 * v.x + m11 * v.y + m12 * v.z,
-            m20 * v.x + m21 * v.y + m22 * v.z);
-
-        public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
-        {
-            var r = new Matrix4x4();
-            for (int i = 0; i < 4; i++)
-                for (int j = 0; j < 4; j++)
-                {
-                    float sum = 0f;
-                    for (int k = 0; k < 4; k++) sum += a[i, k] * b[k, j];
-                    r[i, j] = sum;
-                }
-            return r;
-        }
-
-        public float this[int row, int column]
-        {
-            get
-            {
-                switch (row * 4 + column)
-                {
-                    case 0: return m00; case 1: return m01; case 2: return m02; case 3: return m03;
-                    case 4: return m10; case 5: return m11; case 6: return m12; case 7: return m13;
-                    case 8: return m20; case 9: return m21; case 10: return m22; case 11: return m23;
-                    case 12: return m30; case 13: return m31; case 14: return m32; default: return m33;
-                }
-            }
-            set
-            {
-                switch (row * 4 + column)
-                {
-                    case 0: m00 = value; break; case 1: m01 = value; break; case 2: m02 = value; break; case 3: m03 = value; break;
-                    case 4: m10 = value; break; case 5: m11 = value; break; case 6: m12 = value; break; case 7: m13 = value; break;
-                    case 8: m20 = value; break; case 9: m21 = value; break; case 10: m22 = value; break; case 11: m23 = value; break;
-                    case 12: m30 = value; break; case 13: m31 = value; break; case 14: m32 = value; break; default: m33 = value; break;
-                }
-            }
-        }
     }
 
     public sealed class Mesh : Object
@@ -110,13 +40,13 @@ namespace UnityEngine
         private Matrix4x4[] bindposeArray = new Matrix4x4[0];
         private List<int[]> submeshes = new List<int[]> { new int[0] };
 
-        public Bounds bounds { get; set; }
+        public Bounds bounds { get; private set; }
 
         public int vertexCount => vertexArray.Length;
 
         // Like Unity, the getters hand out copies and the setters keep copies.
         public Vector3[] vertices { get => Copy(vertexArray); set => vertexArray = Copy(value); }
-        public Vector3[] normals { get => Copy(normalArray); set => normalArray = Copy(value); }
+        public Vector3[] normals => Copy(normalArray);
         public Vector2[] uv { get => Copy(uvArray); set => uvArray = Copy(value); }
         public BoneWeight[] boneWeights { get => Copy(weightArray); set => weightArray = Copy(value); }
         public Matrix4x4[] bindposes { get => Copy(bindposeArray); set => bindposeArray = Copy(value); }
@@ -150,7 +80,7 @@ namespace UnityEngine
 
         public int[] GetTriangles(int submesh)
         {
-            if (submesh < 0 || submesh >= submeshes.Count) throw new IndexOutOfRangeException("Specified sub mesh is out of range. Must be greater or equal to 0 and less than subMeshCount.");
+            if (submesh < 0 || submesh >= submeshes.Count) throw new IndexOutOfRangeException("Specified sub mesh is out of range.");
             return Copy(submeshes[submesh]);
         }
 
@@ -170,13 +100,13 @@ namespace UnityEngine
         {
             if (indices == null || indices.Length % 3 != 0)
             {
-                Debug.LogError("Failed setting triangles. The number of supplied triangle indices must be a multiple of 3.");
+                Debug.LogError("Failed setting triangles. The number of indices must be a multiple of 3.");
                 return false;
             }
             foreach (int i in indices)
                 if (i < 0 || i >= vertexArray.Length)
                 {
-                    Debug.LogError("Failed setting triangles. Some indices are referencing out of bounds vertices.");
+                    Debug.LogError("Failed setting triangles. Some indices reference out of bounds vertices.");
                     return false;
                 }
             return true;

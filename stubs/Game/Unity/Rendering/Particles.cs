@@ -6,13 +6,11 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum ParticleSystemSimulationSpace { Local, World, Custom }
-    public enum ParticleSystemScalingMode { Hierarchy, Local, Shape }
-    public enum ParticleSystemShapeType { Sphere = 0, Hemisphere = 2, Cone = 4, Box = 5, Circle = 10 }
+    public enum ParticleSystemSimulationSpace { Local, World }
+    public enum ParticleSystemScalingMode { Hierarchy, Local }
+    public enum ParticleSystemShapeType { Sphere = 0, Cone = 4, Circle = 10 }
     public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
-    public enum ParticleSystemRenderMode { Billboard, Stretch, HorizontalBillboard, VerticalBillboard, Mesh, None }
-    public enum ParticleSystemCurveMode { Constant, Curve, TwoCurves, TwoConstants }
-    public enum ParticleSystemGradientMode { Color, Gradient, TwoColors, TwoGradients, RandomColor }
+    public enum ParticleSystemRenderMode { Billboard }
 
     public class ParticleSystemRenderer : Renderer
     {
@@ -22,90 +20,62 @@ namespace UnityEngine
     [RequireComponent(typeof(ParticleSystemRenderer))]
     public sealed class ParticleSystem : Component
     {
+        /// <summary>A constant, a random value between two constants, or a curve times a multiplier.</summary>
         public struct MinMaxCurve
         {
-            public ParticleSystemCurveMode mode;
-            public float constantMin, constantMax, curveMultiplier;
-            public AnimationCurve curve;
+            private float min, max, multiplier;
+            private AnimationCurve curve;
 
-            public MinMaxCurve(float constant) : this(constant, constant) { mode = ParticleSystemCurveMode.Constant; }
+            public MinMaxCurve(float constant) : this(constant, constant) { }
 
             public MinMaxCurve(float min, float max)
             {
-                mode = ParticleSystemCurveMode.TwoConstants;
-                constantMin = min;
-                constantMax = max;
-                curveMultiplier = 0f;
+                this.min = min;
+                this.max = max;
+                multiplier = 0f;
                 curve = null;
             }
 
             public MinMaxCurve(float multiplier, AnimationCurve curve)
             {
-                mode = ParticleSystemCurveMode.Curve;
-                constantMin = constantMax = 0f;
-                curveMultiplier = multiplier;
+                min = max = 0f;
+                this.multiplier = multiplier;
                 this.curve = curve;
             }
 
-            public float constant { get => constantMax; set => constantMax = value; }
-
-            public float Evaluate(float time) => Evaluate(time, 1f);
-
             /// <summary>time is the normalized time; lerpFactor picks between the min and the max.</summary>
-            public float Evaluate(float time, float lerpFactor)
-            {
-                switch (mode)
-                {
-                    case ParticleSystemCurveMode.TwoConstants: return Mathf.Lerp(constantMin, constantMax, lerpFactor);
-                    case ParticleSystemCurveMode.Curve:
-                    case ParticleSystemCurveMode.TwoCurves: return curve != null ? curve.Evaluate(time) * curveMultiplier : curveMultiplier;
-                    default: return constantMax;
-                }
-            }
+            internal float Evaluate(float time, float lerpFactor) =>
+                curve != null ? curve.Evaluate(time) * multiplier : Mathf.Lerp(min, max, lerpFactor);
 
             public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
         }
 
+        /// <summary>A colour, a random colour between two, or a gradient over the normalized time.</summary>
         public struct MinMaxGradient
         {
-            public ParticleSystemGradientMode mode;
-            public Color colorMin, colorMax;
-            public Gradient gradientMin, gradientMax;
+            private Color min, max;
+            private Gradient gradient;
 
-            public MinMaxGradient(Color color) : this(color, color) { mode = ParticleSystemGradientMode.Color; }
+            public MinMaxGradient(Color color) : this(color, color) { }
 
             public MinMaxGradient(Color min, Color max)
             {
-                mode = ParticleSystemGradientMode.TwoColors;
-                colorMin = min;
-                colorMax = max;
-                gradientMin = gradientMax = null;
+                this.min = min;
+                this.max = max;
+                gradient = null;
             }
 
             public MinMaxGradient(Gradient gradient)
             {
-                mode = ParticleSystemGradientMode.Gradient;
-                colorMin = colorMax = Color.white;
-                gradientMin = null;
-                gradientMax = gradient;
+                min = max = Color.white;
+                this.gradient = gradient;
             }
 
-            public Color color { get => colorMax; set => colorMax = value; }
-            public Gradient gradient { get => gradientMax; set => gradientMax = value; }
+            public Color color => max;
+            public Color colorMin => min;
 
-            public Color Evaluate(float time) => Evaluate(time, 1f);
-
-            public Color Evaluate(float time, float lerpFactor)
-            {
-                switch (mode)
-                {
-                    case ParticleSystemGradientMode.TwoColors: return Color.Lerp(colorMin, colorMax, lerpFactor);
-                    case ParticleSystemGradientMode.Gradient:
-                    case ParticleSystemGradientMode.TwoGradients: return gradientMax != null ? gradientMax.Evaluate(time) : Color.white;
-                    case ParticleSystemGradientMode.RandomColor: return gradientMax != null ? gradientMax.Evaluate(lerpFactor) : Color.white;
-                    default: return colorMax;
-                }
-            }
+            internal Color Evaluate(float time, float lerpFactor) =>
+                gradient != null ? gradient.Evaluate(time) : Color.Lerp(min, max, lerpFactor);
 
             public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
             public static implicit operator MinMaxGradient(Gradient gradient) => new MinMaxGradient(gradient);
@@ -228,8 +198,6 @@ namespace UnityEngine
         public ColorOverLifetimeModule colorOverLifetime => new ColorOverLifetimeModule(settings);
         public SizeOverLifetimeModule sizeOverLifetime => new SizeOverLifetimeModule(settings);
 
-        public bool isPlaying => playing;
-        public bool isEmitting => emitting;
         public int particleCount => particles.Count;
 
         public void Play(bool withChildren = true)
@@ -258,11 +226,6 @@ namespace UnityEngine
         public void Clear(bool withChildren = true)
         {
             foreach (ParticleSystem ps in Systems(withChildren)) ps.particles.Clear();
-        }
-
-        public void Emit(int count)
-        {
-            for (int i = 0; i < count; i++) Spawn(new EmitParams());
         }
 
         public void Emit(EmitParams emitParams, int count)
@@ -319,7 +282,7 @@ namespace UnityEngine
                                        + settings.rateOverDistance.Evaluate(t, Random.value) * (here - lastPosition).magnitude;
                     int count = (int)pendingEmission;
                     pendingEmission -= count;
-                    Emit(count);
+                    for (int i = 0; i < count; i++) Spawn(new EmitParams());
                 }
                 if (!settings.loop && time >= settings.duration) emitting = false;
             }
@@ -359,9 +322,7 @@ namespace UnityEngine
             switch (settings.shapeType)
             {
                 case ParticleSystemShapeType.Sphere:
-                case ParticleSystemShapeType.Hemisphere:
                     direction = Random.onUnitSphere;
-                    if (settings.shapeType == ParticleSystemShapeType.Hemisphere) direction.z = Mathf.Abs(direction.z);
                     position = direction * (settings.radius * Mathf.Lerp(inner, 1f, Mathf.Pow(Random.value, 1f / 3f)));
                     break;
                 case ParticleSystemShapeType.Circle:
@@ -373,10 +334,6 @@ namespace UnityEngine
                     float tilt = settings.angle * Mathf.Deg2Rad * d;
                     position = radial * (settings.radius * d);
                     direction = Vector3.forward * Mathf.Cos(tilt) + radial * Mathf.Sin(tilt);
-                    break;
-                case ParticleSystemShapeType.Box:
-                    position = new Vector3(Random.value - 0.5f, Random.value - 0.5f, Random.value - 0.5f);
-                    direction = Vector3.forward;
                     break;
                 default:
                     position = Vector3.zero;

@@ -9,7 +9,6 @@ namespace UnityEngine
     {
         private Material[] materialSlots = new Material[0];
         [NonSerialized] private MaterialPropertyBlock overrides;
-        [NonSerialized] private Material instanced;
 
         public bool enabled { get; set; } = true;
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
@@ -25,102 +24,24 @@ namespace UnityEngine
             }
         }
 
-        public Material[] sharedMaterials
-        {
-            get => (Material[])materialSlots.Clone();
-            set => materialSlots = value == null ? new Material[0] : (Material[])value.Clone();
-        }
-
-        /// <summary>The renderer's own copy of its first material, made on first use as Unity does.</summary>
-        public Material material
-        {
-            get
-            {
-                Material shared = sharedMaterial;
-                if (!shared || shared == instanced) return shared;
-                instanced = new Material(shared) { name = shared.name + " (Instance)" };
-                sharedMaterial = instanced;
-                return instanced;
-            }
-            set => sharedMaterial = value;
-        }
-
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
 
-        public void GetPropertyBlock(MaterialPropertyBlock properties)
-        {
-            if (overrides != null) overrides.CopyTo(properties);
-            else properties.Clear();
-        }
+        public void GetPropertyBlock(MaterialPropertyBlock properties) => MaterialPropertyBlock.Copy(overrides, properties);
 
         public void SetPropertyBlock(MaterialPropertyBlock properties)
         {
-            if (properties == null)
-            {
-                overrides = null;
-                return;
-            }
-            if (overrides == null) overrides = new MaterialPropertyBlock();
-            properties.CopyTo(overrides);
-        }
-
-        /// <summary>World axis-aligned box around a local box under a transform.</summary>
-        internal static Bounds ToWorld(Bounds local, Transform t)
-        {
-            var world = new Bounds(t.TransformPoint(local.center), Vector3.zero);
-            for (int i = 0; i < 8; i++)
-            {
-                Vector3 corner = local.center + Vector3.Scale(local.extents,
-                    new Vector3((i & 1) == 0 ? -1f : 1f, (i & 2) == 0 ? -1f : 1f, (i & 4) == 0 ? -1f : 1f));
-                world.Encapsulate(t.TransformPoint(corner));
-            }
-            return world;
+            if (properties == null) overrides = null;
+            else MaterialPropertyBlock.Copy(properties, overrides ?? (overrides = new MaterialPropertyBlock()));
         }
     }
 
     public class MeshRenderer : Renderer
     {
-        public override Bounds bounds
-        {
-            get
-            {
-                MeshFilter filter = GetComponent<MeshFilter>();
-                return filter && filter.sharedMesh ? ToWorld(filter.sharedMesh.bounds, transform) : base.bounds;
-            }
-        }
     }
 
     public class MeshFilter : Component
     {
-        private Mesh meshValue;
-        [NonSerialized] private bool ownsMesh;
-
-        public Mesh sharedMesh
-        {
-            get => meshValue;
-            set
-            {
-                meshValue = value;
-                ownsMesh = false;
-            }
-        }
-
-        /// <summary>The filter's own copy of its mesh, made on first use as Unity does.</summary>
-        public Mesh mesh
-        {
-            get
-            {
-                if (sharedMesh && !ownsMesh)
-                {
-                    Mesh copy = Object.Instantiate(sharedMesh);
-                    copy.name = sharedMesh.name + " Instance";
-                    meshValue = copy;
-                    ownsMesh = true;
-                }
-                return sharedMesh;
-            }
-            set => sharedMesh = value;
-        }
+        public Mesh sharedMesh { get; set; }
     }
 
     public class SkinnedMeshRenderer : Renderer
@@ -130,7 +51,20 @@ namespace UnityEngine
         public Transform rootBone { get; set; }
         public bool updateWhenOffscreen { get; set; }
 
-        public override Bounds bounds =>
-            sharedMesh ? ToWorld(sharedMesh.bounds, rootBone ? rootBone : transform) : base.bounds;
+        /// <summary>World axis-aligned box around the mesh's bounds under the root bone.</summary>
+        public override Bounds bounds
+        {
+            get
+            {
+                if (!sharedMesh) return base.bounds;
+                Transform t = rootBone ? rootBone : transform;
+                Bounds local = sharedMesh.bounds;
+                var world = new Bounds(t.TransformPoint(local.center), Vector3.zero);
+                for (int i = 0; i < 8; i++)
+                    world.Encapsulate(t.TransformPoint(local.center + Vector3.Scale(local.extents,
+                        new Vector3((i & 1) == 0 ? -1f : 1f, (i & 2) == 0 ? -1f : 1f, (i & 4) == 0 ? -1f : 1f))));
+                return world;
+            }
+        }
     }
 }

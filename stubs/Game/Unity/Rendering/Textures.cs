@@ -9,28 +9,19 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
-    public enum TextureFormat
-    {
-        Alpha8 = 1,
-        RGB24 = 3,
-        RGBA32 = 4,
-        ARGB32 = 5,
-        BGRA32 = 14,
-        RGBAHalf = 17,
-        RGBAFloat = 20
-    }
+    public enum TextureFormat { RGBA32 = 4 }
+    public enum RenderTextureFormat { ARGB32 = 0 }
+    public enum RenderTextureReadWrite { Default = 0, sRGB = 2 }
+    public enum TextureWrapMode { Repeat, Clamp }
+    public enum FilterMode { Point, Bilinear }
 
-    public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7, ARGBFloat = 11, DefaultHDR = 9 }
-    public enum RenderTextureReadWrite { Default, Linear, sRGB }
-    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
-    public enum FilterMode { Point, Bilinear, Trilinear }
-
+    /// <summary>Every texture here stores 8 bits per channel.</summary>
     public class Texture : Object
     {
         protected int widthValue, heightValue;
 
-        public virtual int width => widthValue;
-        public virtual int height => heightValue;
+        public int width => widthValue;
+        public int height => heightValue;
         public TextureWrapMode wrapMode { get; set; }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public int anisoLevel { get; set; } = 1;
@@ -53,18 +44,13 @@ namespace UnityEngine
             return Color.Lerp(bottom, top, fy);
         }
 
-        internal int Wrap(int i, int size)
+        private int Wrap(int i, int size)
         {
             if (wrapMode == TextureWrapMode.Repeat) return ((i % size) + size) % size;
             return i < 0 ? 0 : i >= size ? size - 1 : i;
         }
 
-        /// <summary>Rounds to 8 bits per channel, as an 8-bit format stores a colour.</summary>
-        internal static Color Quantize(Color c, bool eightBit, bool alpha = true)
-        {
-            if (!eightBit) return c;
-            return new Color(Q(c.r), Q(c.g), Q(c.b), alpha ? Q(c.a) : 1f);
-        }
+        internal static Color Quantize(Color c) => new Color(Q(c.r), Q(c.g), Q(c.b), Q(c.a));
 
         private static float Q(float f) => Mathf.Round(Mathf.Clamp01(f) * 255f) / 255f;
     }
@@ -74,23 +60,12 @@ namespace UnityEngine
         private Color[] cpu;
         private Color[] gpu;
 
-        public TextureFormat format { get; private set; }
-        public bool isReadable => cpu != null;
-
-        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
-
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
-            : this(width, height, textureFormat, mipChain, false) { }
-
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear)
+        public Texture2D(int width, int height, TextureFormat textureFormat = TextureFormat.RGBA32, bool mipChain = true, bool linear = false)
         {
-            format = textureFormat;
             Resize(width, height);
         }
 
         internal override Color[] GpuPixels => gpu;
-
-        private bool EightBit => format != TextureFormat.RGBAHalf && format != TextureFormat.RGBAFloat;
 
         private void Resize(int w, int h)
         {
@@ -100,17 +75,9 @@ namespace UnityEngine
             gpu = new Color[cpu.Length];
         }
 
-        private Color Store(Color c)
-        {
-            if (format == TextureFormat.Alpha8) return new Color(0f, 0f, 0f, Quantize(c, true).a);
-            return Quantize(c, EightBit, format != TextureFormat.RGB24);
-        }
-
         private void CheckReadable()
         {
-            if (cpu == null)
-                throw new UnityException("Texture '" + name + "' is not readable, the memory for it is not accessible from scripts. " +
-                                         "You can make the texture readable in the Texture Import Settings.");
+            if (cpu == null) throw new UnityException("Texture '" + name + "' is not readable, the memory for it is not accessible from scripts.");
         }
 
         public Color[] GetPixels()
@@ -123,20 +90,7 @@ namespace UnityEngine
         {
             CheckReadable();
             if (colors == null || colors.Length < cpu.Length) throw new ArgumentException("Array size must be at least width*height");
-            for (int i = 0; i < cpu.Length; i++) cpu[i] = Store(colors[i]);
-        }
-
-        public Color GetPixel(int x, int y)
-        {
-            CheckReadable();
-            return cpu[Wrap(x, widthValue) + Wrap(y, heightValue) * widthValue];
-        }
-
-        public void SetPixel(int x, int y, Color color)
-        {
-            CheckReadable();
-            if (x < 0 || y < 0 || x >= widthValue || y >= heightValue) return;
-            cpu[x + y * widthValue] = Store(color);
+            for (int i = 0; i < cpu.Length; i++) cpu[i] = Quantize(colors[i]);
         }
 
         /// <summary>Copies a block of RenderTexture.active (origin bottom left) into this texture at (destX, destY).</summary>
@@ -152,7 +106,7 @@ namespace UnityEngine
                     int fx = sx + x, fy = sy + y, tx = destX + x, ty = destY + y;
                     if (fx < 0 || fy < 0 || fx >= from.width || fy >= from.height) continue;
                     if (tx < 0 || ty < 0 || tx >= widthValue || ty >= heightValue) continue;
-                    cpu[tx + ty * widthValue] = Store(from.pixels[fx + fy * from.width]);
+                    cpu[tx + ty * widthValue] = Quantize(from.pixels[fx + fy * from.width]);
                 }
         }
 
@@ -168,7 +122,7 @@ namespace UnityEngine
         {
             Resize(w, h);
             if (pixels != null)
-                for (int i = 0; i < cpu.Length; i++) cpu[i] = Store(pixels[i]);
+                for (int i = 0; i < cpu.Length; i++) cpu[i] = Quantize(pixels[i]);
             Apply(true, markNonReadable);
         }
 
@@ -184,45 +138,32 @@ namespace UnityEngine
         private static readonly List<RenderTexture> freeTemporaries = new List<RenderTexture>();
 
         internal Color[] pixels;
-        private bool eightBit;
 
         public static RenderTexture active { get; set; }
 
-        public int depth { get; private set; }
-        public RenderTextureFormat format { get; private set; }
-
-        private RenderTexture(int width, int height, int depth, RenderTextureFormat format)
+        private RenderTexture(int width, int height)
         {
             widthValue = Math.Max(1, width);
             heightValue = Math.Max(1, height);
-            this.depth = depth;
-            this.format = format;
-            eightBit = format == RenderTextureFormat.ARGB32 || format == RenderTextureFormat.Default;
             pixels = new Color[widthValue * heightValue];
         }
 
         internal override Color[] GpuPixels => pixels;
 
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0,
-            RenderTextureFormat format = RenderTextureFormat.Default, RenderTextureReadWrite readWrite = RenderTextureReadWrite.Default)
+        /// <summary>Reuses a released texture of the same size (cleared), else makes one.</summary>
+        public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format, RenderTextureReadWrite readWrite)
         {
-            for (int i = 0; i < freeTemporaries.Count; i++)
-            {
-                RenderTexture rt = freeTemporaries[i];
-                if (rt.width != width || rt.height != height || rt.depth != depthBuffer || rt.format != format) continue;
-                freeTemporaries.RemoveAt(i);
-                Array.Clear(rt.pixels, 0, rt.pixels.Length);
-                return rt;
-            }
-            return new RenderTexture(width, height, depthBuffer, format) { name = "TempBuffer " + width + "x" + height };
+            RenderTexture rt = freeTemporaries.Find(t => t.width == width && t.height == height);
+            if (rt == null) return new RenderTexture(width, height) { name = "TempBuffer " + width + "x" + height };
+            freeTemporaries.Remove(rt);
+            Array.Clear(rt.pixels, 0, rt.pixels.Length);
+            return rt;
         }
 
         public static void ReleaseTemporary(RenderTexture temp)
         {
             if (temp && !freeTemporaries.Contains(temp)) freeTemporaries.Add(temp);
         }
-
-        internal void Write(int i, Color c) => pixels[i] = Quantize(c, eightBit);
     }
 
     public static class Graphics
@@ -234,7 +175,7 @@ namespace UnityEngine
             int w = dest.width, h = dest.height;
             for (int y = 0; y < h; y++)
                 for (int x = 0; x < w; x++)
-                    dest.Write(x + y * w, source ? source.Sample((x + 0.5f) / w, (y + 0.5f) / h) : Color.clear);
+                    dest.pixels[x + y * w] = Texture.Quantize(source ? source.Sample((x + 0.5f) / w, (y + 0.5f) / h) : Color.clear);
             RenderTexture.active = dest;
         }
     }
@@ -247,13 +188,11 @@ namespace UnityEngine
     public sealed class Sprite : Object
     {
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public float pixelsPerUnit { get; private set; }
 
         private Sprite() { }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f) =>
-            texture ? new Sprite { texture = texture, rect = rect, pixelsPerUnit = pixelsPerUnit } : null;
+            texture ? new Sprite { texture = texture } : null;
     }
 
     public static class ImageConversion
@@ -358,16 +297,7 @@ namespace UnityEngine
 
 namespace UnityEngine.Rendering
 {
-    public enum GraphicsDeviceType
-    {
-        Direct3D11 = 2,
-        Null = 4,
-        OpenGLES3 = 11,
-        Metal = 16,
-        OpenGLCore = 17,
-        Direct3D12 = 18,
-        Vulkan = 21
-    }
+    public enum GraphicsDeviceType { Null = 4, Vulkan = 21 }
 
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+    public enum ShadowCastingMode { Off, On }
 }

@@ -9,11 +9,8 @@ namespace RiskOfRuinaMod.Modules.Misc
     public class ArbiterPillarController : MonoBehaviour
     {
         internal const float Lifetime = 10f;
-        private const float GrowDuration = 1f;
-        private const float TickInterval = 0.5f;
 
         public float radius = 25f;
-        /// <summary>The current radius: 0 when placed, radius after a second.</summary>
         [System.NonSerialized]
         public float calculatedRadius;
 
@@ -23,20 +20,19 @@ namespace RiskOfRuinaMod.Modules.Misc
         private void FixedUpdate()
         {
             age += Time.fixedDeltaTime;
-            calculatedRadius = radius * Mathf.Clamp01(age / GrowDuration);
+            calculatedRadius = radius * Mathf.Clamp01(age);
 
             tickTimer -= Time.fixedDeltaTime;
             if (tickTimer <= 0f && NetworkServer.active)
             {
-                tickTimer = TickInterval;
-                Vector3 center = transform.position;
+                tickTimer = 0.5f;
                 foreach (CharacterBody body in CharacterBody.readOnlyInstancesList)
                 {
                     if (body && body.healthComponent && body.healthComponent.alive
-                        && (body.corePosition - center).sqrMagnitude <= calculatedRadius * calculatedRadius)
+                        && (body.corePosition - transform.position).sqrMagnitude <= calculatedRadius * calculatedRadius)
                     {
                         // Refreshed each tick, so it runs out shortly after the body leaves.
-                        body.AddTimedBuff(Buffs.pillarSpeedBuff, TickInterval * 2f);
+                        body.AddTimedBuff(Buffs.pillarSpeedBuff, 1f);
                     }
                 }
             }

@@ -1,6 +1,6 @@
 // Stand-in for the Risk of Ruina mod's shockwave zone: when it starts, the server makes the enemies in its
-// radius Feeble, shields the allies with a share of their full barrier and, when set to, destroys the
-// projectiles of other teams; then it lingers a moment and removes itself.
+// radius Feeble for 6 s, shields the allies with a share of their full barrier and, when set to, destroys
+// the projectiles of other teams; then it lingers a moment and removes itself.
 using RoR2;
 using RoR2.Projectile;
 using UnityEngine;
@@ -11,10 +11,8 @@ namespace RiskOfRuinaMod.Modules.Misc
     public class ArbiterShockwaveController : MonoBehaviour
     {
         internal const float Lifetime = 1f;
-        internal const float FeebleDuration = 6f;
 
         public float radius = 25f;
-        /// <summary>The share of each ally's full barrier they gain.</summary>
         public float barrierAmount = 0.1f;
         public bool destroyProjectiles = true;
 
@@ -22,23 +20,10 @@ namespace RiskOfRuinaMod.Modules.Misc
 
         private void Start()
         {
-            if (NetworkServer.active)
+            if (!NetworkServer.active)
             {
-                Pulse();
+                return;
             }
-        }
-
-        private void FixedUpdate()
-        {
-            age += Time.fixedDeltaTime;
-            if (age >= Lifetime)
-            {
-                Destroy(gameObject);
-            }
-        }
-
-        private void Pulse()
-        {
             TeamFilter filter = GetComponent<TeamFilter>();
             TeamIndex team = filter ? filter.teamIndex : TeamIndex.None;
             Vector3 center = transform.position;
@@ -51,33 +36,26 @@ namespace RiskOfRuinaMod.Modules.Misc
                 {
                     continue;
                 }
-                TeamIndex other = body.teamIndex;
-                if (other == team)
+                if (body.teamIndex == team)
                 {
                     health.AddBarrier(health.fullBarrier * barrierAmount);
                     shielded++;
                 }
-                else if (TeamManager.IsTeamEnemy(team, other))
+                else if (TeamManager.IsTeamEnemy(team, body.teamIndex))
                 {
-                    body.AddTimedBuff(Buffs.feebleDebuff, FeebleDuration);
+                    body.AddTimedBuff(Buffs.feebleDebuff, 6f);
                     feeble++;
                 }
             }
 
-            if (destroyProjectiles)
+            Collider[] hits = destroyProjectiles
+                ? Physics.OverlapSphere(center, radius, LayerIndex.projectile.mask, QueryTriggerInteraction.Collide) : new Collider[0];
+            foreach (Collider hit in hits)
             {
-                foreach (Collider hit in Physics.OverlapSphere(center, radius, LayerIndex.projectile.mask, QueryTriggerInteraction.Collide))
+                ProjectileController projectile = hit ? hit.GetComponentInParent<ProjectileController>() : null;
+                if (projectile && projectile.gameObject != gameObject && !(projectile.teamFilter && projectile.teamFilter.teamIndex == team))
                 {
-                    ProjectileController projectile = hit ? hit.GetComponentInParent<ProjectileController>() : null;
-                    if (!projectile || projectile.gameObject == gameObject
-                        || (projectile.teamFilter && projectile.teamFilter.teamIndex == team))
-                    {
-                        continue;
-                    }
-                    if (Asset.fairyDeleteEffect)
-                    {
-                        EffectManager.SpawnEffect(Asset.fairyDeleteEffect, new EffectData { origin = projectile.transform.position }, true);
-                    }
+                    EffectManager.SpawnEffect(Asset.fairyDeleteEffect, new EffectData { origin = projectile.transform.position }, true);
                     Destroy(projectile.gameObject);
                     cleared++;
                 }
@@ -85,6 +63,15 @@ namespace RiskOfRuinaMod.Modules.Misc
 
             EngineLoop.Report("info", name + " (radius " + radius.ToString("F1") + "): " + feeble + " Feeble, "
                 + shielded + " shielded, " + cleared + " projectiles destroyed");
+        }
+
+        private void FixedUpdate()
+        {
+            age += Time.fixedDeltaTime;
+            if (age >= Lifetime)
+            {
+                Destroy(gameObject);
+            }
         }
     }
 }

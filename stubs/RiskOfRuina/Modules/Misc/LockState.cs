@@ -12,35 +12,22 @@ namespace RiskOfRuinaMod.Modules.Misc
 
         private Vector3 lockedPosition;
 
-        /// <summary>Locks a body: the Lock debuff for 5 s less a second per resist stack (none past four or while
-        /// already Locked), a resist stack, the lock state on its body machine and the matching effect.</summary>
-        internal static bool Apply(CharacterBody target)
+        // The Lock debuff for 5 s less a second per resist stack (none past four or while already Locked), a
+        // resist stack, the lock state on its body machine and the matching effect.
+        internal static void Apply(CharacterBody target)
         {
-            if (!target || !Buffs.lockDebuff || !target.healthComponent || !target.healthComponent.alive)
-            {
-                return false;
-            }
             int stacks = target.GetBuffCount(Buffs.lockResistBuff);
-            if (stacks > 4 || target.HasBuff(Buffs.lockDebuff))
+            if (!target.healthComponent.alive || stacks > 4 || target.HasBuff(Buffs.lockDebuff))
             {
-                return false;
+                return;
             }
             float lockDuration = 5f - stacks;
             target.AddTimedBuff(Buffs.lockDebuff, lockDuration, 1);
             target.AddBuff(Buffs.lockResistBuff);
 
-            EntityStateMachine machine = EntityStateMachine.FindByCustomName(target.gameObject, "Body")
-                ?? target.GetComponent<EntityStateMachine>();
-            if (machine)
-            {
-                machine.SetState(new LockState { duration = lockDuration });
-            }
-            GameObject effect = Asset.LockEffect(stacks);
-            if (effect)
-            {
-                EffectManager.SpawnEffect(effect, new EffectData { origin = target.corePosition, rotation = Quaternion.identity }, true);
-            }
-            return true;
+            EntityStateMachine.FindByCustomName(target.gameObject, "Body")?.SetState(new LockState { duration = lockDuration });
+            GameObject[] effects = { Asset.lockEffect5s, Asset.lockEffect4s, Asset.lockEffect3s, Asset.lockEffect2s, Asset.lockEffect1s };
+            EffectManager.SpawnEffect(effects[Mathf.Min(stacks, 4)], new EffectData { origin = target.corePosition, rotation = Quaternion.identity }, true);
         }
 
         public override void OnEnter()

@@ -7,94 +7,60 @@ using RoR2;
 using RoR2.Skills;
 using UnityEngine;
 using UnityEngine.Networking;
-using UnityEngine.Rendering;
 
 namespace RiskOfRuinaMod.Modules.Survivors
 {
     public static class AnArbiter
     {
-        public const string BodyName = "ArbiterBody";
-        public const string Prefix = "COF_ARBITER_BODY_";
+        private const string Prefix = "COF_ARBITER_BODY_";
 
-        public static GameObject bodyPrefab;
-        public static GameObject displayPrefab;
-
-        public static SkillDef FairyCombo;
-        public static SkillDef Lock;
-        public static SkillDef Pillar;
         public static SkillDef Shockwave;
-
-        internal static readonly Color bodyColor = new Color(0.85f, 0.7f, 0.25f);
 
         internal static void Create()
         {
-            if (bodyPrefab)
-            {
-                return;
-            }
-            bodyPrefab = CreateBody();
-            displayPrefab = CreateDisplay(bodyPrefab.GetComponent<ModelLocator>().modelTransform.gameObject);
-            Prefabs.RegisterSurvivor(bodyPrefab, displayPrefab, Prefix + "NAME", bodyColor);
+            GameObject body = CreateBody();
+            GameObject display = CreateDisplay(body.GetComponent<ModelLocator>().modelTransform.gameObject);
+            Prefabs.RegisterSurvivor(body, display, Prefix + "NAME");
         }
 
         private static GameObject CreateBody()
         {
-            GameObject body = Prefabs.Create(BodyName);
+            GameObject body = Prefabs.Create("ArbiterBody");
             body.layer = LayerIndex.playerBody.intVal;
             body.AddComponent<NetworkIdentity>();
 
+            // Other stats keep CharacterBody's defaults.
             CharacterBody characterBody = body.AddComponent<CharacterBody>();
             characterBody.baseNameToken = Prefix + "NAME";
-            characterBody.subtitleNameToken = Prefix + "SUBTITLE";
-            characterBody.bodyColor = bodyColor;
             characterBody.baseMaxHealth = 110f;
-            characterBody.levelMaxHealth = 33f;
             characterBody.baseRegen = 1f;
-            characterBody.levelRegen = 0.2f;
-            characterBody.baseDamage = 12f;
-            characterBody.levelDamage = 2.4f;
-            characterBody.baseAttackSpeed = 1f;
-            characterBody.baseMoveSpeed = 7f;
-            characterBody.baseArmor = 0f;
-            characterBody.baseJumpPower = 15f;
-            characterBody.baseJumpCount = 1;
-            characterBody.baseCrit = 1f;
 
             CapsuleCollider capsule = body.AddComponent<CapsuleCollider>();
-            capsule.center = Vector3.zero;
             capsule.radius = 0.5f;
             capsule.height = 1.82f;
             characterBody.coreTransform = body.transform;
             characterBody.aimOriginTransform = Prefabs.Child(body.transform, "AimOrigin", new Vector3(0f, 0.6f, 0f)).transform;
 
             HealthComponent health = body.AddComponent<HealthComponent>();
-            TeamComponent team = body.AddComponent<TeamComponent>();
-            team.teamIndex = TeamIndex.Player;
+            body.AddComponent<TeamComponent>().teamIndex = TeamIndex.Player;
             body.AddComponent<CharacterMotor>();
             body.AddComponent<InputBankTest>();
-            CharacterCameraParams cameraParams = ScriptableObject.CreateInstance<CharacterCameraParams>();
-            cameraParams.name = "ccpArbiter";
-            body.AddComponent<CameraTargetParams>().cameraParams = cameraParams;
+            body.AddComponent<CameraTargetParams>();
 
             // The model sits at her feet under a base that turns her to face where she goes.
             Transform modelBase = Prefabs.Child(body.transform, "ModelBase", new Vector3(0f, -0.91f, 0f)).transform;
-            CharacterDirection direction = body.AddComponent<CharacterDirection>();
-            direction.targetTransform = modelBase;
-            direction.turnSpeed = 720f;
-            GameObject model = CreateModel(modelBase, characterBody, health);
+            body.AddComponent<CharacterDirection>().targetTransform = modelBase;
             ModelLocator locator = body.AddComponent<ModelLocator>();
-            locator.modelTransform = model.transform;
+            locator.modelTransform = CreateModel(modelBase, characterBody, health).transform;
             locator.modelBaseTransform = modelBase;
 
-            // -- state machines --
+            // No initial state on the body machine: it starts in its main state, whatever that is by then.
             EntityStateMachine bodyMachine = body.AddComponent<EntityStateMachine>();
             bodyMachine.customName = "Body";
-            // No initial state: the machine starts in its main state, whatever that is by then.
             bodyMachine.mainStateType = new SerializableEntityStateType(typeof(GenericCharacterMain));
             EntityStateMachine weaponMachine = body.AddComponent<EntityStateMachine>();
             weaponMachine.customName = "Weapon";
-            weaponMachine.initialStateType = new SerializableEntityStateType(typeof(Idle));
-            weaponMachine.mainStateType = new SerializableEntityStateType(typeof(Idle));
+            weaponMachine.initialStateType = weaponMachine.mainStateType = new SerializableEntityStateType(typeof(Idle));
             body.AddComponent<NetworkStateMachine>().stateMachines = new[] { bodyMachine, weaponMachine };
             CharacterDeathBehavior death = body.AddComponent<CharacterDeathBehavior>();
             death.deathStateMachine = bodyMachine;
@@ -103,29 +69,18 @@ namespace RiskOfRuinaMod.Modules.Survivors
             SetStateOnHurt hurt = body.AddComponent<SetStateOnHurt>();
             hurt.targetStateMachine = bodyMachine;
             hurt.idleStateMachine = new[] { weaponMachine };
-            hurt.canBeHitStunned = false;
 
-            // -- skills --
+            SkillDef fairy = Skills.CreateSkillDef(Prefix + "PRIMARY_FAIRY", "texArbiterPrimaryIcon", typeof(FairyCombo),
+                0f, InterruptPriority.Any, false, "KEYWORD_FAIRY");
+            fairy.cancelSprintingOnActivation = false;
             SkillLocator skills = body.AddComponent<SkillLocator>();
-            skills.passiveSkill = new SkillLocator.PassiveSkill
-            {
-                enabled = true,
-                skillNameToken = Prefix + "PASSIVE_NAME",
-                skillDescriptionToken = Prefix + "PASSIVE_DESCRIPTION",
-                icon = Asset.mainAssetBundle.LoadAsset<Sprite>("texArbiterPassiveIcon")
-            };
-            FairyCombo = Skills.CreateSkillDef(Prefix + "PRIMARY_FAIRY", "texArbiterPrimaryIcon", typeof(SkillStates.FairyCombo),
-                "Weapon", 1, 0f, InterruptPriority.Any, false, "KEYWORD_FAIRY");
-            FairyCombo.cancelSprintingOnActivation = false;
-            Lock = Skills.CreateSkillDef(Prefix + "SECONDARY_LOCK", "texArbiterSecondaryIcon", typeof(SkillStates.Lock),
-                "Weapon", 1, 10f, InterruptPriority.Skill, false, "KEYWORD_LOCK");
-            Pillar = Skills.CreateSkillDef(Prefix + "UTILITY_PILLARS", "texArbiterUtilityIcon", typeof(SkillStates.Pillar),
-                "Weapon", 1, 12f, InterruptPriority.Skill, false);
+            skills.primary = Skills.AddSlot(body, "Primary", fairy);
+            skills.secondary = Skills.AddSlot(body, "Secondary", Skills.CreateSkillDef(Prefix + "SECONDARY_LOCK",
+                "texArbiterSecondaryIcon", typeof(Lock), 10f, InterruptPriority.Skill, false, "KEYWORD_LOCK"));
+            skills.utility = Skills.AddSlot(body, "Utility", Skills.CreateSkillDef(Prefix + "UTILITY_PILLARS",
+                "texArbiterUtilityIcon", typeof(Pillar), 12f, InterruptPriority.Skill, false));
             Shockwave = Skills.CreateSkillDef(Prefix + "SPECIAL_SHOCKWAVE", "texArbiterSpecialIcon", typeof(ShockwaveState),
-                "Weapon", 1, 30f, InterruptPriority.Skill, true, "KEYWORD_FEEBLE");
-            skills.primary = Skills.AddSlot(body, "Primary", FairyCombo);
-            skills.secondary = Skills.AddSlot(body, "Secondary", Lock);
-            skills.utility = Skills.AddSlot(body, "Utility", Pillar);
+                30f, InterruptPriority.Skill, true, "KEYWORD_FEEBLE");
             skills.special = Skills.AddSlot(body, "Special", Shockwave);
             return body;
         }
@@ -134,23 +89,16 @@ namespace RiskOfRuinaMod.Modules.Survivors
         {
             GameObject model = Prefabs.Child(modelBase, "mdlArbiter", Vector3.zero);
 
-            // -- skeleton --
             Transform armature = Prefabs.Child(model.transform, "ArbiterArmature", Vector3.zero).transform;
             var bones = new Transform[ArbiterMesh.boneNames.Length];
-            var bindposes = new Matrix4x4[bones.Length];
             for (int i = 0; i < bones.Length; i++)
             {
                 int parent = ArbiterMesh.boneParents[i];
-                Vector3 local = ArbiterMesh.bonePositions[i] - (parent < 0 ? Vector3.zero : ArbiterMesh.bonePositions[parent]);
+                Vector3 local = ArbiterMesh.BonePosition(i) - (parent < 0 ? Vector3.zero : ArbiterMesh.BonePosition(parent));
                 bones[i] = Prefabs.Child(parent < 0 ? armature : bones[parent], ArbiterMesh.boneNames[i], local).transform;
-                bindposes[i] = Matrix4x4.TRS(-ArbiterMesh.bonePositions[i], Quaternion.identity, Vector3.one);
             }
-            Transform swingRight = Prefabs.Child(bones[14], "SwingRight", new Vector3(0f, -0.1f, 0.1f)).transform;
-            Transform swingLeft = Prefabs.Child(bones[10], "SwingLeft", new Vector3(0f, -0.1f, 0.1f)).transform;
 
-            // -- mesh and material --
             Mesh mesh = Asset.mainAssetBundle.LoadAsset<Mesh>("meshArbiter");
-            mesh.bindposes = bindposes;
             Material material = Asset.mainAssetBundle.LoadAsset<Material>("matArbiter");
             SkinnedMeshRenderer renderer = Prefabs.Child(model.transform, "meshArbiter", Vector3.zero).AddComponent<SkinnedMeshRenderer>();
             renderer.sharedMesh = mesh;
@@ -160,30 +108,17 @@ namespace RiskOfRuinaMod.Modules.Survivors
 
             CharacterModel characterModel = model.AddComponent<CharacterModel>();
             characterModel.body = characterBody;
-            characterModel.baseRendererInfos = new[]
-            {
-                new CharacterModel.RendererInfo
-                {
-                    renderer = renderer,
-                    defaultMaterial = material,
-                    defaultShadowCastingMode = ShadowCastingMode.On,
-                    ignoreOverlays = false
-                }
-            };
+            characterModel.baseRendererInfos = new[] { new CharacterModel.RendererInfo { renderer = renderer, defaultMaterial = material } };
             characterModel.mainSkinnedMeshRenderer = renderer;
 
-            ChildLocator childLocator = model.AddComponent<ChildLocator>();
-            childLocator.transformPairs = new[]
+            model.AddComponent<ChildLocator>().transformPairs = new[]
             {
-                Pair("Base", bones[0]), Pair("Pelvis", bones[1]), Pair("Chest", bones[4]), Pair("Head", bones[6]),
-                Pair("HandL", bones[10]), Pair("HandR", bones[14]), Pair("SwingLeft", swingLeft), Pair("SwingRight", swingRight),
-                Pair("Cape", bones[21]), Pair("FootL", bones[17]), Pair("FootR", bones[20])
+                Pair("HandR", bones[14]),
+                Pair("SwingLeft", Prefabs.Child(bones[10], "SwingLeft", new Vector3(0f, -0.1f, 0.1f)).transform),
+                Pair("SwingRight", Prefabs.Child(bones[14], "SwingRight", new Vector3(0f, -0.1f, 0.1f)).transform)
             };
+            model.AddComponent<Animator>().layerNames = new[] { "Base Layer", "Gesture, Override" };
 
-            Animator animator = model.AddComponent<Animator>();
-            animator.layerNames = new[] { "Base Layer", "Gesture, Override" };
-
-            // -- hurt box --
             GameObject hurtBoxObject = Prefabs.Child(model.transform, "HurtBox", new Vector3(0f, 0.91f, 0f));
             hurtBoxObject.layer = LayerIndex.entityPrecise.intVal;
             CapsuleCollider hurtCollider = hurtBoxObject.AddComponent<CapsuleCollider>();
@@ -193,13 +128,10 @@ namespace RiskOfRuinaMod.Modules.Survivors
             HurtBoxGroup hurtBoxGroup = model.AddComponent<HurtBoxGroup>();
             hurtBox.healthComponent = health;
             hurtBox.hurtBoxGroup = hurtBoxGroup;
-            hurtBox.isBullseye = true;
             hurtBox.indexInGroup = 0;
             hurtBoxGroup.hurtBoxes = new[] { hurtBox };
             hurtBoxGroup.mainHurtBox = hurtBox;
-            hurtBoxGroup.bullseyeCount = 1;
 
-            // -- default skin --
             SkinDef skin = Skins.CreateSkinDef(Prefix + "DEFAULT_SKIN_NAME", Asset.mainAssetBundle.LoadAsset<Sprite>("texArbiterSkinIcon"),
                 characterModel.baseRendererInfos, renderer, model);
             skin.meshReplacements = new[] { new SkinDef.MeshReplacement { renderer = renderer, mesh = mesh } };
@@ -209,53 +141,30 @@ namespace RiskOfRuinaMod.Modules.Survivors
             return model;
         }
 
-        // Her model as its own prefab, seated at a tea table with a plate, wearing the same skins.
+        // Her model as its own prefab, seated at a tea table with a plate, wearing the same skins; props have no mesh.
         private static GameObject CreateDisplay(GameObject model)
         {
             GameObject display = Object.Instantiate(model, Prefabs.Holder);
             display.name = "ArbiterDisplay";
-            display.transform.localPosition = Vector3.zero;
-            display.transform.localRotation = Quaternion.identity;
             display.GetComponent<CharacterModel>().body = null;
             Object.DestroyImmediate(display.GetComponent<HurtBoxGroup>());
             Object.DestroyImmediate(display.transform.Find("HurtBox").gameObject);
 
             Material wood = new Material(Shader.Find("Hopoo Games/Deferred/Standard")) { name = "matTeaSet" };
             wood.SetColor("_Color", new Color(0.35f, 0.22f, 0.12f));
-            Mesh box = BoxMesh();
-            GameObject table = Prop(display.transform, "Table", new Vector3(0f, 0f, 0.8f), new Vector3(0.9f, 0.75f, 0.7f), box, wood);
-            Prop(display.transform, "Chair", new Vector3(0f, 0f, -0.35f), new Vector3(0.5f, 0.5f, 0.5f), box, wood);
-            // The plate sits on the table top; the table is 0.75 tall, so undo its scale.
-            Prop(table.transform, "Plate", new Vector3(0f, 1f, 0f), new Vector3(0.3f / 0.9f, 0.02f / 0.75f, 0.3f / 0.7f), box, wood);
+            Transform table = Prop(display.transform, "Table", new Vector3(0f, 0f, 0.8f), new Vector3(0.9f, 0.75f, 0.7f), wood);
+            Prop(display.transform, "Chair", new Vector3(0f, 0f, -0.35f), new Vector3(0.5f, 0.5f, 0.5f), wood);
+            // The plate sits on the table top, undoing the table's scale.
+            Prop(table, "Plate", new Vector3(0f, 1f, 0f), new Vector3(0.3f / 0.9f, 0.02f / 0.75f, 0.3f / 0.7f), wood);
             return display;
         }
 
-        private static GameObject Prop(Transform parent, string propName, Vector3 position, Vector3 scale, Mesh mesh, Material material)
+        private static Transform Prop(Transform parent, string propName, Vector3 position, Vector3 scale, Material material)
         {
             GameObject prop = Prefabs.Child(parent, propName, position);
             prop.transform.localScale = scale;
-            prop.AddComponent<MeshFilter>().sharedMesh = mesh;
             prop.AddComponent<MeshRenderer>().sharedMaterial = material;
-            return prop;
-        }
-
-        // A unit box standing on its base.
-        private static Mesh BoxMesh()
-        {
-            var vertices = new Vector3[8];
-            for (int i = 0; i < 8; i++)
-            {
-                vertices[i] = new Vector3((i & 1) != 0 ? 0.5f : -0.5f, (i & 2) != 0 ? 1f : 0f, (i & 4) != 0 ? 0.5f : -0.5f);
-            }
-            Mesh mesh = new Mesh { name = "meshTeaProp" };
-            mesh.vertices = vertices;
-            mesh.triangles = new[]
-            {
-                1, 5, 7, 1, 7, 3, 0, 2, 6, 0, 6, 4, 2, 3, 7, 2, 7, 6,
-                0, 4, 5, 0, 5, 1, 4, 6, 7, 4, 7, 5, 0, 1, 3, 0, 3, 2
-            };
-            mesh.RecalculateBounds();
-            return mesh;
+            return prop.transform;
         }
 
         private static ChildLocator.NameTransformPair Pair(string childName, Transform transform) =>

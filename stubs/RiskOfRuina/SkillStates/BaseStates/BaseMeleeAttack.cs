@@ -1,6 +1,7 @@
-// Stand-in for the Risk of Ruina mod's base melee state: one swing that hits once part-way through (every
-// enemy in a sphere in front of her), then picks what comes next.
+// Stand-in for the Risk of Ruina mod's base melee state: one 0.5 s swing (scaled by attack speed) that hits once
+// at 40% of it (every enemy within 2.5 m of a point 1.5 m in front of her), then picks what comes next.
 using EntityStates;
+using RiskOfRuinaMod.Modules;
 using RoR2;
 using UnityEngine;
 
@@ -8,28 +9,21 @@ namespace RiskOfRuinaMod.SkillStates.BaseStates
 {
     public class BaseMeleeAttack : BaseSkillState
     {
-        protected float baseDuration = 0.5f;
-        protected float attackStartFraction = 0.4f;
         protected float damageCoefficient = 1f;
-        protected float hitRadius = 2.5f;
-        /// <summary>How far in front of her core the hit sphere's centre sits.</summary>
-        protected float hitReach = 1.5f;
-        protected float pushForce = 300f;
         protected string swingMuzzle = "SwingRight";
         protected string animationName = "Swipe1";
         protected string swingSound = "";
-        protected DamageSource damageSource = DamageSource.Primary;
 
         protected float duration;
-        protected bool hasFired;
-        /// <summary>Set when the primary button is pressed again, or still held when the swing ends.</summary>
+        private bool hasFired;
+        // Set when the primary button is pressed again, or still held when the swing ends.
         protected bool inputAgain;
         private bool ending;
 
         public override void OnEnter()
         {
             base.OnEnter();
-            duration = baseDuration / Mathf.Max(0.1f, attackSpeedStat);
+            duration = 0.5f / Mathf.Max(0.1f, attackSpeedStat);
             StartAimMode(duration + 1f);
             PlayAnimation("Gesture, Override", animationName, "Swipe.playbackRate", duration);
         }
@@ -37,11 +31,8 @@ namespace RiskOfRuinaMod.SkillStates.BaseStates
         public override void FixedUpdate()
         {
             base.FixedUpdate();
-            if (inputBank && inputBank.skill1.justPressed)
-            {
-                inputAgain = true;
-            }
-            if (!hasFired && fixedAge >= duration * attackStartFraction)
+            inputAgain |= inputBank && inputBank.skill1.justPressed;
+            if (!hasFired && fixedAge >= duration * 0.4f)
             {
                 hasFired = true;
                 FireAttack();
@@ -49,10 +40,7 @@ namespace RiskOfRuinaMod.SkillStates.BaseStates
             if (isAuthority && !ending && fixedAge >= duration)
             {
                 ending = true;
-                if (inputBank && inputBank.skill1.down)
-                {
-                    inputAgain = true;
-                }
+                inputAgain |= inputBank && inputBank.skill1.down;
                 SetNextState();
             }
         }
@@ -60,14 +48,8 @@ namespace RiskOfRuinaMod.SkillStates.BaseStates
         /// <summary>The swing: sound, effect and, on the authority, damage to each enemy in reach.</summary>
         public virtual void FireAttack()
         {
-            if (!string.IsNullOrEmpty(swingSound))
-            {
-                Util.PlaySound(swingSound, gameObject);
-            }
-            if (Modules.Asset.armSwingEffect)
-            {
-                EffectManager.SimpleMuzzleFlash(Modules.Asset.armSwingEffect, gameObject, swingMuzzle, true);
-            }
+            Util.PlaySound(swingSound, gameObject);
+            EffectManager.SimpleMuzzleFlash(Asset.armSwingEffect, gameObject, swingMuzzle, true);
             if (!isAuthority)
             {
                 return;
@@ -78,8 +60,8 @@ namespace RiskOfRuinaMod.SkillStates.BaseStates
             forward = forward.sqrMagnitude > 0.0001f ? forward.normalized : transform.forward;
             SphereSearch search = new SphereSearch
             {
-                origin = characterBody.corePosition + forward * hitReach,
-                radius = hitRadius,
+                origin = characterBody.corePosition + forward * 1.5f,
+                radius = 2.5f,
                 mask = LayerIndex.entityPrecise.mask,
                 queryTriggerInteraction = QueryTriggerInteraction.Collide
             };
@@ -100,11 +82,9 @@ namespace RiskOfRuinaMod.SkillStates.BaseStates
                     inflictor = gameObject,
                     damage = damageCoefficient * damageStat,
                     crit = crit,
-                    procCoefficient = 1f,
                     position = hurtBox.transform.position,
-                    force = forward * pushForce,
-                    damageType = new DamageTypeCombo(DamageType.Generic, DamageTypeExtended.Generic, damageSource),
-                    damageColorIndex = DamageColorIndex.Default
+                    force = forward * 300f,
+                    damageType = new DamageTypeCombo(DamageType.Generic, DamageTypeExtended.Generic, DamageSource.Primary)
                 });
                 OnHitEnemy(victim);
             }
