@@ -20,20 +20,14 @@ namespace RoR2
         public static readonly ReadOnlyCollection<CharacterBody> readOnlyInstancesList = new ReadOnlyCollection<CharacterBody>(instancesList);
 
         public string baseNameToken;
-        public string subtitleNameToken;
-        public Color bodyColor = Color.white;
         public BodyIndex bodyIndex = BodyIndex.None;
         public uint skinIndex;
         public Transform coreTransform;
         public Transform aimOriginTransform;
 
-        // Bodies stay at level 1, so the level* fields have no effect.
         public float baseMaxHealth = 100f;
-        public float levelMaxHealth = 30f;
         public float baseRegen;
-        public float levelRegen;
         public float baseDamage = 12f;
-        public float levelDamage = 2.4f;
         public float baseAttackSpeed = 1f;
         public float baseMoveSpeed = 7f;
         public float baseJumpPower = 15f;

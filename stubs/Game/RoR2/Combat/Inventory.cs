@@ -6,24 +6,11 @@ using UnityEngine;
 
 namespace RoR2
 {
-    public enum ItemIndex
-    {
-        None = -1
-    }
-
-    public enum ItemTier
-    {
-        Tier3 = 2,
-        NoTier = 5
-    }
-
     public class ItemDef : ScriptableObject
     {
-        public ItemIndex itemIndex = ItemIndex.None;
         public string nameToken;
         public string pickupToken;
         public string descriptionToken;
-        public ItemTier tier = ItemTier.NoTier;
 
         internal static ItemDef Create(string name)
         {
@@ -35,8 +22,6 @@ namespace RoR2
 
     public class Inventory : MonoBehaviour
     {
-        public event Action onInventoryChanged;
-
         [NonSerialized]
         private readonly Dictionary<ItemDef, int> counts = new Dictionary<ItemDef, int>();
 
@@ -49,7 +34,6 @@ namespace RoR2
             EngineLoop.Report("info", name + " holds " + counts[itemDef] + " " + itemDef.name);
             CharacterBody body = GetComponent<CharacterBody>();
             if (body) body.RecalculateStats();
-            onInventoryChanged?.Invoke();
         }
     }
 }

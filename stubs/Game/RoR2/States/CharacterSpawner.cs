@@ -62,7 +62,6 @@ namespace RoR2
             CharacterBody body = go.AddComponent<CharacterBody>();
             body.baseNameToken = name;
             body.baseMaxHealth = maxHealth;
-            body.levelMaxHealth = 0f;
             HealthComponent health = go.AddComponent<HealthComponent>();
             go.AddComponent<TeamComponent>().teamIndex = team;
             go.AddComponent<CharacterMotor>();

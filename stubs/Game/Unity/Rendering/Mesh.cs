@@ -1,5 +1,5 @@
-// Stand-in for Unity's Mesh: vertices, normals, UVs, triangles per submesh, bone weights and bind poses,
-// with normal and bounds recalculation; plus BoneWeight and Matrix4x4 (bind poses).
+// Stand-in for Unity's Mesh: vertices, normals, UVs, triangles per submesh and bone weights, with normal
+// and bounds recalculation; plus BoneWeight.
 using System;
 using System.Collections.Generic;
 
@@ -11,33 +11,12 @@ namespace UnityEngine
         public float weight0, weight1, weight2, weight3;
     }
 
-    /// <summary>Column-vector 4x4 matrix (m[row][column]); only built, as bind poses.</summary>
-    public struct Matrix4x4
-    {
-        public float m00, m01, m02, m03, m10, m11, m12, m13, m20, m21, m22, m23, m30, m31, m32, m33;
-
-        public static Matrix4x4 TRS(Vector3 position, Quaternion rotation, Vector3 scale)
-        {
-            Vector3 x = rotation * new Vector3(scale.x, 0f, 0f);
-            Vector3 y = rotation * new Vector3(0f, scale.y, 0f);
-            Vector3 z = rotation * new Vector3(0f, 0f, scale.z);
-            return new Matrix4x4
-            {
-                m00 = x.x, m10 = x.y, m20 = x.z,
-                m01 = y.x, m11 = y.y, m21 = y.z,
-                m02 = z.x, m12 = z.y, m22 = z.z,
-                m03 = position.x, m13 = position.y, m23 = position.z, m33 = 1f
-            };
-        }
-    }
-
     public sealed class Mesh : Object
     {
         private Vector3[] vertexArray = new Vector3[0];
         private Vector3[] normalArray = new Vector3[0];
         private Vector2[] uvArray = new Vector2[0];
         private BoneWeight[] weightArray = new BoneWeight[0];
-        private Matrix4x4[] bindposeArray = new Matrix4x4[0];
         private List<int[]> submeshes = new List<int[]> { new int[0] };
 
         public Bounds bounds { get; private set; }
@@ -49,7 +28,6 @@ namespace UnityEngine
         public Vector3[] normals => Copy(normalArray);
         public Vector2[] uv { get => Copy(uvArray); set => uvArray = Copy(value); }
         public BoneWeight[] boneWeights { get => Copy(weightArray); set => weightArray = Copy(value); }
-        public Matrix4x4[] bindposes { get => Copy(bindposeArray); set => bindposeArray = Copy(value); }
 
         /// <summary>All submeshes' triangles in order; setting it leaves a single submesh.</summary>
         public int[] triangles
@@ -151,7 +129,6 @@ namespace UnityEngine
             normalArray = Copy(normalArray);
             uvArray = Copy(uvArray);
             weightArray = Copy(weightArray);
-            bindposeArray = Copy(bindposeArray);
             var copies = new List<int[]>();
             foreach (int[] s in submeshes) copies.Add(Copy(s));
             submeshes = copies;
