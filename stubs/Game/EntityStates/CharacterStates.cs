@@ -79,6 +79,7 @@ namespace EntityStates
         public override void FixedUpdate()
         {
             base.FixedUpdate();
+            // Held in place: no steering while it lasts.
             if (characterMotor) characterMotor.moveDirection = Vector3.zero;
             if (isAuthority && fixedAge >= stunDuration) outer.SetNextStateToMain();
         }
@@ -86,20 +87,18 @@ namespace EntityStates
         public override InterruptPriority GetMinimumInterruptPriority() => InterruptPriority.Frozen;
     }
 
-    public class GenericCharacterDeath : BaseState
+    /// <summary>Held like a stun that never ends; the dead body stays 2 s before it is removed.</summary>
+    public class GenericCharacterDeath : StunState
     {
         public override void OnEnter()
         {
+            stunDuration = float.PositiveInfinity;
             base.OnEnter();
-            if (characterMotor) characterMotor.moveDirection = Vector3.zero;
-            if (characterBody) characterBody.isSprinting = false;
         }
 
         public override void FixedUpdate()
         {
             base.FixedUpdate();
-            if (characterMotor) characterMotor.moveDirection = Vector3.zero;
-            // The dead body stays 2 s before it is removed.
             if (fixedAge >= 2f && gameObject) Object.Destroy(gameObject);
         }
 
