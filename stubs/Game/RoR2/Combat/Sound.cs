@@ -18,10 +18,17 @@ public static class AkSoundEngine
     public static uint GetIDFromString(string name)
     {
         if (name == null) return 0;
+        var bytes = new List<byte>();
+        foreach (char c in name.ToLowerInvariant()) bytes.Add((byte)c);
+        return Fnv1a(bytes);
+    }
+
+    internal static uint Fnv1a(IEnumerable<byte> bytes)
+    {
         uint hash = 2166136261;
-        foreach (char c in name.ToLowerInvariant())
+        foreach (byte b in bytes)
         {
-            hash ^= (byte)c;
+            hash ^= b;
             hash *= 16777619;
         }
         return hash;
@@ -78,12 +85,7 @@ namespace R2API
             // Loads the bank and returns its id (a hash of its bytes).
             public static uint Add(byte[] bank)
             {
-                uint hash = 2166136261;
-                foreach (byte b in bank)
-                {
-                    hash ^= b;
-                    hash *= 16777619;
-                }
+                uint hash = AkSoundEngine.Fnv1a(bank);
                 AkBankManager.AddBank("bank " + hash.ToString("X8") + " (" + bank.Length + " bytes)");
                 return hash;
             }
