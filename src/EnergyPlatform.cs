@@ -153,7 +153,8 @@ namespace ArbiterRework
             main.startSpeed = new ParticleSystem.MinMaxCurve(0.1f, 0.4f);
             main.startSize = new ParticleSystem.MinMaxCurve(0.05f, 0.12f);
             main.startColor = new ParticleSystem.MinMaxGradient(trim, core);
-            main.gravityModifier = 0.05f;
+            // Negative, so gravity lifts the motes as they drift outward.
+            main.gravityModifier = -0.05f;
             // At 22 per second and at most 1.1 s of life, about 24 motes live at once, well under
             // this cap.
             main.maxParticles = 60;

@@ -134,6 +134,12 @@ namespace ArbiterRework.Tests
             Arbiter.transform.position = new Vector3(999.8f, 0f, 0f);
             Run("wait 0.1", "press special", "wait 0.5");
             Assert.NotNull(Find("ArbiterTeaPlatform"));
+            Transform platform = Find("ArbiterTeaPlatform").transform;
+            Run("wait 0.3");
+            var motes = new ParticleSystem.Particle[60];
+            int count = platform.Find("Motes").GetComponent<ParticleSystem>().GetParticles(motes);
+            Assert.NotEqual(0, count);
+            Assert.All(motes.Take(count), mote => Assert.True(mote.position.y > platform.position.y - 0.001f));
 
             SpawnArbiter("special 1");
             Arbiter.transform.position = new Vector3(0f, 6f, 0f);

@@ -179,7 +179,7 @@ namespace UnityEngine
             public MinMaxCurve sizeOverLifetime = 1f;
         }
 
-        private struct Particle
+        public struct Particle
         {
             public Vector3 position, velocity;
             public float lifetime, remaining, size, rotation;
@@ -199,6 +199,13 @@ namespace UnityEngine
         public SizeOverLifetimeModule sizeOverLifetime => new SizeOverLifetimeModule(settings);
 
         public int particleCount => particles.Count;
+
+        public int GetParticles(Particle[] into)
+        {
+            int count = Mathf.Min(into.Length, particles.Count);
+            particles.CopyTo(0, into, 0, count);
+            return count;
+        }
 
         public void Play(bool withChildren = true)
         {
