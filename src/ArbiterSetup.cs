@@ -69,7 +69,7 @@ namespace ArbiterRework
                 "COF_ARBITER_BODY_UTILITY_FAIRYASSAULT",
                 ReworkIcons.FairyAssault ?? LoadFairyAssaultIcon(),
                 typeof(FairyAssaultPrep),
-                "Body", 1, 8f,
+                "Body", 1, Values.fairyAssaultCooldown,
                 false, false,
                 EntityStates.InterruptPriority.PrioritySkill,
                 false, true,
@@ -159,7 +159,7 @@ namespace ArbiterRework
                 // has a controller.
                 if (wave && shockwavePrefab == RiskOfRuinaMod.Modules.Projectiles.shockwaveScepterPrefab)
                 {
-                    wave.barrierAmount = 0.30f;
+                    wave.barrierAmount = Values.shockwaveBarrierFraction;
                 }
 
                 if (shockwavePrefab && !shockwavePrefab.GetComponent<PinInPlace>())
@@ -223,8 +223,8 @@ namespace ArbiterRework
 
             // Up to 3 stocks, refilled one at a time every 12 seconds, so going from empty to full
             // takes 36 seconds.
-            def.baseMaxStock = 3;
-            def.baseRechargeInterval = 12f;
+            def.baseMaxStock = Values.shockwaveMaxStock;
+            def.baseRechargeInterval = Values.shockwaveChargeCooldown;
             def.rechargeStock = 1;
 
             // Holding for one charge should not spend two.
@@ -251,7 +251,7 @@ namespace ArbiterRework
                 Prefix + (scepter ? "SPECIAL_SCEPTERTEATIME" : "SPECIAL_TEATIME"),
                 icon,
                 scepter ? typeof(ScepterTeaTime) : typeof(TeaTime),
-                "Weapon", 1, 50f,
+                "Weapon", 1, Values.teaTimeCooldown,
                 false, true,
                 EntityStates.InterruptPriority.Skill,
                 true, false,

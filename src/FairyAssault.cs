@@ -54,7 +54,7 @@ namespace ArbiterRework
         internal static string dashSound = "";
         internal static string endSound = "";
         internal static string swingSound = "";
-        internal static float delayedDamageCoefficient = 7f;
+        internal static float delayedDamageCoefficient = Values.fairyAssaultDamageCoefficient;
         internal static float delayedProcCoefficient = 1f;
         internal static float delay = 1f;
         internal static float delayPerHit = 0f;
@@ -357,7 +357,7 @@ namespace ArbiterRework
             SphereSearch search = new SphereSearch
             {
                 origin = characterBody.corePosition,
-                radius = 4f
+                radius = Values.fairyAssaultHitRadius
             };
             // The precise entity mask finds hurt boxes rather than world geometry.
             search.mask = LayerIndex.entityPrecise.mask;

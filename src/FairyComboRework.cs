@@ -42,7 +42,7 @@ namespace ArbiterRework
             if (!shockwaveVisualDone)
             {
                 shockwaveVisualDone = true;
-                SwipeRingVisual.Spawn(characterBody, 2.5f);
+                SwipeRingVisual.Spawn(characterBody, Values.fairyShockwaveRadius);
             }
 
             if (isAuthority && !shockwaveFired)
@@ -56,10 +56,10 @@ namespace ArbiterRework
                     inflictor = gameObject,
                     teamIndex = GetTeam(),
                     position = characterBody.corePosition,
-                    radius = 2.5f,
-                    baseDamage = 1.5f * damageStat,
-                    procCoefficient = 0.75f,
-                    baseForce = 1500f,
+                    radius = Values.fairyShockwaveRadius,
+                    baseDamage = Values.fairyShockwaveDamageCoefficient * damageStat,
+                    procCoefficient = Values.fairyShockwaveProcCoefficient,
+                    baseForce = Values.fairyShockwaveForce,
                     bonusForce = Vector3.zero,
                     falloffModel = BlastAttack.FalloffModel.None,
                     damageColorIndex = DamageColorIndex.Default,

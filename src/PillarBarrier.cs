@@ -13,9 +13,6 @@ namespace ArbiterRework
     // barrier at 3% of their full barrier per second. Without a pillar the radius is 25 m.
     public class PillarBarrier : MonoBehaviour
     {
-        const float tickInterval = 0.25f;
-        const float shieldFraction = 0.03f;
-
         ArbiterPillarController pillar;
         TeamFilter teamFilter;
         float timer;
@@ -34,7 +31,7 @@ namespace ArbiterRework
             // Timer starts at zero, so the first FixedUpdate ticks at once; after that the
             // countdown restarts at 0.25 s.
             if (timer > 0f) return;
-            timer = tickInterval;
+            timer = Values.pillarBarrierInterval;
 
             float radius = pillar ? pillar.calculatedRadius : 25f;
             // A calculatedRadius of zero or less falls back to the controller's base radius.
@@ -49,7 +46,7 @@ namespace ArbiterRework
                 HealthComponent health = ally.body ? ally.body.healthComponent : null;
                 // Worked: with fullBarrier 100, each tick adds 100 × 0.03 × 0.25 = 0.75, which is
                 // 3 per second over four ticks.
-                if (health && health.alive) health.AddBarrier(health.fullBarrier * shieldFraction * tickInterval);
+                if (health && health.alive) health.AddBarrier(health.fullBarrier * Values.pillarBarrierFractionPerSecond * Values.pillarBarrierInterval);
             }
         }
     }

@@ -117,7 +117,7 @@ namespace ArbiterRework
             orig(self);
             if (self && ReworkContent.teaTimeArmorBuff && self.HasBuff(ReworkContent.teaTimeArmorBuff))
             {
-                self.armor += 100f;
+                self.armor += Values.teaTimeArmor;
             }
         }
 
@@ -133,7 +133,7 @@ namespace ArbiterRework
 
             // The burst is centred on the victim and uses the attacker's current damage and a
             // fresh crit roll.
-            ShockwaveBlast.Fire(attacker.gameObject, victim.corePosition, 0,
+            ShockwaveBlast.Fire(attacker.gameObject, victim.corePosition, Values.lockKillShockwaveTier,
                 false, attacker.damage, attacker.RollCrit(), 1f);
             if (ReworkContent.shockwaveSound)
             {

@@ -2,8 +2,8 @@
  * Supplies the rework's player-facing text. AddOverlay replaces the text of tokens the Risk of
  * Ruina mod already defines, and Add creates the keys for the new skills and skins. Descriptions
  * are built from shared sentences and from Pct, which turns a damage coefficient into a
- * percentage. Every number here is a literal, so it must be changed by hand whenever the matching
- * skill value changes.
+ * percentage. The numbers come from Values where it names them; the rest are literals, which must
+ * be changed by hand whenever the matching skill value changes.
  */
 using System;
 using R2API;
@@ -50,47 +50,47 @@ namespace ArbiterRework
                 "Every attack plants <style=cIsUtility>Fairy</style>. Hold jump in the air to <style=cIsUtility>float</style>. Her trim glows brighter the more <style=cIsHealing>barrier</style> she has.");
             LanguageAPI.AddOverlay("COF_ARBITER_BODY_PRIMARY_FAIRY_DESCRIPTION",
                 "Swipe and launch a Fairy bolt, each for <style=cIsDamage>75% damage</style>. Every third cast also releases a <style=cIsUtility>shockwave</style> around you for <style=cIsDamage>"
-                + Pct(1.5f) + " damage</style> that knocks enemies away.");
+                + Pct(Values.fairyShockwaveDamageCoefficient) + " damage</style> that knocks enemies away.");
             LanguageAPI.AddOverlay("COF_ARBITER_BODY_SECONDARY_LOCK_DESCRIPTION",
                 "Freeze a targeted enemy with <style=cIsUtility>Lock</style>, hitting it for <style=cIsDamage>300% damage</style>. If it dies while Locked, it bursts in a <style=cIsDamage>"
-                + Pct(5f) + " damage</style> Shockwave.");
+                + Pct(Values.shockwaveMinDamageCoefficient) + " damage</style> Shockwave.");
             LanguageAPI.AddOverlay("COF_ARBITER_BODY_UTILITY_PILLARS_DESCRIPTION",
                 "Raise a pillar that strikes for <style=cIsDamage>500% damage</style>. Anyone inside moves and attacks <style=cIsUtility>twice as fast</style>, friend or foe. Allies inside gain <style=cIsUtility>"
-                + Pct(0.03f) + " of their health as Barrier per second</style>, and enemy projectiles that enter are <style=cIsUtility>erased</style>.");
-            // The literal 3 is concatenated into the text, producing "Stores up to 3 charges."
+                + Pct(Values.pillarBarrierFractionPerSecond) + " of their health as Barrier per second</style>, and enemy projectiles that enter are <style=cIsUtility>erased</style>.");
+            // The stock count is concatenated into the text, producing "Stores up to 3 charges."
             LanguageAPI.AddOverlay("COF_ARBITER_BODY_SPECIAL_SHOCKWAVE_DESCRIPTION",
-                "Unleash a burst around you for <style=cIsDamage>" + Pct(5f)
+                "Unleash a burst around you for <style=cIsDamage>" + Pct(Values.shockwaveMinDamageCoefficient)
                 + " damage</style>. Follow up quickly and the next bursts grow to <style=cIsDamage>"
-                + Pct(10f) + "</style>, then <style=cIsDamage>"
-                + Pct(15f) + "</style>. Stores up to "
-                + 3 + " charges. "
+                + Pct(Values.shockwaveMidDamageCoefficient) + "</style>, then <style=cIsDamage>"
+                + Pct(Values.shockwaveMaxDamageCoefficient) + "</style>. Stores up to "
+                + Values.shockwaveMaxStock + " charges. "
                 + Weakens);
             // Same text as the standard Shockwave up to the third burst, which is listed at 5000%
             // here. The description also gets Blessing.
             LanguageAPI.AddOverlay("COF_ARBITER_BODY_SPECIAL_SCEPTERSHOCKWAVE_DESCRIPTION",
-                "Unleash a burst around you for <style=cIsDamage>" + Pct(5f)
+                "Unleash a burst around you for <style=cIsDamage>" + Pct(Values.shockwaveMinDamageCoefficient)
                 + " damage</style>. Follow up quickly and the bursts grow, and the third becomes an enormous <style=cIsDamage>"
-                + Pct(50f) + " damage</style> blast. Stores up to "
-                + 3 + " charges. "
+                + Pct(Values.shockwaveScepterDamageCoefficient) + " damage</style> blast. Stores up to "
+                + Values.shockwaveMaxStock + " charges. "
                 + Weakens + Blessing);
 
             LanguageAPI.Add("COF_ARBITER_BODY_UTILITY_FAIRYASSAULT_NAME", "Fairy Assault");
             LanguageAPI.Add("COF_ARBITER_BODY_UTILITY_FAIRYASSAULT_DESCRIPTION",
                 "Dash forward, <style=cIsUtility>invincible</style>, <style=cIsUtility>stunning</style> everything you pass through. A second later they take <style=cIsDamage>"
-                + Pct(7f) + " damage</style> and gain <style=cIsUtility>" + 3 + " Fairy</style>.");
+                + Pct(Values.fairyAssaultDamageCoefficient) + " damage</style> and gain <style=cIsUtility>" + Values.fairyAssaultFairyStacks + " Fairy</style>.");
 
             LanguageAPI.Add("COF_ARBITER_BODY_SPECIAL_TEATIME_NAME", "Tea Time");
-            // 100f is written out as "100", matching the flat +100 armor that the stat hook
+            // teaTimeArmor is written out as "100", matching the flat +100 armor that the stat hook
             // applies while the buff is active. Pct(5.5f) reads "550%".
             LanguageAPI.Add("COF_ARBITER_BODY_SPECIAL_TEATIME_DESCRIPTION",
-                "Summon your table and sit down for tea, rooted in place with <style=cIsUtility>+" + 100f + " armor</style>. Release three bursts while you sip, for <style=cIsDamage>"
+                "Summon your table and sit down for tea, rooted in place with <style=cIsUtility>+" + Values.teaTimeArmor + " armor</style>. Release three bursts while you sip, for <style=cIsDamage>"
                 + Pct(5.5f) + "</style>, <style=cIsDamage>" + Pct(11f)
                 + "</style> and <style=cIsDamage>" + Pct(16.5f) + " damage</style>. " + Weakens);
             LanguageAPI.Add("COF_ARBITER_BODY_SPECIAL_SCEPTERTEATIME_NAME", "Undegraded Tea Time");
             // Shares the standard Tea Time wording except for the third burst, which is listed at
             // 7500%, and the added Blessing.
             LanguageAPI.Add("COF_ARBITER_BODY_SPECIAL_SCEPTERTEATIME_DESCRIPTION",
-                "Summon your table and sit down for tea, rooted in place with <style=cIsUtility>+" + 100f + " armor</style>. Release three bursts while you sip, for <style=cIsDamage>"
+                "Summon your table and sit down for tea, rooted in place with <style=cIsUtility>+" + Values.teaTimeArmor + " armor</style>. Release three bursts while you sip, for <style=cIsDamage>"
                 + Pct(5.5f) + "</style>, <style=cIsDamage>" + Pct(11f)
                 + "</style>, then an enormous <style=cIsDamage>" + Pct(75f) + " damage</style> blast. " + Weakens + Blessing);
 

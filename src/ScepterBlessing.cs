@@ -118,7 +118,7 @@ namespace ArbiterRework
             ProjectileDamage damage = GetComponent<ProjectileDamage>();
             // Worked: Fire with radius 60 stores force 60, giving radius 60 and radiusSqr 3600; a
             // missing or non-positive force falls back to 40 m.
-            float radius = damage && damage.force > 0f ? damage.force : 40f;
+            float radius = damage && damage.force > 0f ? damage.force : Values.shockwaveMaxRadius;
             float radiusSqr = radius * radius;   // no sqrt per candidate
             TeamIndex ownerTeam = TeamComponent.GetObjectTeam(owner);
             Vector3 origin = transform.position;

@@ -18,7 +18,10 @@ namespace ArbiterRework
     {
         internal const int MaxTier = 2;
 
-        static readonly float[] damageCoefficients = { 5f, 10f, 15f };
+        static readonly float[] damageCoefficients =
+        {
+            Values.shockwaveMinDamageCoefficient, Values.shockwaveMidDamageCoefficient, Values.shockwaveMaxDamageCoefficient
+        };
 
         internal static GameObject GetZonePrefab(int tier, bool scepter)
         {
@@ -66,7 +69,7 @@ namespace ArbiterRework
             tier = Mathf.Clamp(tier, 0, MaxTier);
             bool big = scepter && tier >= MaxTier;
             // The blessing radius matches the blast radius: 60 m for the big cast, 40 m otherwise.
-            if (scepter) ScepterBlessing.Fire(attacker, position, big ? 60f : 40f);
+            if (scepter) ScepterBlessing.Fire(attacker, position, big ? Values.shockwaveScepterRadius : Values.shockwaveMaxRadius);
 
             // Worked: tier 1 with damageStat 12 and multiplier 1 gives 10 × 1 × 12 = 120 to
             // everything in 40 m with no falloff; the big cast gives 50 × 12 = 600 at half the
@@ -77,11 +80,11 @@ namespace ArbiterRework
                 inflictor = attacker,
                 teamIndex = TeamComponent.GetObjectTeam(attacker),
                 position = position,
-                procCoefficient = big ? 0.5f : 1f,
-                radius = big ? 60f : 40f,
+                procCoefficient = big ? Values.shockwaveScepterProcCoefficient : Values.shockwaveProcCoefficient,
+                radius = big ? Values.shockwaveScepterRadius : Values.shockwaveMaxRadius,
                 baseForce = big ? 8000f : 2000f,
                 bonusForce = Vector3.zero,
-                baseDamage = (big ? 50f : damageCoefficients[tier]) * damageMultiplier * damageStat,
+                baseDamage = (big ? Values.shockwaveScepterDamageCoefficient : damageCoefficients[tier]) * damageMultiplier * damageStat,
                 falloffModel = BlastAttack.FalloffModel.None,
                 damageColorIndex = DamageColorIndex.Default,
                 attackerFiltering = AttackerFiltering.NeverHitSelf,
@@ -112,8 +115,6 @@ namespace ArbiterRework
     // otherwise the combo starts over at tier 0.
     public class ShockwaveCombo : MonoBehaviour
     {
-        const float comboWindow = 4f;
-
         /// <summary>
         /// Starting at negative infinity makes the first cast always land on tier 0.
         /// </summary>
@@ -126,7 +127,7 @@ namespace ArbiterRework
             float now = Time.time;
             // Worked with max 2: casts at 0 s, 3 s, 6 s and 12 s give tiers 0, 1, 2, then 0, since
             // 12 − 6 is more than 4 s; a quick fourth cast after the 6 s cast would stay at 2.
-            int tier = now - lastCastTime <= comboWindow ? Mathf.Min(lastTier + 1, maxTier) : 0;
+            int tier = now - lastCastTime <= Values.shockwaveComboWindow ? Mathf.Min(lastTier + 1, maxTier) : 0;
             lastCastTime = now;
             lastTier = tier;
             return tier;

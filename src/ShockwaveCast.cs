@@ -31,16 +31,16 @@ namespace ArbiterRework
             {
                 var combo = GetComponent<ShockwaveCombo>();
                 // Without a ShockwaveCombo on the body the tier is 0.
-                tier = combo ? combo.NextTier(2) : 0;
+                tier = combo ? combo.NextTier(ShockwaveBlast.MaxTier) : 0;
             }
 
             // For example, attack speed 2 gives 0.25 s, with the wave going out at 0.05 s.
-            duration = 0.5f / attackSpeedStat;
+            duration = Values.shockwaveCastDuration / attackSpeedStat;
 
             characterBody.SetAimTimer(duration + 0.5f);
             characterBody.outOfCombatStopwatch = 0f;
 
-            PlayAnimation("Gesture, Override", "CastShockwave", "Shockwave.playbackRate", duration * 0.2f);
+            PlayAnimation("Gesture, Override", "CastShockwave", "Shockwave.playbackRate", duration * Values.shockwaveFireFraction);
         }
 
         public override void FixedUpdate()
@@ -49,7 +49,7 @@ namespace ArbiterRework
 
             // Runs on every instance, so hasFired is what keeps the sound and effect to one play
             // per cast.
-            if (!hasFired && fixedAge >= duration * 0.2f)
+            if (!hasFired && fixedAge >= duration * Values.shockwaveFireFraction)
             {
                 Fire();
             }
@@ -66,7 +66,7 @@ namespace ArbiterRework
 
             Util.PlaySound(ShockwaveBlast.GetSound(tier, IsScepter), gameObject);
             // The stronger shake needs both the scepter and tier 2 or above.
-            ShockwaveBlast.Shake(gameObject, IsScepter && tier >= 2);
+            ShockwaveBlast.Shake(gameObject, IsScepter && tier >= ShockwaveBlast.MaxTier);
 
             // The disease impact effect reads as a crack in the ground.
             GameObject slam = RoR2.LegacyResourcesAPI.Load<GameObject>("Prefabs/Effects/ImpactEffects/CrocoDiseaseImpactEffect");

@@ -65,11 +65,11 @@ namespace ArbiterRework
             seated.Add(characterBody);
             // Scaled by attack speed across the whole cast, with a floor of 0.1.
             float speed = Mathf.Max(0.1f, attackSpeedStat);
-            sitDuration = 0.4f + 0.8f / speed;
-            burstInterval = 3f / speed;
+            sitDuration = Values.teaTimeIntroDuration + Values.teaTimeSitDuration / speed;
+            burstInterval = Values.teaTimeBurstInterval / speed;
             // The scepter holds 0.25 s longer after the bursts, divided by attack speed.
-            outroStart = sitDuration + (6f + (IsScepter ? 0.45f : 0.2f)) / speed;
-            duration = outroStart + 1.2f;
+            outroStart = sitDuration + (6f + (IsScepter ? Values.teaTimeScepterLinger : Values.teaTimeLinger)) / speed;
+            duration = outroStart + Values.teaTimeOutroDuration;
             // Captured once; HoldStill pins to it every tick until the outro moves it.
             rootPosition = transform.position;
 
@@ -87,15 +87,15 @@ namespace ArbiterRework
 
             if (cameraTargetParams)
             {
-                // The handle is kept so OnExit can remove exactly this override; 0.5 is the
-                // blend-in time.
+                // The handle is kept so OnExit can remove exactly this override, blending in over
+                // teaTimeCameraTransitionIn.
                 cameraHandle = cameraTargetParams.AddParamsOverride(
                     new CameraTargetParams.CameraParamsOverrideRequest
                     {
                         cameraParamsData = GetCameraParams().data,
                         priority = 0f
                     },
-                    0.5f);
+                    Values.teaTimeCameraTransitionIn);
             }
         }
 
@@ -109,7 +109,7 @@ namespace ArbiterRework
             HoldStill();
 
             // The table comes in after a brief windup.
-            if (!seatedDown && fixedAge >= 0.4f)
+            if (!seatedDown && fixedAge >= Values.teaTimeIntroDuration)
             {
                 seatedDown = true;
                 Util.PlaySound("Ruina_Snap", gameObject);
@@ -138,22 +138,22 @@ namespace ArbiterRework
             }
 
             // After the beat, the arm comes up again.
-            if (outroStarted && !armRaised && fixedAge >= outroStart + 0.3f)
+            if (outroStarted && !armRaised && fixedAge >= outroStart + Values.teaTimeArmRaiseDelay)
             {
                 armRaised = true;
-                PlayAnimation("Gesture, Override", "CastShockwave", "Shockwave.playbackRate", 0.4f);
+                PlayAnimation("Gesture, Override", "CastShockwave", "Shockwave.playbackRate", Values.teaTimeArmRaiseDuration);
             }
 
             // Gated by time only, but its time is after the outro start, so it always follows
             // BeginOutro.
-            if (!evaporated && fixedAge >= outroStart + 0.3f + 0.4f)
+            if (!evaporated && fixedAge >= outroStart + Values.teaTimeArmRaiseDelay + Values.teaTimeArmRaiseDuration)
             {
                 evaporated = true;
                 Util.PlaySound("Ruina_Snap", gameObject);
                 GetComponent<TeaTimeVisual>()?.EvaporateTable();
             }
             // The cup goes shortly after the table.
-            if (evaporated && !cupGone && fixedAge >= outroStart + 0.3f + 0.4f + 0.18f)
+            if (evaporated && !cupGone && fixedAge >= outroStart + Values.teaTimeArmRaiseDelay + Values.teaTimeArmRaiseDuration + Values.teaTimeCupDelay)
             {
                 cupGone = true;
                 GetComponent<TeaTimeVisual>()?.EvaporateCup();
@@ -173,7 +173,7 @@ namespace ArbiterRework
 
             // The burst index doubles as the tier, so only the scepter's third burst gets the
             // stronger shake and the larger last argument.
-            bool faster = IsScepter && burst >= 2; // the scepter's last burst is the strong one
+            bool faster = IsScepter && burst >= ShockwaveBlast.MaxTier; // the scepter's last burst is the strong one
 
             Util.PlaySound(ShockwaveBlast.GetSound(burst, IsScepter), gameObject);
             ShockwaveBlast.Shake(gameObject, faster);
@@ -181,7 +181,7 @@ namespace ArbiterRework
             if (isAuthority)
             {
                 ShockwaveBlast.Fire(gameObject, transform.position, burst, IsScepter,
-                    damageStat, RollCrit(), faster ? 1.5f : 1.1f);
+                    damageStat, RollCrit(), faster ? Values.teaTimeScepterBlastMultiplier : Values.teaTimeDamageMultiplier);
             }
         }
 
@@ -199,7 +199,7 @@ namespace ArbiterRework
             moveRight = moveRight.sqrMagnitude > 0.001f ? moveRight.normalized : Vector3.right;
             // The step grows with the model's scale: scale 2 gives 2.6, and any scale under 0.5 is
             // floored to 0.65.
-            float offset = 1.3f * Mathf.Max(0.5f,
+            float offset = Values.teaTimeStepAside * Mathf.Max(0.5f,
                 characterBody.modelLocator && characterBody.modelLocator.modelTransform
                     ? characterBody.modelLocator.modelTransform.lossyScale.x : 1f);
 
@@ -222,7 +222,7 @@ namespace ArbiterRework
             if (settled != rootPosition)
             {
                 // A mist burst where the body reappears.
-                MistBurst.SpawnMaterialize(settled, 1.9f * (offset / 1.3f));
+                MistBurst.SpawnMaterialize(settled, 1.9f * (offset / Values.teaTimeStepAside));
                 rootPosition = settled;
                 // Without the motor reseat the holdstill just dragged the body back
                 // to the cast spot every fixed update.
@@ -292,7 +292,7 @@ namespace ArbiterRework
             // target was present at entry.
             if (cameraTargetParams && cameraHandle.isValid)
             {
-                cameraTargetParams.RemoveParamsOverride(cameraHandle, 0.8f);
+                cameraTargetParams.RemoveParamsOverride(cameraHandle, Values.teaTimeCameraTransitionOut);
             }
 
             base.OnExit();

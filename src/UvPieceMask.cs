@@ -50,7 +50,7 @@ namespace ArbiterRework
         internal static bool IsCape(float u, float v)
         {
             // Returns false for every UV when the mask could not be built.
-            return Arbiter != null && Arbiter.At(u, v) == 4;
+            return Arbiter != null && Arbiter.At(u, v) == CoatReweight.CoatPiece;
         }
 
         private readonly byte[] pieces;
@@ -309,7 +309,7 @@ namespace ArbiterRework
                 // Materials whose names contain "Mastery" peak at 9x instead of 4.5x. At boost 0.5
                 // and pulse 1, a normal material gets 1 + 3.5 × 0.5 = 2.75 times its base value.
                 var maxBoost = mat.name.Contains("Mastery")
-                    ? 9f
+                    ? MaxBoost * MasteryExtraBoost
                     : MaxBoost;
 
                 // Reading the block first keeps any other per-renderer overrides already set on
