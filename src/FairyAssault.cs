@@ -175,7 +175,7 @@ namespace ArbiterRework
             // Faster attack speed means a faster prep.
             duration = FairyAssaultValues.prepDuration / attackSpeedStat;
             PlayAnimation("Gesture, Override", "ChannelSpell", "Spell.playbackRate", this.duration);
-            Util.PlaySound(FairyAssaultValues.Pick(FairyAssaultValues.prepSound, "Play_merc_utility_variant_buildup"), gameObject);
+            Util.PlaySound(FairyAssaultValues.Pick(FairyAssaultValues.prepSound, ReworkSounds.DashPrep), gameObject);
 
             // Committed to the direction before the dash so the player can read where
             // the Arbiter is going.
@@ -291,11 +291,11 @@ namespace ArbiterRework
             // swing sounds play, and a missing dash sound falls back to the named event.
             if (ReworkSounds.bankLoaded)
             {
-                Util.PlaySound("Play_ArbiterRework_Dash", this.gameObject);
+                Util.PlaySound(ReworkSounds.FairyAssaultDash, this.gameObject);
             }
             else
             {
-                Util.PlaySound(FairyAssaultValues.Pick(FairyAssaultValues.dashSound, "Play_merc_utility_variant"), this.gameObject);
+                Util.PlaySound(FairyAssaultValues.Pick(FairyAssaultValues.dashSound, ReworkSounds.Dash), this.gameObject);
                 Util.PlaySound(FairyAssaultValues.swingSound, this.gameObject);
             }
             if (Asset.armSwingEffect)

@@ -226,7 +226,7 @@ namespace ArbiterRework
             // this branch until the loop is stopped.
             if (flying && playingId == 0 && ReworkSounds.bankLoaded)
             {
-                playingId = Util.PlaySound("Play_ArbiterRework_Hover", gameObject);
+                playingId = Util.PlaySound(ReworkSounds.HoverLoop, gameObject);
             }
             else if (!flying && playingId != 0)
             {

@@ -50,8 +50,8 @@ namespace ArbiterRework
             // bonus.
             buffDefs.Add(teaTimeArmorBuff);
 
-            mercImpactSound = CreateNetworkSound("Play_merc_sword_impact");
-            shockwaveSound = CreateNetworkSound("Play_Binah_Shockwave");
+            mercImpactSound = CreateNetworkSound(ReworkSounds.MercImpactFallback);
+            shockwaveSound = CreateNetworkSound(ReworkSounds.Shockwave);
         }
 
         private static NetworkSoundEventDef CreateNetworkSound(string eventName)

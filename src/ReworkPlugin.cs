@@ -28,7 +28,7 @@ namespace ArbiterRework
     [BepInDependency("com.bepis.r2api.language", BepInDependency.DependencyFlags.HardDependency)]
     [BepInDependency("com.bepis.r2api.prefab", BepInDependency.DependencyFlags.HardDependency)]
     [BepInDependency("com.bepis.r2api.sound", BepInDependency.DependencyFlags.HardDependency)]
-    [BepInDependency("com.DestroyedClone.AncientScepter", BepInDependency.DependencyFlags.SoftDependency)]
+    [BepInDependency(ScepterCompat.GUID, BepInDependency.DependencyFlags.SoftDependency)]
     [BepInIncompatibility("com.Scoops.AnArbiter")]
     [BepInIncompatibility("com.CalleRel.AnArbiter")]
     [NetworkCompatibility(CompatibilityLevel.EveryoneMustHaveMod, VersionStrictness.EveryoneNeedSameModVersion)]

@@ -41,8 +41,8 @@ namespace ArbiterRework
         {
             // The boom sound is reserved for the scepter's top tier; every other cast plays the
             // regular shockwave sound.
-            if (!scepter || tier < MaxTier) return "Play_Binah_Shockwave";
-            return "Play_Abiter_Special_Boom";
+            if (!scepter || tier < MaxTier) return ReworkSounds.Shockwave;
+            return ReworkSounds.BigShockwaveBoom;
         }
 
         internal static void Shake(GameObject owner, bool big)

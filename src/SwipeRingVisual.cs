@@ -198,12 +198,12 @@ namespace ArbiterRework
             if (echoesPlayed == 0 && age >= Echo1Delay)
             {
                 echoesPlayed = 1;
-                Util.PlaySound("Play_ArbiterRework_SwipeEcho1", follow.gameObject);
+                Util.PlaySound(ReworkSounds.SwipeEcho1, follow.gameObject);
             }
             if (echoesPlayed == 1 && age >= Echo2Delay)
             {
                 echoesPlayed = 2;
-                Util.PlaySound("Play_ArbiterRework_SwipeEcho2", follow.gameObject);
+                Util.PlaySound(ReworkSounds.SwipeEcho2, follow.gameObject);
             }
         }
     }

@@ -112,12 +112,12 @@ namespace ArbiterRework
             if (!seatedDown && fixedAge >= Values.teaTimeIntroDuration)
             {
                 seatedDown = true;
-                Util.PlaySound("Ruina_Snap", gameObject);
+                Util.PlaySound(ReworkSounds.Snap, gameObject);
                 GetComponent<TeaTimeVisual>()?.Show(characterBody);
                 // Its own sound for the appearing, when the bank is loaded.
                 if (ReworkSounds.bankLoaded)
                 {
-                    Util.PlaySound("Play_ArbiterRework_TeaAppear", gameObject);
+                    Util.PlaySound(ReworkSounds.TeaAppear, gameObject);
                 }
                 // Dropped to the seat pose on the snap.
                 PlayAnimation("Gesture, Override", "CastShockwaveEnd", "Shockwave.playbackRate", 0.1f);
@@ -149,7 +149,7 @@ namespace ArbiterRework
             if (!evaporated && fixedAge >= outroStart + Values.teaTimeArmRaiseDelay + Values.teaTimeArmRaiseDuration)
             {
                 evaporated = true;
-                Util.PlaySound("Ruina_Snap", gameObject);
+                Util.PlaySound(ReworkSounds.Snap, gameObject);
                 GetComponent<TeaTimeVisual>()?.EvaporateTable();
             }
             // The cup goes shortly after the table.
@@ -246,7 +246,7 @@ namespace ArbiterRework
             visual?.BeginOutro();
             if (ReworkSounds.bankLoaded)
             {
-                Util.PlaySound("Play_ArbiterRework_TeaAppear", gameObject);
+                Util.PlaySound(ReworkSounds.TeaAppear, gameObject);
             }
         }
 

@@ -170,7 +170,7 @@ namespace ArbiterRework
                 any = true;
             }
             // The sound plays only if at least one prop vanished and the soundbank is loaded.
-            if (any && ReworkSounds.bankLoaded) Util.PlaySound("Play_ArbiterRework_TeaTableVanish", gameObject);
+            if (any && ReworkSounds.bankLoaded) Util.PlaySound(ReworkSounds.TeaTableVanish, gameObject);
         }
 
         public void EvaporateCup()
@@ -188,7 +188,7 @@ namespace ArbiterRework
             // A set with no named props gets one larger burst above its origin instead of none.
             if (!spawned && vanished.Count == 0)
                 MistBurst.Spawn(teaSet.transform.position + Vector3.up * 0.6f, 0.8f, 24, 8);
-            if (ReworkSounds.bankLoaded) Util.PlaySound("Play_ArbiterRework_TeaCupVanish", gameObject);
+            if (ReworkSounds.bankLoaded) Util.PlaySound(ReworkSounds.TeaCupVanish, gameObject);
             vanished.Clear();
             // The platform fades out on its own, so only the reference is dropped here.
             if (platform)
