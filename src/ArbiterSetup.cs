@@ -34,7 +34,7 @@ namespace ArbiterRework
         /// </summary>
         internal static UnityEngine.GameObject FindArbiterBody()
         {
-            return System.Linq.Enumerable.FirstOrDefault(RiskOfRuinaMod.Modules.Prefabs.bodyPrefabs,
+            return RiskOfRuinaMod.Modules.Prefabs.bodyPrefabs.FirstOrDefault(
                 b => b && b.name == "ArbiterBody");
         }
 
@@ -178,7 +178,7 @@ namespace ArbiterRework
 
             // The survivor def is matched by prefab reference. The SeatedRig check guards both
             // display components together, so they are added once as a pair.
-            var def = System.Linq.Enumerable.FirstOrDefault(RiskOfRuinaMod.Modules.Prefabs.survivorDefinitions,
+            var def = RiskOfRuinaMod.Modules.Prefabs.survivorDefinitions.FirstOrDefault(
                 s => s && s.bodyPrefab == body);
 
             if (def && def.displayPrefab && !def.displayPrefab.GetComponent<SeatedRig>())
@@ -196,18 +196,18 @@ namespace ArbiterRework
         {
             // The scepter skill def is converted with its own cast state and otherwise the same
             // stock and timing as the base Shockwave.
-            var burst = RiskOfRuinaMod.Modules.Skills.scepterShockwaveDef;
+            var scepterShockwaveDef = RiskOfRuinaMod.Modules.Skills.scepterShockwaveDef;
 
-            if (burst)
+            if (scepterShockwaveDef)
             {
-                ConvertToBurstShockwave(burst, typeof(ScepterShockwaveCast));
+                ConvertToBurstShockwave(scepterShockwaveDef, typeof(ScepterShockwaveCast));
             }
 
             // Icon order: ReworkIcons.TeaTime first. If that is null, the scepter shockwave's icon
             // is used whenever that def exists. The base Tea Time icon is used only when that def
             // is absent.
             scepterTeaTimeDef = CreateTeaTimeDef(true,
-                ReworkIcons.TeaTime ?? (burst ? burst.icon : (teaTimeDef ? teaTimeDef.icon : null)));
+                ReworkIcons.TeaTime ?? (scepterShockwaveDef ? scepterShockwaveDef.icon : (teaTimeDef ? teaTimeDef.icon : null)));
         }
 
         /// <summary>

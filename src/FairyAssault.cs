@@ -324,15 +324,15 @@ namespace ArbiterRework
             {
                 // Root motion adds this distance for one step: at 70 units per second and a 0.02 s
                 // step, the body moves 1.4 units.
-                Vector3 vector = DashVelocity;
+                Vector3 velocity = DashVelocity;
                 // Moved through root motion rather than by overwriting the velocity,
                 // which fought the character motor.
-                characterMotor.rootMotion += vector * Time.fixedDeltaTime;
+                characterMotor.rootMotion += velocity * Time.fixedDeltaTime;
 
                 if (characterDirection)
                 {
-                    characterDirection.forward = vector;
-                    characterDirection.moveVector = vector;
+                    characterDirection.forward = velocity;
+                    characterDirection.moveVector = velocity;
                 }
 
                 characterBody.isSprinting = true;

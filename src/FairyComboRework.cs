@@ -75,10 +75,9 @@ namespace ArbiterRework
             base.SetNextState();
 
             // A plain follow-up combo state is swapped for this class, keeping its swing index.
-            if ((outer.nextState as FairyCombo) is var jumpKick && jumpKick != null
-                && !(jumpKick is FairyComboRework))
+            if (outer.nextState is FairyCombo next && !(next is FairyComboRework))
             {
-                outer.SetNextState(new FairyComboRework { swingIndex = jumpKick.swingIndex });
+                outer.SetNextState(new FairyComboRework { swingIndex = next.swingIndex });
             }
         }
     }

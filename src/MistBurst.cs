@@ -30,9 +30,9 @@ namespace ArbiterRework
             go.transform.position = center;
 
             ParticleSystem mist = FxUtil.CreateBurstSystem(go.transform, "Mist", FxUtil.MistMaterial, mistCount);
-            ParticleSystem.ColorOverLifetimeModule colF = mist.colorOverLifetime;
-            colF.enabled = true;
-            colF.color = new ParticleSystem.MinMaxGradient(FxUtil.FadeGradient(Color.white, 1f, 0.2f));
+            ParticleSystem.ColorOverLifetimeModule mistColor = mist.colorOverLifetime;
+            mistColor.enabled = true;
+            mistColor.color = new ParticleSystem.MinMaxGradient(FxUtil.FadeGradient(Color.white, 1f, 0.2f));
 
             ParticleSystem.SizeOverLifetimeModule size = mist.sizeOverLifetime;
             size.enabled = true;
@@ -60,9 +60,9 @@ namespace ArbiterRework
             if (sparkCount > 0 && FxUtil.EnergyMaterial)
             {
                 ParticleSystem sparks = FxUtil.CreateBurstSystem(go.transform, "Sparks", FxUtil.EnergyMaterial, sparkCount);
-                ParticleSystem.ColorOverLifetimeModule colS = sparks.colorOverLifetime;
-                colS.enabled = true;
-                colS.color = new ParticleSystem.MinMaxGradient(FxUtil.FadeGradient(Color.white, 0.9f, 0.1f));
+                ParticleSystem.ColorOverLifetimeModule sparkColor = sparks.colorOverLifetime;
+                sparkColor.enabled = true;
+                sparkColor.color = new ParticleSystem.MinMaxGradient(FxUtil.FadeGradient(Color.white, 0.9f, 0.1f));
 
                 for (int i = 0; i < sparkCount; i++)
                 {
@@ -103,9 +103,9 @@ namespace ArbiterRework
             ParticleSystem mist = FxUtil.CreateBurstSystem(go.transform, "Mist", FxUtil.MistMaterial, 32);
 
             // Fades out as it ends and shrinks as it goes.
-            ParticleSystem.ColorOverLifetimeModule colF = mist.colorOverLifetime;
-            colF.enabled = true;
-            colF.color = new ParticleSystem.MinMaxGradient(FxUtil.FadeGradient(Color.white, 1f, 0.25f));
+            ParticleSystem.ColorOverLifetimeModule mistColor = mist.colorOverLifetime;
+            mistColor.enabled = true;
+            mistColor.color = new ParticleSystem.MinMaxGradient(FxUtil.FadeGradient(Color.white, 1f, 0.25f));
 
             ParticleSystem.SizeOverLifetimeModule size = mist.sizeOverLifetime;
             size.enabled = true;
@@ -154,9 +154,9 @@ namespace ArbiterRework
             if (FxUtil.EnergyMaterial)
             {
                 ParticleSystem sparks = FxUtil.CreateBurstSystem(go.transform, "Sparks", FxUtil.EnergyMaterial, 9);
-                ParticleSystem.ColorOverLifetimeModule colS = sparks.colorOverLifetime;
-                colS.enabled = true;
-                colS.color = new ParticleSystem.MinMaxGradient(FxUtil.FadeGradient(Color.white, 0.9f, 0.1f));
+                ParticleSystem.ColorOverLifetimeModule sparkColor = sparks.colorOverLifetime;
+                sparkColor.enabled = true;
+                sparkColor.color = new ParticleSystem.MinMaxGradient(FxUtil.FadeGradient(Color.white, 0.9f, 0.1f));
 
                 // A few sparks ride up the column as the arm materializes.
                 for (int i = 0; i < 9; i++)

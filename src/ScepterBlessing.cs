@@ -55,11 +55,11 @@ namespace ArbiterRework
 
         internal static void CreatePrefab()
         {
-            GameObject clone = RiskOfRuinaMod.Modules.Projectiles.shockwaveSmallPrefab;
+            GameObject source = RiskOfRuinaMod.Modules.Projectiles.shockwaveSmallPrefab;
             // Without the small shockwave prefab there is nothing to clone, and prefab stays null.
-            if (!clone) return;
+            if (!source) return;
 
-            prefab = PrefabAPI.InstantiateClone(clone, "ArbiterScepterBlessing", true);
+            prefab = PrefabAPI.InstantiateClone(source, "ArbiterScepterBlessing", true);
             // Removing the shockwave controller and the projectile clearing leaves ScepterBlessing
             // as the clone's only behaviour of its own.
             foreach (Component component in prefab.GetComponents<Component>())

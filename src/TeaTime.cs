@@ -173,15 +173,15 @@ namespace ArbiterRework
 
             // The burst index doubles as the tier, so only the scepter's third burst gets the
             // stronger shake and the larger last argument.
-            bool faster = IsScepter && burst >= ShockwaveBlast.MaxTier; // the scepter's last burst is the strong one
+            bool big = IsScepter && burst >= ShockwaveBlast.MaxTier; // the scepter's last burst is the strong one
 
             Util.PlaySound(ShockwaveBlast.GetSound(burst, IsScepter), gameObject);
-            ShockwaveBlast.Shake(gameObject, faster);
+            ShockwaveBlast.Shake(gameObject, big);
 
             if (isAuthority)
             {
                 ShockwaveBlast.Fire(gameObject, transform.position, burst, IsScepter,
-                    damageStat, RollCrit(), faster ? Values.teaTimeScepterBlastMultiplier : Values.teaTimeDamageMultiplier);
+                    damageStat, RollCrit(), big ? Values.teaTimeScepterBlastMultiplier : Values.teaTimeDamageMultiplier);
             }
         }
 

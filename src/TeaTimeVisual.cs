@@ -154,17 +154,17 @@ namespace ArbiterRework
         public void EvaporateTable()
         {
             if (!teaSet) return;
-            Transform chair = null;
+            Transform plate = null;
             // Keeps the last transform named "Plate", which is left standing while the other props
             // vanish.
-            foreach (Transform t in FindProps()) if (t.name == "Plate") chair = t;
+            foreach (Transform t in FindProps()) if (t.name == "Plate") plate = t;
             bool any = false;
             foreach (Transform t in FindProps())
             {
-                if (t == chair) continue;
+                if (t == plate) continue;
                 // A kept Plate under a vanishing prop is moved to the set root with its world pose
                 // kept, so zeroing that prop's scale does not shrink it.
-                if (chair && chair.IsChildOf(t)) chair.SetParent(teaSet.transform, true);
+                if (plate && plate.IsChildOf(t)) plate.SetParent(teaSet.transform, true);
                 MistBurst.Spawn(t.position, 0.45f, 12, 5);
                 vanished.Add(t);
                 any = true;

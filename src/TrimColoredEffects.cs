@@ -21,19 +21,18 @@ namespace ArbiterRework
         private void Start()
         {
             CharacterBody body = GetComponent<CharacterBody>();
-            Transform model = (bool)body && (bool)body.modelLocator ? body.modelLocator.modelTransform : null;
-            // The local model is the model Transform, and the field holds its CharacterModel. If
-            // the model has no CharacterModel, the emitters are still found, but Update exits
-            // early.
-            this.model = (bool)model ? model.GetComponent<CharacterModel>() : null;
-            if (!model)
+            Transform modelTransform = body && body.modelLocator ? body.modelLocator.modelTransform : null;
+            // The field holds the model's CharacterModel. If the model has no CharacterModel, the
+            // emitters are still found, but Update exits early.
+            model = modelTransform ? modelTransform.GetComponent<CharacterModel>() : null;
+            if (!modelTransform)
             {
                 return;
             }
 
-            motes = Find(model, "JetOn/EnergyMotes");
-            glow = Find(model, "JetOn/EnergyGlow");
-            walk = Find(model, "WalkEnergy");
+            motes = Find(modelTransform, "JetOn/EnergyMotes");
+            glow = Find(modelTransform, "JetOn/EnergyGlow");
+            walk = Find(modelTransform, "WalkEnergy");
         }
 
         private static ParticleSystem Find(Transform root, string path)
