@@ -10,7 +10,7 @@ using UnityEngine;
 
 namespace ArbiterRework
 {
-    // The Prototype Tea Set S.1 ground effect, recreated: the ground *itself* releases a ring of
+    // The Prototype Tea Set ground effect, recreated: the ground *itself* releases a ring of
     // black mist that expands outward, and around the ring a handful of bright jagged energy
     // arcs hold their shape, flicker, and fade. Deliberately not an explosion — no flash, no
     // blast, no flying energy — so it reads as the world discharging, not blowing up.
@@ -144,7 +144,7 @@ namespace ArbiterRework
             if (ringRadius > lastRingRadius + radius * 0.2f || (t >= 1f && lastRingRadius < radius))
             {
                 // With mistCount 28, each step emits ceil(28 × 0.22) = 7 particles.
-                EmitMist(ringRadius, Mathf.CeilToInt(mistCount * ExpandTime));
+                EmitMist(ringRadius, Mathf.CeilToInt(mistCount * 0.22f));
                 lastRingRadius = t >= 1f ? radius : ringRadius;
             }
 
@@ -164,7 +164,7 @@ namespace ArbiterRework
                 // Scatters particles from 85% to 105% of the ring radius, so the ring edge looks
                 // soft.
                 float dist = ringRadius * Random.Range(0.85f, 1.05f);
-                var ground = FxUtil.Ground(center + outward * dist, center.y) + Vector3.up * Random.Range(0.15f, ArcLifetime);
+                var ground = FxUtil.Ground(center + outward * dist, center.y) + Vector3.up * Random.Range(0.15f, 0.45f);
 
                 var e = new ParticleSystem.EmitParams();
                 e.position = ground;

@@ -82,7 +82,7 @@ namespace ArbiterRework
             Object.Destroy(go, 1.6f);
         }
 
-        // Summon burst for the C2 arm: mist around a column of height `height` whose base
+        // Summon burst for the arm: mist around a column of height `height` whose base
         // sits at the arm's feet, with a short shockwave along the ground.
         internal static void SpawnMaterialize(Vector3 feet, float height)
         {

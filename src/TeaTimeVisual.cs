@@ -101,7 +101,7 @@ namespace ArbiterRework
             // hit.
             if ((!body.characterMotor || body.characterMotor.isGrounded)
                 && SetIsOnGround(baseWorld, rotation, scale))
-                GroundShockwaveVisual.Spawn(baseWorld, 1.8f, 4, PlatformRadius);
+                GroundShockwaveVisual.Spawn(baseWorld, 1.8f, 4, 1.4f);
             else
                 platform = EnergyPlatform.Create(
                     baseWorld + rotation * new Vector3(0f, -0.02f, PlatformForwardOffset * scale),
@@ -250,7 +250,7 @@ namespace ArbiterRework
                 // A platform fades away, while a grounded set gets the same shockwave it appeared
                 // with.
                 if (platform) platform.FadeOut();
-                else GroundShockwaveVisual.Spawn(teaSet.transform.position, 1.8f, 4, PlatformRadius);
+                else GroundShockwaveVisual.Spawn(teaSet.transform.position, 1.8f, 4, 1.4f);
                 Destroy(teaSet);
             }
             platform = null;
