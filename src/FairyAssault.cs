@@ -174,7 +174,7 @@ namespace ArbiterRework
             FairyAssaultValues.EnsureLoaded();
             // Faster attack speed means a faster prep.
             duration = FairyAssaultValues.prepDuration / attackSpeedStat;
-            PlayAnimation("Gesture, Override", "ChannelSpell", "Spell.playbackRate", this.duration);
+            PlayAnimation("Gesture, Override", "ChannelSpell", "Spell.playbackRate", duration);
             Util.PlaySound(FairyAssaultValues.Pick(FairyAssaultValues.prepSound, ReworkSounds.DashPrep), gameObject);
 
             // Committed to the direction before the dash so the player can read where
@@ -216,7 +216,7 @@ namespace ArbiterRework
 
             // Only the authority advances the state machine; other instances follow the state it
             // picks.
-            if (isAuthority && fixedAge > this.duration)
+            if (isAuthority && fixedAge > duration)
             {
                 outer.SetNextState(new FairyAssaultDash());
             }
@@ -263,10 +263,10 @@ namespace ArbiterRework
             FairyAssaultValues.EnsureLoaded();
             // Straight out the camera so what the player aims at is what they dash at;
             // without an input bank, the body's forward.
-            dashVector = this.inputBank ? this.inputBank.cameraAimDirection : this.transform.forward;
+            dashVector = inputBank ? inputBank.cameraAimDirection : transform.forward;
 
             // Like Focused Assault, the Arbiter passes through enemies during the dash.
-            originalLayer = this.gameObject.layer;
+            originalLayer = gameObject.layer;
             // The fake team layer keeps the body from colliding with enemies; the motor must
             // rebuild its collidable layers to see the change, and OnExit does the same after
             // restoring.
@@ -282,7 +282,7 @@ namespace ArbiterRework
 
             if (characterDirection)
             {
-                characterDirection.forward = this.dashVector;
+                characterDirection.forward = dashVector;
             }
 
             // A swing on the gesture layer for the dash's length.
@@ -291,16 +291,16 @@ namespace ArbiterRework
             // swing sounds play, and a missing dash sound falls back to the named event.
             if (ReworkSounds.bankLoaded)
             {
-                Util.PlaySound(ReworkSounds.FairyAssaultDash, this.gameObject);
+                Util.PlaySound(ReworkSounds.FairyAssaultDash, gameObject);
             }
             else
             {
-                Util.PlaySound(FairyAssaultValues.Pick(FairyAssaultValues.dashSound, ReworkSounds.Dash), this.gameObject);
-                Util.PlaySound(FairyAssaultValues.swingSound, this.gameObject);
+                Util.PlaySound(FairyAssaultValues.Pick(FairyAssaultValues.dashSound, ReworkSounds.Dash), gameObject);
+                Util.PlaySound(FairyAssaultValues.swingSound, gameObject);
             }
             if (Asset.armSwingEffect)
             {
-                EffectManager.SimpleMuzzleFlash(Asset.armSwingEffect, this.gameObject, "SwingRight", false);
+                EffectManager.SimpleMuzzleFlash(Asset.armSwingEffect, gameObject, "SwingRight", false);
             }
 
             if (NetworkServer.active)
@@ -311,8 +311,8 @@ namespace ArbiterRework
 
             // Trail along the path, from the Arbiter's core.
             trail = DashTrail.Begin(
-                characterBody.coreTransform ? characterBody.coreTransform : this.transform,
-                this.modelLocator && this.modelLocator.modelTransform ? this.modelLocator.modelTransform.GetComponent<CharacterModel>() : null);
+                characterBody.coreTransform ? characterBody.coreTransform : transform,
+                modelLocator && modelLocator.modelTransform ? modelLocator.modelTransform.GetComponent<CharacterModel>() : null);
         }
 
         // Movement runs on the authority, target checks on the server only.
@@ -367,7 +367,7 @@ namespace ArbiterRework
             // The chain keeps enemy-team hurt boxes only, sorts them nearest first, then keeps one
             // hurt box per entity.
             search.RefreshCandidates()
-                .FilterCandidatesByHurtBoxTeam(TeamMask.GetEnemyTeams(base.GetTeam()))
+                .FilterCandidatesByHurtBoxTeam(TeamMask.GetEnemyTeams(GetTeam()))
                 .OrderCandidatesByDistance()
                 .FilterCandidatesByDistinctHurtBoxEntities()
                 .GetHurtBoxes(hurtBoxBuffer);
@@ -413,7 +413,7 @@ namespace ArbiterRework
 
             if (!ReworkSounds.bankLoaded)
             {
-                Util.PlaySound(FairyAssaultValues.endSound, this.gameObject);
+                Util.PlaySound(FairyAssaultValues.endSound, gameObject);
             }
 
             // Restored after the velocity cut; the rebuild lets the motor collide with enemies
