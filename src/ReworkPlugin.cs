@@ -106,7 +106,7 @@ namespace ArbiterRework
         private static void RegisterScepterTeaTime()
         {
             ScepterCompat.RegisterScepterSkill(
-                ArbiterSetup.scepterTeaTimeDef, "ArbiterBody", RoR2.SkillSlot.Special, 1);
+                ArbiterSetup.scepterTeaTimeDef, "ArbiterBody", SkillSlot.Special, 1);
         }
 
         // Tea Time's armor, a flat +100.

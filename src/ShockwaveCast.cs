@@ -69,10 +69,10 @@ namespace ArbiterRework
             ShockwaveBlast.Shake(gameObject, IsScepter && tier >= ShockwaveBlast.MaxTier);
 
             // The disease impact effect reads as a crack in the ground.
-            GameObject slam = RoR2.LegacyResourcesAPI.Load<GameObject>("Prefabs/Effects/ImpactEffects/CrocoDiseaseImpactEffect");
+            GameObject slam = LegacyResourcesAPI.Load<GameObject>("Prefabs/Effects/ImpactEffects/CrocoDiseaseImpactEffect");
             if (slam)
             {
-                RoR2.EffectManager.SimpleMuzzleFlash(slam, gameObject, "HandR", false);
+                EffectManager.SimpleMuzzleFlash(slam, gameObject, "HandR", false);
             }
 
             if (isAuthority)

@@ -68,8 +68,8 @@ namespace ArbiterRework
         /// </summary>
         internal int At(float u, float v)
         {
-            var x = UnityEngine.Mathf.Clamp((int)(Frac(u) * size), 0, size - 1);
-            var y = UnityEngine.Mathf.Clamp((int)(Frac(v) * size), 0, size - 1);
+            var x = Mathf.Clamp((int)(Frac(u) * size), 0, size - 1);
+            var y = Mathf.Clamp((int)(Frac(v) * size), 0, size - 1);
             return pieces[y * size + x];
         }
 
@@ -78,7 +78,7 @@ namespace ArbiterRework
         /// </summary>
         private static float Frac(float f)
         {
-            return f - UnityEngine.Mathf.Floor(f);
+            return f - Mathf.Floor(f);
         }
 
         /// <summary>
@@ -226,15 +226,15 @@ namespace ArbiterRework
     /// Runs on the body. It needs a HealthComponent and a CharacterModel; without them LateUpdate
     /// does nothing.
     /// </summary>
-    public class BarrierGlow : UnityEngine.MonoBehaviour
+    public class BarrierGlow : MonoBehaviour
     {
         private RoR2.HealthComponent health;
         private RoR2.CharacterModel model;
-        private UnityEngine.MaterialPropertyBlock block;
+        private MaterialPropertyBlock block;
         private float boost;
         private bool applied;
 
-        private static readonly int EmPower = UnityEngine.Shader.PropertyToID("_EmPower");
+        private static readonly int EmPower = Shader.PropertyToID("_EmPower");
 
         private const float MaxBoost = 4.5f;
         private const float MasteryExtraBoost = 2f;
@@ -249,7 +249,7 @@ namespace ArbiterRework
             var modelTransform = body && body.modelLocator ? body.modelLocator.modelTransform : null;
             model = modelTransform ? modelTransform.GetComponent<RoR2.CharacterModel>() : null;
 
-            block = new UnityEngine.MaterialPropertyBlock();
+            block = new MaterialPropertyBlock();
         }
 
         private void LateUpdate()
@@ -262,7 +262,7 @@ namespace ArbiterRework
             // This is the barrier fraction from 0 to 1. A fullBarrier of 0 gives 0 rather than a
             // division by zero.
             var target = health.fullBarrier > 0f
-                ? UnityEngine.Mathf.Clamp01(health.barrier / health.fullBarrier)
+                ? Mathf.Clamp01(health.barrier / health.fullBarrier)
                 : 0f;
 
             if (!health.alive)
@@ -272,10 +272,10 @@ namespace ArbiterRework
 
             // Ease at a fixed rate per second rather than a per-frame fraction,
             // so the swell does not snap when framerate changes.
-            var response = UnityEngine.Mathf.Sqrt(target);
+            var response = Mathf.Sqrt(target);
             // The square root lifts small barriers. At 25% barrier the target is 0.5, which is
             // reached from zero in about 0.08 seconds at 6 units per second.
-            boost = UnityEngine.Mathf.MoveTowards(boost, response, Responsiveness * UnityEngine.Time.deltaTime);
+            boost = Mathf.MoveTowards(boost, response, Responsiveness * Time.deltaTime);
 
             // Nothing is written while idle. The applied flag lets one last frame write
             // near-original values after the glow fades.
@@ -286,7 +286,7 @@ namespace ArbiterRework
 
             // A slow sine hum. Rounded rather than square, and fast enough
             // that a placid swell does not read as a heartbeat.
-            var pulse = 1f + PulseStrength * boost * UnityEngine.Mathf.Sin(UnityEngine.Time.time * 3f);
+            var pulse = 1f + PulseStrength * boost * Mathf.Sin(Time.time * 3f);
 
             // The pulse swings ±12% at full boost and scales down with boost. Its period is 2π/3,
             // about 2.1 seconds.
