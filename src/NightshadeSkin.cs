@@ -133,9 +133,9 @@ namespace ArbiterRework
             float lum = 0.2126f * c.r + 0.7152f * c.g + 0.0722f * c.b;
             // UvPieceMask.IsCape picks the ramp from the pixel's texture coordinates, so the same
             // luminance can come out purple on the cape and black elsewhere.
-            Color next = Shade(UvPieceMask.IsCape(u, v) ? PurpleShades : BlackShades, lum);
-            next.a = c.a;
-            return next;
+            Color shaded = Shade(UvPieceMask.IsCape(u, v) ? PurpleShades : BlackShades, lum);
+            shaded.a = c.a;
+            return shaded;
         }
 
         private static Color Shade(Color[] shades, float lum)
